@@ -1,0 +1,9 @@
+using System.IO;
+
+namespace TorraTra.Helper
+{
+    public interface ITools
+    {
+        Stream GetImages();
+    }
+}
