@@ -79,6 +79,11 @@ namespace TorraTra.ServerCounters
             IO_PERF,
             FUNCTIONS,
             SQLS_SNAPSHOT,
+            SYSTEM = SYSTEM_SNAPSHOT, COUNTERS_SYSTEM = SYSTEM_SNAPSHOT, InSystemSnap = SYSTEM_SNAPSHOT,
+            USER = USER_SNAPSHOT, COUNTERS_USER = USER_SNAPSHOT, InUserSnap = USER_SNAPSHOT,
+            USERS = CONN_USERS,
+            FILE = FILE_SNAPSHOT,
+            SQL = SQLS_SNAPSHOT, COUNTERS_SQL = SQLS_SNAPSHOT, InSqlSnap = SQLS_SNAPSHOT,
         };
 
         /// <summary>
@@ -110,7 +115,8 @@ namespace TorraTra.ServerCounters
             CACHE,
             CONNECTIONS,
             FILE_OPERATIONS,
-            SIZE_OF_CATEGORIES_ENUM
+            SIZE_OF_CATEGORIES_ENUM,
+            COUNTER_CATEGORY_NONE = NONE
         } ;
 
         /// <summary>
@@ -134,7 +140,13 @@ namespace TorraTra.ServerCounters
 		    IP6_ADDRESS, 
 		    VERSIONID_BASE,
 		    VERSION_ID2, 
-            YES_NO
+            YES_NO,
+            COUNTER_FORMAT_DAYS_HH_MM_SS = ELAP_TIME_DAY,
+            COUNTER_FORMAT_HH_MM_SS_MILLIS = ELAP_TIME_SEC,
+            COUNTER_FORMAT_HH_MM_SS = ELAP_TIME_SEC,
+            COUNTER_FORMAT_TIME = ELAP_TIME_MSEC,
+            Time = ELAP_TIME_SEC,
+            Real = INTDEC
         }
 
         /// <summary>
@@ -638,7 +650,8 @@ namespace TorraTra.ServerCounters
 		    ADD = 1,
 		    MULTIPLY = 3,
 		    ADD_RETURN_SCALED = 2,
-		    MULTIPLY_RETURN_SCALED = 4
+		    MULTIPLY_RETURN_SCALED = 4,
+		    NO_SCALE = OFF
         };
 
         /// <summary>
@@ -1028,8 +1041,8 @@ namespace TorraTra.ServerCounters
                     foreach (Counter cntr in this.Counters) {
                         // A non-zero bit mask picks out flag bits from a shared config word, so
                         // several counters can share one array index.
-                        if (cntr.BitMask != 0L) cntr.m_Value = sysCfg[cntr.ArrayIndex] & cntr.BitMask;
-                        else cntr.m_Value = sysCfg[cntr.ArrayIndex];
+                        if (cntr.BitMask != 0L) cntr.m_Value = sysCfg[(int)cntr.ArrayIndex] & cntr.BitMask;
+                        else cntr.m_Value = sysCfg[(int)cntr.ArrayIndex];
                     }
                     break;
          		case COUNTERS_TYPE.IO_PERF:

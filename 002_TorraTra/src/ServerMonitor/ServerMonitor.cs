@@ -154,7 +154,7 @@ public struct GFMS
 /// the offset of what follows.
 /// </summary>
 [StructLayout(LayoutKind.Sequential)]
-public struct GSMS
+public struct SystemSnapshotInfo
     {
     public uint client_ver;
     public uint server_ver;
@@ -861,6 +861,9 @@ public enum REPL_AGENT_CODE
   SHUTDOWN  = 1,
   GETSTATS  = 2,
   PAUSE     = 3,
+  RA_OP_GET_STATUS       = GETSTATS,
+  REPL_AGENT_OP_PAUSE    = PAUSE,
+  REPL_AGENT_OP_SHUTDOWN = SHUTDOWN,
   }
 
 public enum REPL_AGENT_STATUS

@@ -58,7 +58,9 @@ namespace TorraTra.ServerMonitor
         {
             FIND_FIRST = 1,
             FIND_NEXT = 2,
-            FIND_CLOSE = 4
+            FIND_CLOSE = 4,
+            ctFF_FIRST = FIND_FIRST,
+            ctFF_NEXT = FIND_NEXT
         }
 
         // flags for ctGetDODAInfo() opcode paramater
@@ -87,7 +89,20 @@ namespace TorraTra.ServerMonitor
             DATA = 0x1000,
             INDEX = 0x2000,
             NET = 0x4000,
-            INFO = 0x8000
+            INFO = 0x8000,
+            ctHISTfirst = FIRST,
+            ctHISTnext = NEXT,
+            ctHISTforward = FORWARD,
+            ctHISTuser = USER,
+            ctHISTnode = NODE,
+            ctHISTpos = POS,
+            ctHISTkey = KEY,
+            ctHISTdata = DATA,
+            ctHISTixmapped = INDEX,
+            ctHISTnet = NET,
+            ctHISTinfo = INFO,
+            ctHISTnetchgOnly = 0x0100,
+            ctHISTterminate = 0x0200
         }
 
         public enum HISTORY_TYPE
@@ -100,7 +115,16 @@ namespace TorraTra.ServerMonitor
             OLDIMAGE_ = 14,
             DIFIMAGE_ = 15,
             LOGEXTFIL_ = 18,
-            NODEXTFIL_ = 19
+            NODEXTFIL_ = 19,
+            tTRNINDEXADD = LADDKEY_,
+            tTRNINDEXDEL = LDELKEY_,
+            tTRNINDEXSTK = NEWLINK_,
+            tTRNADD = NEWIMAGE_,
+            tTRNDEL = OLDFILL_,
+            tTRNUPD = OLDIMAGE_,
+            tTRNDIF = DIFIMAGE_,
+            tTRNEXTRCLEN = LOGEXTFIL_,
+            tTRNEXTRCML = NODEXTFIL_
         }
 
         public enum MEMSTAT_MODE
@@ -109,7 +133,9 @@ namespace TorraTra.ServerMonitor
             MEMSTATaggr = 1,
             MEMSTATgetseq = 2,
             MEMSTATunload = 3,
-            MEMSTATopts = 4
+            MEMSTATopts = 4,
+            MS_COUNTER = MEMSTATopts,
+            SCREEN_TRACKING = MEMSTATunload
         }
 
         public enum SYSMON_MODE
@@ -118,7 +144,13 @@ namespace TorraTra.ServerMonitor
             PERF = 1,
             OFF = 99,
             CANCEL_MAIN = 100,
-            CANCEL_PERF = 101
+            CANCEL_PERF = 101,
+            SYSMON_ON = MAIN,
+            SYSMON_PERF_ON = PERF,
+            SYSMON_OFF = CANCEL_MAIN,
+            SYSMON_PERF_OFF = CANCEL_PERF,
+            MAIN_OFF = CANCEL_MAIN,
+            PERF_OFF = CANCEL_PERF
         }
 
         public enum ctQT
