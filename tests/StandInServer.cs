@@ -18,7 +18,7 @@ namespace ctreeACEMonitor.Tests
             string folder = Path.Combine(Path.GetTempPath(), "torratra-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             File.WriteAllLines(Path.Combine(folder, "server.txt"), new[] {
-                "name TESTSERVER", "port 6597", "version 11.2.1", "connections 16",
+                "name TESTSERVER", "port 6597", "version 11.2.1", "connections 16", "sql on", "sqlcache 40 20 10",
                 "user ADMIN secret", "user GUEST guest" });
             Environment.SetEnvironmentVariable("TORRATRA_SERVER_DIR", folder);
             return folder;

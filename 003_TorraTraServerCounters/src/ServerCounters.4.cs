@@ -248,7 +248,7 @@ namespace TorraTra.ServerCounters
         /// Function names by the number the function snapshot reports (0 is the summary entry).
         /// </summary>
         static readonly string[] FunctionNames = { "Summary", "InitISAMXtd", "CLISAM", "cttestfunc", "ctklusr", "STPUSR",
-            "SYSCFG", "USERLIST", "USERINFO", "ctGetConnectionInfo", "SETNODE" };
+            "SYSCFG", "USERLIST", "USERINFO", "ctGetConnectionInfo", "SETNODE", "ctSNAPSHOT", "IOPERFORMANCEX", "CTSQLCTL" };
 
         public ServerCounters(COUNTERS_TYPE type) : this()
         {

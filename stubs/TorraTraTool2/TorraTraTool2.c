@@ -22,6 +22,8 @@
  *     connections N        configured connection limit (cfgUSERS, cfgCONNECTIONS, cfgMAX_CONNECT);
  *                          a logon beyond it is refused with 11
  *     deadclient N         dead client interval in seconds (cfgDEAD_CLIENT_INTERVAL)
+ *     sql on|off           the server runs SQL (CTSQLCTL answers; default off)
+ *     sqlcache D S L       SQL cache limits shown by the SQL snapshot (sctdscmax, sctsscmax, sctlscmax)
  *     user NAME PASSWORD   a user allowed to log on (names case-insensitive, passwords exact)
  *     cfg INDEX VALUE      any other configuration value, at its SYSCFG array index
  *
@@ -31,11 +33,38 @@
  *     (all but user optional; files and locks are the files they hold open and their locks).
  *     They get task ids when the file is read; a killed one stays gone until the file changes.
  *
+ *   snapshot.txt written, not read: ctSNAPSHOT opcode 23 appends a block of plain text lines:
+ *     snapshot YYYY-MM-DDTHH:MM:SS task N user NAME          (UTC; the caller's connection)
+ *     connections N peak N calls N memory BYTES high BYTES
+ *     io reads N bytes N writes N bytes N opens N closes N
+ *     function NUMBER NAME calls N time MICROSECONDS         (a line for each timed function with calls)
+ *
+ * Counters (counted by the stand-in from its own work, since the library was loaded):
+ *   calls: every call of a server function (scttot_call); elapsed times from a monotonic clock in
+ *   microseconds (scthrtimbas = 1000000): selapwrktim = time inside calls, selapsrvtim = since the
+ *   first call; memory = what it holds for instances and its own connections (high mark kept);
+ *   io: each line read from a folder file is one read (its bytes), each snapshot.txt append one
+ *   write; opens / closes of folder files (sphyopncnt, sphyclscnt); files and locks of the
+ *   connections as listed. Fields it has no value for are 0.
+ *
+ * ctSNAPSHOT(opcode, rqstdesc, buffer, buflen): 1 system snapshot (SystemSnapshotInfo, 1928
+ * bytes), 2 user snapshot of the caller's connection (GUMS, 576), 3 of the task id in rqstdesc as
+ * decimal text, 4 file snapshot (GFMS; no file can be open yet: 22), 5 function times (WRKSTT
+ * entries of 16 bytes: entry 0 cnt = n, entries 1..n = function number, calls, time), 7 start
+ * function timing (nests), 8 stop, 9 clear, 23 log to snapshot.txt. A call is timed when timing
+ * is on all through it (the start, stop and clear calls themselves are not); sct_diagflg has
+ * 0x10000000 while timing is on. Snapshots: client_ver = server_ver = 21, fixlen = the size,
+ * sflvr = 2 (not 1: no reversing), salgn 8, spntr 8.
+ * IOPERFORMANCEX: unsigned int[32] = read operations, bytes read, write operations, bytes written.
+ * CTSQLCTL: see the function.
+ *
  * Numbers and encodings:
  *   - times in connection info are seconds since 1970-01-01 00:00 UTC; 0 = never (no
  *     transactions yet). Current time = time of the query; request time = the connection's last
  *     call; the flag is 1 while a call of that connection runs.
- *   - SYSCFG version id = (160 + major) << 24 | minor << 16 | patch.
+ *   - SYSCFG version id: major >= 10: 0xC0000000 | (major - 10) << 25 | minor << 20 | build;
+ *     major 9: (160 + 9) << 24 | minor << 20 | build; lower: (160 + major) << 24 | minor << 12 | build.
+ *     cfgPORTID is the platform code 0x22DDDD22 (Linux), not the port number.
  *   - addresses are stored in network byte order; the program's own connections are 127.0.0.1.
  *   - the "last function" number is the position (from 1) of the function name in fn_names[].
  *   - byte order: this stand-in writes native (little-endian) values; revobj reverses the len
@@ -44,7 +73,9 @@
  * Error codes:
  *   0 success; 7 connection invalid (never logged on, logged off, killed or stopped);
  *   1 ctThrdAttach before ctThrdInit;
- *   11 connection or instance limit reached; 101 no connection with that task id (ctklusr, USERINFO);
+ *   11 connection or instance limit reached; 101 no connection with that task id (ctklusr, USERINFO,
+ *   ctSNAPSHOT 3); 22 file number not open (ctSNAPSHOT 4); 37 snapshot.txt cannot be written;
+ *   749 unknown SQL control option (CTSQLCTL of an SQL server);
  *   133 no such server (name / #port not the folder's, or no folder); 450 unknown user;
  *   451 wrong password; 454 service not supported; 518 instance registered already;
  *   519 no such instance; 166 instance already logged on; 760 truncated (buffer too small);
@@ -72,9 +103,9 @@
 #define CFGLMT 256
 #define NAMELEN 32
 
-enum { ERR_NOINIT = 1, ERR_CONN = 7, ERR_LIMIT = 11, ERR_NOTASK = 101, ERR_ACTIVE = 166, ERR_SERVER = 133,
-    ERR_USER = 450, ERR_PASS = 451, ERR_NOSVC = 454, ERR_REGISTERED = 518, ERR_NOINST = 519,
-    ERR_TRUNC = 760, ERR_SSL = 1104 };
+enum { ERR_NOINIT = 1, ERR_CONN = 7, ERR_LIMIT = 11, ERR_FILNO = 22, ERR_WRITE = 37, ERR_NOTASK = 101,
+    ERR_ACTIVE = 166, ERR_SERVER = 133, ERR_USER = 450, ERR_PASS = 451, ERR_NOSVC = 454, ERR_REGISTERED = 518,
+    ERR_NOINST = 519, ERR_SQLOPT = 749, ERR_TRUNC = 760, ERR_SSL = 1104 };
 
 /* SYSCFG array indexes (SYSCFG_IDX in ServerCounters.2.cs) */
 enum { cfgFILES = 0, cfgUSERS = 1, cfgCONNECTIONS = 100, cfgDEAD_CLIENT_INTERVAL = 121,
@@ -82,6 +113,11 @@ enum { cfgFILES = 0, cfgUSERS = 1, cfgCONNECTIONS = 100, cfgDEAD_CLIENT_INTERVAL
     cfgMEMORY_USAGE = 192, cfgMEMORY_HIGH = 193, cfgLOGONS = 200, cfgNET_LOCKS = 201,
     cfgUSER_FILES = 205, cfgUSER_MEMORY = 206, cfgMAX_LOGONS = 209, cfgFEACHK2 = 239 };
 #define GETCONNINFO 4
+#define PORT_LINUX 0x22DDDD22   /* the platform code the monitor's PORT_ID format shows as Linux */
+#define SNAPVER 21              /* snapshot layout version (client_ver, server_ver) */
+#define SNAPFLVR 2              /* sflvr: values in the reader's own byte order (1 asks it to reverse) */
+#define TIMBAS 1000000LL        /* scthrtimbas: elapsed times in microseconds */
+#define TIMING_ACTIVE 0x10000000u       /* sct_diagflg bit while function timing is on */
 
 struct user { char name[NAMELEN]; char pwd[NAMELEN]; };
 
@@ -93,6 +129,8 @@ struct settings {
     int ssl;                    /* 0 off, 1 on, 2 required */
     char sslcert[256];
     int files, connections, deadclient;
+    int sql;
+    int sqlcache[3];            /* dsc, ssc, lsc cache limits */
     int nusers;
     struct user users[MAXUSERS];
     int cfgset[CFGLMT];
@@ -105,6 +143,7 @@ struct conn {
     unsigned serial;
     short task;
     short flags;                /* 1 while a call of this connection is running */
+    int maxfil, userprof;       /* from InitISAMXtd */
     int logtim, rqstim, trntim;
     int nfiles, nlocks;
     int fn;
@@ -139,13 +178,40 @@ static struct {
     struct inst inst[MAXINST];
     int nthreads;
     int thrd_init;
+    long long calls, start_us, work_us;
+    long long rdops, rdbyt, wrops, wrbyt, opens, closes;        /* the stand-in's own file work */
+    int timing;                 /* function timing starts not yet stopped */
+    unsigned timeset;           /* changes with each start, stop and clear */
+    struct { unsigned cnt; long long tim; } fst[64];            /* by function number - 1 */
 } srv = { PTHREAD_MUTEX_INITIALIZER };
 
 static __thread int cur_slot = -1;
 static __thread unsigned cur_gen;
+static __thread int cur_fn;             /* the running call: function number, start, timing set */
+static __thread long long cur_t0;
+static __thread unsigned cur_timed;
 
+/* function numbers (position from 1): new names go at the end; 003's ServerCounters.4.cs
+   FunctionNames holds a copy */
 static const char *fn_names[] = { "InitISAMXtd", "CLISAM", "cttestfunc", "ctklusr", "STPUSR",
-    "SYSCFG", "USERLIST", "USERINFO", "ctGetConnectionInfo", "SETNODE", 0 };
+    "SYSCFG", "USERLIST", "USERINFO", "ctGetConnectionInfo", "SETNODE", "ctSNAPSHOT", "IOPERFORMANCEX",
+    "CTSQLCTL", 0 };
+
+static long long now_us(void)
+{
+    struct timespec ts;
+    clock_gettime(CLOCK_MONOTONIC, &ts);
+    return ts.tv_sec * TIMBAS + ts.tv_nsec / 1000;
+}
+
+static int fn_number(const char *fn)
+{
+    int i;
+    for (i = 0; fn_names[i]; i++)
+        if (!strcmp(fn_names[i], fn))
+            return i + 1;
+    return 0;
+}
 
 /* ---------------------------------------------------------------- folder */
 
@@ -154,6 +220,7 @@ static FILE *open_in_dir(const char *file, struct timespec *mt, off_t *sz, int *
     char path[1024];
     struct stat st;
     const char *dir = getenv("TORRATRA_SERVER_DIR");
+    FILE *f;
 
     *changed = 0;
     if (dir == NULL || *dir == 0)
@@ -169,7 +236,25 @@ static FILE *open_in_dir(const char *file, struct timespec *mt, off_t *sz, int *
     *mt = st.st_mtim;
     *sz = st.st_size;
     *changed = 1;
-    return fopen(path, "r");
+    if ((f = fopen(path, "r")) != NULL)
+        srv.opens++;
+    return f;
+}
+
+/* a line of a folder file, counted as one read */
+static char *read_line(char *line, int n, FILE *f)
+{
+    if (fgets(line, n, f) == NULL)
+        return NULL;
+    srv.rdops++;
+    srv.rdbyt += strlen(line);
+    return line;
+}
+
+static void close_file(FILE *f)
+{
+    srv.closes++;
+    fclose(f);
 }
 
 static char *trim(char *s)
@@ -201,7 +286,7 @@ static void load_settings(void)
     if (f == NULL)
         return;
     s->loaded = 1;
-    while (fgets(line, sizeof(line), f)) {
+    while (read_line(line, sizeof(line), f)) {
         char *p = trim(line), *key, *val;
         if (*p == 0 || *p == '#')
             continue;
@@ -224,6 +309,10 @@ static void load_settings(void)
             s->connections = atoi(val);
         else if (!strcasecmp(key, "deadclient"))
             s->deadclient = atoi(val);
+        else if (!strcasecmp(key, "sql"))
+            s->sql = !strcasecmp(val, "on");
+        else if (!strcasecmp(key, "sqlcache"))
+            sscanf(val, "%d %d %d", &s->sqlcache[0], &s->sqlcache[1], &s->sqlcache[2]);
         else if (!strcasecmp(key, "user") && s->nusers < MAXUSERS) {
             char *n = strtok(val, " \t"), *pw = strtok(NULL, " \t");
             if (n) {
@@ -239,7 +328,7 @@ static void load_settings(void)
             }
         }
     }
-    fclose(f);
+    close_file(f);
 }
 
 static short new_task(void)
@@ -287,7 +376,7 @@ static void load_clients(void)
             memset(&srv.conns[i], 0, sizeof(srv.conns[i]));
     if (f == NULL)
         return;
-    while (fgets(line, sizeof(line), f)) {
+    while (read_line(line, sizeof(line), f)) {
         char *p = trim(line), *w, *save;
         struct conn c;
         struct tm tm;
@@ -329,7 +418,7 @@ static void load_clients(void)
         c.nlocks = count_list(c.locks);
         srv.conns[i] = c;
     }
-    fclose(f);
+    close_file(f);
 }
 
 static void load(void)
@@ -407,12 +496,9 @@ static struct conn *live(struct inst *in)
 
 static void touch(struct conn *c, const char *fn)
 {
-    int i;
     c->rqstim = (int)time(NULL);
     copy(c->rqst, fn, NAMELEN);
-    for (i = 0; fn_names[i]; i++)
-        if (!strcmp(fn_names[i], fn))
-            c->fn = i + 1;
+    c->fn = fn_number(fn);
 }
 
 /* start of a server call: lock, read the folder, find the connection (NULL if none) */
@@ -420,6 +506,12 @@ static struct conn *enter(struct inst **pin, const char *fn)
 {
     struct conn *c;
     pthread_mutex_lock(&srv.mx);
+    cur_t0 = now_us();
+    if (srv.start_us == 0)
+        srv.start_us = cur_t0;
+    srv.calls++;
+    cur_fn = fn_number(fn);
+    cur_timed = srv.timing ? srv.timeset : 0;
     load();
     *pin = current();
     c = live(*pin);
@@ -430,8 +522,15 @@ static struct conn *enter(struct inst **pin, const char *fn)
     return c;
 }
 
+/* a call is timed when timing was on all through it, with no start, stop or clear in between */
 static short leave(struct inst *in, struct conn *c, short err)
 {
+    long long el = now_us() - cur_t0;
+    srv.work_us += el;
+    if (cur_timed && cur_timed == srv.timeset && cur_fn) {
+        srv.fst[cur_fn - 1].cnt++;
+        srv.fst[cur_fn - 1].tim += el;
+    }
     if (c && c->used)
         c->flags = 0;
     set_err(in, err);
@@ -613,6 +712,8 @@ short InitISAMXtd(short bufs, short fils, short sect, short dbufs, int userprof,
     c->serial = ++srv.next_serial;
     c->task = new_task();
     c->logtim = (int)time(NULL);
+    c->maxfil = fils;
+    c->userprof = userprof;
     c->ip4 = htonl(INADDR_LOOPBACK);
     c->mem = sizeof(*c);
     copy(c->user, userid, NAMELEN);
@@ -694,6 +795,14 @@ static long long mem_held(void)
     return m;
 }
 
+static long long mem_now(void)
+{
+    long long mem = mem_held();
+    if (mem > srv.peak_mem)
+        srv.peak_mem = mem;
+    return mem;
+}
+
 /* the configuration array: int[CFGLMT] (ctmon.CFGLMT; Form1 passes int[256]) */
 short SYSCFG(void *buffer)
 {
@@ -712,15 +821,16 @@ short SYSCFG(void *buffer)
             files += srv.conns[i].nfiles;
             locks += srv.conns[i].nlocks;
         }
-    mem = mem_held();
-    if (mem > srv.peak_mem)
-        srv.peak_mem = mem;
+    mem = mem_now();
     cfg[cfgFILES] = s->files;
     cfg[cfgUSERS] = cfg[cfgCONNECTIONS] = cfg[cfgMAX_CONNECT] = s->connections;
     cfg[cfgDEAD_CLIENT_INTERVAL] = s->deadclient;
     cfg[cfgTHREADapp] = 1;      /* this library serves several threads */
-    cfg[cfgVERSIONID] = (int)((unsigned)(160 + s->vmajor) << 24 | (unsigned)s->vminor << 16 | (unsigned)s->vpatch);
-    cfg[cfgPORTID] = s->port;
+    if (s->vmajor >= 10)
+        cfg[cfgVERSIONID] = (int)(0xC0000000u | (unsigned)(s->vmajor - 10) << 25 | (unsigned)s->vminor << 20 | (unsigned)s->vpatch);
+    else
+        cfg[cfgVERSIONID] = (int)((unsigned)(160 + s->vmajor) << 24 | (unsigned)s->vminor << (s->vmajor == 9 ? 20 : 12) | (unsigned)s->vpatch);
+    cfg[cfgPORTID] = PORT_LINUX;
     cfg[cfgMEMORY_USAGE] = (int)mem;
     cfg[cfgMEMORY_HIGH] = (int)srv.peak_mem;
     cfg[cfgUSER_MEMORY] = (int)c->mem;
@@ -821,6 +931,225 @@ short ctGetConnectionInfo(int versn, void *p, int *pn)
         }
     *pn = n;
     return leave(in, c, err);
+}
+
+/* ---------------------------------------------------------------- snapshots and counters */
+
+#define PUT4(b, off, v) do { unsigned _v = (unsigned)(v); memcpy((b) + (off), &_v, 4); } while (0)
+#define PUT8(b, off, v) do { long long _v = (long long)(v); memcpy((b) + (off), &_v, 8); } while (0)
+
+/* the head every snapshot starts with: versions, fixed length, time */
+static void snap_head(unsigned char *b, int size)
+{
+    memset(b, 0, size);
+    PUT4(b, 0, SNAPVER);
+    PUT4(b, 4, SNAPVER);
+    PUT4(b, 8, size);
+    PUT8(b, 24, time(NULL));
+}
+
+static void snap_flavor(unsigned char *b, int off)
+{
+    b[off] = SNAPFLVR;
+    b[off + 1] = (unsigned char)_Alignof(long long);
+    b[off + 2] = (unsigned char)sizeof(void *);
+}
+
+/* SystemSnapshotInfo, 1928 bytes (offsets: ServerMonitor.cs) */
+static void system_snapshot(unsigned char *b)
+{
+    int i, n = 0, files = 0, locks = 0, busy = 0;
+    for (i = 0; i < MAXCONN; i++)
+        if (srv.conns[i].used) {
+            n++;
+            files += srv.conns[i].nfiles;
+            locks += srv.conns[i].nlocks;
+            busy += srv.conns[i].flags;
+        }
+    snap_head(b, 1928);
+    PUT8(b, 144, locks);                        /* sctlokcur */
+    PUT8(b, 192, srv.calls);                    /* scttot_call */
+    PUT8(b, 232, mem_now());                    /* sctmemsum */
+    PUT8(b, 224, srv.peak_mem);                 /* sctmemhgh */
+    PUT8(b, 272, srv.rdops);
+    PUT8(b, 280, srv.rdbyt);
+    PUT8(b, 288, srv.wrops);
+    PUT8(b, 296, srv.wrbyt);
+    PUT8(b, 456, TIMBAS);                       /* scthrtimbas */
+    PUT8(b, 704, srv.work_us);                  /* selapwrktim: time spent in calls */
+    PUT8(b, 712, now_us() - srv.start_us);      /* selapsrvtim: since the first call */
+    PUT4(b, 992, files);                        /* sctactfil */
+    PUT4(b, 1016, n);                           /* sctnusers */
+    PUT4(b, 1020, srv.peak_logons);             /* sctnusersx */
+    PUT4(b, 1024, locks);                       /* sctloknm */
+    PUT4(b, 1068, srv.timing ? TIMING_ACTIVE : 0);      /* sct_diagflg */
+    PUT4(b, 1176, busy);                        /* sctactusr */
+    b[1248] = (unsigned char)srv.set.files;     /* sct_mxfil */
+    b[1249] = (unsigned char)(srv.set.files >> 8);
+    snap_flavor(b, 1252);
+    PUT4(b, 1600, n);                           /* sctcurusr */
+    PUT4(b, 1604, srv.set.connections);         /* sctmaxusr */
+    PUT8(b, 1696, srv.opens);                   /* sphyopncnt */
+    PUT8(b, 1704, srv.closes);                  /* sphyclscnt */
+}
+
+/* GUMS, 576 bytes: one connection */
+static void user_snapshot(unsigned char *b, struct conn *k)
+{
+    snap_head(b, 576);
+    PUT8(b, 48, TIMBAS);
+    PUT4(b, 320, k->task);                      /* slOWNR */
+    PUT4(b, 356, k->nfiles);                    /* snbrfile */
+    PUT4(b, 360, k->logtim);
+    PUT4(b, 364, k->rqstim);
+    PUT4(b, 368, k->fn);                        /* srqsfunc */
+    PUT4(b, 376, k->flags);                     /* sactflag */
+    PUT4(b, 388, k->userprof);
+    PUT4(b, 392, k->maxfil);                    /* sctumxfil */
+    PUT4(b, 432, k->nlocks);                    /* slokcur */
+    memcpy(b + 448, &k->ip4, 4);
+    memcpy(b + 452, k->ip6, 16);
+    snap_flavor(b, 480);                        /* the client's */
+    snap_flavor(b, 483);
+    memcpy(b + 512, k->node, NAMELEN - 1);
+    memcpy(b + 544, k->user, NAMELEN - 1);
+}
+
+/* the log opcode: appends the counters and the function times to snapshot.txt in the folder */
+static short log_snapshot(struct conn *c)
+{
+    char path[1024], text[8192], stamp[32];
+    const char *dir = getenv("TORRATRA_SERVER_DIR");
+    time_t t = time(NULL);
+    FILE *f;
+    int i, n;
+
+    strftime(stamp, sizeof(stamp), "%Y-%m-%dT%H:%M:%S", gmtime(&t));
+    n = snprintf(text, sizeof(text), "snapshot %s task %d user %s\n"
+        "connections %d peak %d calls %lld memory %lld high %lld\n"
+        "io reads %lld bytes %lld writes %lld bytes %lld opens %lld closes %lld\n",
+        stamp, c->task, c->user, count_conns(), srv.peak_logons, srv.calls, mem_now(), srv.peak_mem,
+        srv.rdops, srv.rdbyt, srv.wrops, srv.wrbyt, srv.opens, srv.closes);
+    for (i = 0; fn_names[i]; i++)
+        if (srv.fst[i].cnt)
+            n += snprintf(text + n, sizeof(text) - n, "function %d %s calls %u time %lld\n",
+                i + 1, fn_names[i], srv.fst[i].cnt, srv.fst[i].tim);
+    snprintf(path, sizeof(path), "%s/snapshot.txt", dir ? dir : ".");
+    if ((f = fopen(path, "a")) == NULL)
+        return ERR_WRITE;
+    srv.opens++;
+    n = (int)fwrite(text, 1, (size_t)n, f);
+    srv.wrops++;
+    srv.wrbyt += n;
+    close_file(f);
+    return 0;
+}
+
+int ctSNAPSHOT(int opcode, char *rqstdesc, void *snapbufr, int buflen)
+{
+    struct inst *in;
+    struct conn *c = enter(&in, "ctSNAPSHOT"), *k = NULL;
+    unsigned char *b = snapbufr;
+    int i, n;
+
+    if (c == NULL)
+        return leave(in, NULL, ERR_CONN);
+    switch (opcode) {
+    case 1:
+        if (buflen < 1928)
+            return leave(in, c, ERR_TRUNC);
+        system_snapshot(b);
+        break;
+    case 2:
+    case 3:
+        if (buflen < 576)
+            return leave(in, c, ERR_TRUNC);
+        if (opcode == 3) {
+            for (i = 0; i < MAXCONN; i++)
+                if (srv.conns[i].used && rqstdesc && srv.conns[i].task == atoi(rqstdesc))
+                    k = &srv.conns[i];
+            if (k == NULL)
+                return leave(in, c, ERR_NOTASK);
+        }
+        user_snapshot(b, k ? k : c);
+        break;
+    case 4:
+        return leave(in, c, ERR_FILNO);         /* no file functions yet: no file is open */
+    case 5:
+        for (n = 0; fn_names[n]; n++)
+            ;
+        if (buflen < 16 * (n + 1))
+            return leave(in, c, ERR_TRUNC);
+        memset(b, 0, 16);
+        PUT4(b, 4, n);
+        for (i = 0; i < n; i++) {
+            PUT4(b, 16 * (i + 1), i + 1);
+            PUT4(b, 16 * (i + 1) + 4, srv.fst[i].cnt);
+            PUT8(b, 16 * (i + 1) + 8, srv.fst[i].tim);
+        }
+        break;
+    case 7:
+        srv.timing++;
+        srv.timeset++;
+        break;
+    case 8:
+        if (srv.timing > 0)
+            srv.timing--;
+        srv.timeset++;
+        break;
+    case 9:
+        memset(srv.fst, 0, sizeof(srv.fst));
+        srv.timeset++;
+        break;
+    case 23:
+        return leave(in, c, log_snapshot(c));
+    default:
+        return leave(in, c, ERR_NOSVC);
+    }
+    return leave(in, c, 0);
+}
+
+/* unsigned int[32]: read operations, bytes read, write operations, bytes written */
+short IOPERFORMANCEX(void *data)
+{
+    struct inst *in;
+    struct conn *c = enter(&in, "IOPERFORMANCEX");
+    unsigned *io = data;
+    if (c == NULL)
+        return leave(in, NULL, ERR_CONN);
+    memset(io, 0, 32 * sizeof(*io));
+    io[0] = (unsigned)srv.rdops;
+    io[1] = (unsigned)srv.rdbyt;
+    io[2] = (unsigned)srv.wrops;
+    io[3] = (unsigned)srv.wrbyt;
+    return leave(in, c, 0);
+}
+
+/* Inbuf = option. Without SQL (setting sql off): -454, and 454 for "SNAPSHOT" (the monitor stops
+   asking then). With SQL: "SNAPSHOT" fills SQLS (168 bytes); any other option is unknown: 749. */
+int CTSQLCTL(char *Ctlbuf, int CtlbufSize, char *Inbuf, int InbufSize, char *Outbuf, int OutbufSize)
+{
+    struct inst *in;
+    struct conn *c = enter(&in, "CTSQLCTL");
+    unsigned char *b = (unsigned char *)Outbuf;
+    int snap = Inbuf && !strcmp(Inbuf, "SNAPSHOT");
+
+    if (c == NULL)
+        return leave(in, NULL, ERR_CONN);
+    if (!srv.set.sql) {
+        leave(in, c, ERR_NOSVC);
+        return snap ? ERR_NOSVC : -ERR_NOSVC;
+    }
+    if (!snap)
+        return leave(in, c, ERR_SQLOPT);
+    if (b == NULL || OutbufSize < 168)
+        return leave(in, c, ERR_TRUNC);
+    snap_head(b, 168);
+    PUT4(b, 92, srv.set.sqlcache[0]);           /* sctdscmax */
+    PUT4(b, 104, srv.set.sqlcache[1]);          /* sctsscmax */
+    snap_flavor(b, 108);
+    PUT4(b, 132, srv.set.sqlcache[2]);          /* sctlscmax */
+    return leave(in, c, 0);
 }
 
 /* ---------------------------------------------------------------- conversions */
