@@ -248,7 +248,9 @@ namespace TorraTra.ServerCounters
         /// Function names by the number the function snapshot reports (0 is the summary entry).
         /// </summary>
         static readonly string[] FunctionNames = { "Summary", "InitISAMXtd", "CLISAM", "cttestfunc", "ctklusr", "STPUSR",
-            "SYSCFG", "USERLIST", "USERINFO", "ctGetConnectionInfo", "SETNODE", "ctSNAPSHOT", "IOPERFORMANCEX", "CTSQLCTL" };
+            "SYSCFG", "USERLIST", "USERINFO", "ctGetConnectionInfo", "SETNODE", "ctSNAPSHOT", "IOPERFORMANCEX", "CTSQLCTL",
+            "OPNFIL", "CLSFIL", "OPNRFIL", "CLRFIL", "GETFIL", "GETIFIL", "GETDODA", "FRSVREC", "NXTVREC", "REDVREC", "REDRECPOS",
+            "ctFILWCD", "CTHIST", "ctGetOpenFiles", "ctGetFileUsers", "ctGetFileLocks" };
 
         public ServerCounters(COUNTERS_TYPE type) : this()
         {

@@ -29,9 +29,38 @@
  *
  *   clients.txt  connections of other clients, one connection a line of key=value words:
  *     user=NAME node=NODE addr=IPv4-or-IPv6 comm=PROTOCOL logon=YYYY-MM-DDTHH:MM:SS
- *     last=FUNCTION mem=BYTES files=a.dat,b.dat locks=a.dat:OFFSET,...
- *     (all but user optional; files and locks are the files they hold open and their locks).
+ *     last=FUNCTION mem=BYTES files=a.dat,b.dat locks=a.dat:OFFSET[:TYPE],...
+ *     (all but user optional; files and locks are the files they hold open (their file numbers
+ *     0, 1, ... in that order) and their record locks, TYPE the lock type number, default 9 (write).
  *     They get task ids when the file is read; a killed one stays gone until the file changes.
+ *
+ *   data files   any file NAME.EXT beside a definition NAME.def (no subfolders; names are relative
+ *     to the folder). A record a line, its field values in definition order separated by '|' (blank
+ *     and '#' lines hold no record); a record's position (recbyt) is the byte offset of its line.
+ *     Its indexes are the members 0, 1, ... of NAME.idx, which is no file: keys come from the records.
+ *
+ *   NAME.def     the definition of NAME.EXT, a line each:
+ *     record fixed|variable      fixed (default) or variable-length records
+ *     flags N                    header flags (GETFIL ctHFILEFLAGS; the monitor hides files with 1)
+ *     field NAME TYPE [LENGTH]   TYPE one of INT1 UINT1 INT2 UINT2 INT4 UINT4 INT8 FLOAT DOUBLE FSTRING
+ *                                STRING VSTRING BINARY TIME4 (type codes 1..14); LENGTH (at most 256) for
+ *                                FSTRING and BINARY, the maximum for STRING and VSTRING; fixed fields first
+ *     index NAME dup|nodup F1[+F2...]   an index over fixed-length fields, a segment a field
+ *     A record image (record reads, CTHIST) is the fields one after another: integers, FLOAT, DOUBLE
+ *     little-endian; TIME4 written YYYY-MM-DDTHH:MM:SS (UTC) or as seconds; FSTRING zero-padded to
+ *     LENGTH; STRING zero-terminated; VSTRING a 2-byte length and the bytes; BINARY written as hex.
+ *     A key is its fields' bytes one after another; as a CTHIST target its text is the field values
+ *     joined by '|'. GETDODA's fadr: the field's offset with variable fields at their maximum length.
+ *
+ *   history.txt  the transaction log of the folder's files, oldest first, a change a line (the
+ *     lines of one transaction share TRANNO):
+ *     TIME TRANNO TYPE FILE POS USER NODE TASK | RECORD
+ *     TIME YYYY-MM-DDTHH:MM:SS (UTC); TYPE add, update or delete; FILE the data file; POS the record's
+ *     position; TASK the user number; RECORD as in the data file (add, update: the new record; delete:
+ *     the deleted one). Its log entries: add -> new image (type 12); update -> old image (14: the
+ *     record of the latest earlier line of that file and position, if any) and new image (12);
+ *     delete -> old image (13). Index entries, for each index whose key changed: delete key (4) of the
+ *     old record, add key (2) of the new one.
  *
  *   snapshot.txt written, not read: ctSNAPSHOT opcode 23 appends a block of plain text lines:
  *     snapshot YYYY-MM-DDTHH:MM:SS task N user NAME          (UTC; the caller's connection)
@@ -49,13 +78,42 @@
  *
  * ctSNAPSHOT(opcode, rqstdesc, buffer, buflen): 1 system snapshot (SystemSnapshotInfo, 1928
  * bytes), 2 user snapshot of the caller's connection (GUMS, 576), 3 of the task id in rqstdesc as
- * decimal text, 4 file snapshot (GFMS; no file can be open yet: 22), 5 function times (WRKSTT
- * entries of 16 bytes: entry 0 cnt = n, entries 1..n = function number, calls, time), 7 start
+ * decimal text, 4 file snapshot of the server file number in rqstdesc (GFMS, 640), 5 function
+ * times (WRKSTT entries of 16 bytes: entry 0 cnt = n, entries 1..n = function number, calls, time), 7 start
  * function timing (nests), 8 stop, 9 clear, 23 log to snapshot.txt. A call is timed when timing
  * is on all through it (the start, stop and clear calls themselves are not); sct_diagflg has
  * 0x10000000 while timing is on. Snapshots: client_ver = server_ver = 21, fixlen = the size,
  * sflvr = 2 (not 1: no reversing), salgn 8, spntr 8.
  * IOPERFORMANCEX: unsigned int[32] = read operations, bytes read, write operations, bytes written.
+ *
+ * Files: file numbers belong to the connection (0..63). OPNFIL opens one file, OPNRFIL a data file
+ * and its indexes at the numbers after it (number < 0: the lowest free ones; returns the number or
+ * -1); CLSFIL closes one number, CLRFIL the data file and its indexes. The server keeps an entry for
+ * each file a connection holds open (the program's own and those clients.txt lists); its number, the
+ * server file number, is ctGetOpenFiles's filno and what ctSNAPSHOT 4 takes. ctGetOpenFiles status:
+ * for one connection its own file number, for all (-1) the open modes (filmod bits) together.
+ * ctGetFileUsers: the connections holding the file (ufilno: their number); ctGetFileLocks: the locks
+ * clients.txt lists on it (waitcnt 0). GFMS: size and time of the data file, records (data file) or
+ * entries (index: records times indexes), count, bytes and time of the record reads, record and key
+ * length, file type, members (indexes - 1), locks and users now.
+ * Record reads: FRSVREC first, NXTVREC next (first without a current record), REDVREC the current,
+ * REDRECPOS the record whose line starts at recbyt (it becomes the current one). Each line read from a
+ * folder file counts as a read of the server (and of the file for record reads).
+ * ctFILWCD(mask, 1 first | 2 next | 4 close): the data files matching the mask, in name order.
+ * CTHIST(filno, target, buf, recbyt, bufsiz, mode): 0x0002 first chooses the entries and gives the
+ * first, 0x0004 next gives the next, 0x0200 ends. Mode: 0x2000 index entries, else data entries (0x1000;
+ * both: 613); exactly one criterion (625): 0x0040 position = recbyt, 0x0080 key = target, 0x0010
+ * user and/or 0x0020 node = target (both: "USER|NODE"), an empty or NULL target matches all; 0x0100 net
+ * change only (key or position only, else 624): the newest matching entry alone; 0x0008 forward:
+ * oldest first, else newest first; 0x0001, 0x4000, 0x8000 change nothing. filno -1: all files; a data
+ * file's number: its entries; an index's number: that index's (index entries only, else 615).
+ * An entry in buf: the 44-byte HistoryHeader (tranno2/tranno and rechgh/recbyt: high/low halves of
+ * TRANNO and POS; lognum 1; logpos the line's offset in history.txt; imglen; trntim; trnfil the file's
+ * number in the log by first appearance; membno the index number, 0 when one index was asked for;
+ * imgmap: high byte the file type 0x0200 fixed / 0x0800 variable data, 0x0400 index, 0x0100 key delete,
+ * low byte the record header length: 10 for variable-length records (mark 0xFAFA, 0xFDFD for a
+ * delete; total and used length, 4 bytes each); trntyp; trnusr = TASK), the image (record or key),
+ * "USER|NODE\0", the file name (NAME.idx for keys) and "\0".
  * CTSQLCTL: see the function.
  *
  * Numbers and encodings:
@@ -73,8 +131,13 @@
  * Error codes:
  *   0 success; 7 connection invalid (never logged on, logged off, killed or stopped);
  *   1 ctThrdAttach before ctThrdInit;
- *   11 connection or instance limit reached; 101 no connection with that task id (ctklusr, USERINFO,
- *   ctSNAPSHOT 3); 22 file number not open (ctSNAPSHOT 4); 37 snapshot.txt cannot be written;
+ *   11 connection, instance or open files limit reached; 101 no connection with that task id (ctklusr,
+ *   USERINFO, ctSNAPSHOT 3, ctGetOpenFiles) or, for record reads, end of file; 12 no such file;
+ *   22 file number not open or out of range (ctSNAPSHOT 4: server file number); 46 file number in use;
+ *   128 no more names (ctFILWCD); 153 record longer than the buffer; 160 no record at that position
+ *   or no current record; 408 no definition (NAME.def) for the file; CTHIST: 611 no history.txt,
+ *   612 next before first, 613 / 615 / 624 / 625 see CTHIST, 618 no more entries, 620 buffer too small,
+ *   627 neither first, next nor terminate; 37 snapshot.txt cannot be written;
  *   749 unknown SQL control option (CTSQLCTL of an SQL server);
  *   133 no such server (name / #port not the folder's, or no folder); 450 unknown user;
  *   451 wrong password; 454 service not supported; 518 instance registered already;
@@ -89,7 +152,10 @@
 #define _GNU_SOURCE
 #include <arpa/inet.h>
 #include <ctype.h>
+#include <dirent.h>
+#include <fnmatch.h>
 #include <pthread.h>
+#include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -102,10 +168,19 @@
 #define MAXUSERS 64
 #define CFGLMT 256
 #define NAMELEN 32
+#define MAXFH 64                /* file numbers of a connection */
+#define MAXSF 128               /* files the server holds open */
+#define MAXFLD 32               /* fields of a definition */
+#define MAXIDX 8                /* indexes of a definition */
+#define MAXSEG 12
+#define IMGMAX 12288            /* longest record image */
 
 enum { ERR_NOINIT = 1, ERR_CONN = 7, ERR_LIMIT = 11, ERR_FILNO = 22, ERR_WRITE = 37, ERR_NOTASK = 101,
     ERR_ACTIVE = 166, ERR_SERVER = 133, ERR_USER = 450, ERR_PASS = 451, ERR_NOSVC = 454, ERR_REGISTERED = 518,
-    ERR_NOINST = 519, ERR_SQLOPT = 749, ERR_TRUNC = 760, ERR_SSL = 1104 };
+    ERR_NOINST = 519, ERR_SQLOPT = 749, ERR_TRUNC = 760, ERR_SSL = 1104, ERR_NOFILE = 12, ERR_INUSE = 46,
+    ERR_EOF = 101, ERR_END = 128, ERR_LONG = 153, ERR_POS = 160, ERR_NODEF = 408, ERR_NOLOG = 611,
+    ERR_NOFIRST = 612, ERR_DATIDX = 613, ERR_NOIDX = 615, ERR_NOMORE = 618, ERR_HBUF = 620, ERR_NET = 624,
+    ERR_CRIT = 625, ERR_HREQ = 627 };
 
 /* SYSCFG array indexes (SYSCFG_IDX in ServerCounters.2.cs) */
 enum { cfgFILES = 0, cfgUSERS = 1, cfgCONNECTIONS = 100, cfgDEAD_CLIENT_INTERVAL = 121,
@@ -120,6 +195,33 @@ enum { cfgFILES = 0, cfgUSERS = 1, cfgCONNECTIONS = 100, cfgDEAD_CLIENT_INTERVAL
 #define TIMING_ACTIVE 0x10000000u       /* sct_diagflg bit while function timing is on */
 
 struct user { char name[NAMELEN]; char pwd[NAMELEN]; };
+
+/* a file definition (NAME.def) */
+struct field { char name[NAMELEN]; int type, len, off; };
+struct index { char name[64]; int dup, nseg, seg[MAXSEG]; };   /* seg: field numbers */
+struct def {
+    int ok;                     /* read from a definition */
+    int variable, flags, reclen, nfld, nidx;    /* reclen: the fixed fields' length */
+    struct field fld[MAXFLD];
+    struct index idx[MAXIDX];
+};
+
+/* a file the server holds open for one or more connections */
+struct sfile {
+    int used;
+    char name[256];
+    int filtyp;                 /* 0 fixed data, 1 index, 2 variable data */
+    struct def def;
+    long long rdops, rdbyt, rdtim;      /* record reads */
+};
+
+/* a file number of a connection */
+struct fh {
+    short sf, dsf;              /* the server file + 1 (0: not open) and its data file's */
+    short idx;                  /* index number, -1 for a data file */
+    short mode;                 /* filmod */
+    long long cur, nxt;         /* current record's position and the line after it (-1: none) */
+};
 
 struct settings {
     int loaded;
@@ -152,6 +254,7 @@ struct conn {
     long long mem;
     char node[NAMELEN], user[NAMELEN], comm[NAMELEN], rqst[NAMELEN];
     char files[512], locks[512];        /* as listed, for the open files and locks of later calls */
+    struct fh fh[MAXFH];
 };
 
 struct inst {
@@ -163,6 +266,10 @@ struct inst {
     unsigned conn_serial;
     char node[NAMELEN];
     char cert[256];
+    char wcd[256], wcdlast[256];        /* ctFILWCD: the mask and the last name given */
+    int wcdon;
+    unsigned char *hbuf;                /* CTHIST: the entries the first call chose */
+    int *hoff, hn, hlen, hcap, hnext, hback, hon;
 };
 
 static struct {
@@ -183,6 +290,7 @@ static struct {
     int timing;                 /* function timing starts not yet stopped */
     unsigned timeset;           /* changes with each start, stop and clear */
     struct { unsigned cnt; long long tim; } fst[64];            /* by function number - 1 */
+    struct sfile sf[MAXSF];
 } srv = { PTHREAD_MUTEX_INITIALIZER };
 
 static __thread int cur_slot = -1;
@@ -195,7 +303,8 @@ static __thread unsigned cur_timed;
    FunctionNames holds a copy */
 static const char *fn_names[] = { "InitISAMXtd", "CLISAM", "cttestfunc", "ctklusr", "STPUSR",
     "SYSCFG", "USERLIST", "USERINFO", "ctGetConnectionInfo", "SETNODE", "ctSNAPSHOT", "IOPERFORMANCEX",
-    "CTSQLCTL", 0 };
+    "CTSQLCTL", "OPNFIL", "CLSFIL", "OPNRFIL", "CLRFIL", "GETFIL", "GETIFIL", "GETDODA", "FRSVREC", "NXTVREC",
+    "REDVREC", "REDRECPOS", "ctFILWCD", "CTHIST", "ctGetOpenFiles", "ctGetFileUsers", "ctGetFileLocks", 0 };
 
 static long long now_us(void)
 {
@@ -363,6 +472,8 @@ static void set_addr(struct conn *c, const char *a)
     }
 }
 
+static void open_listed(struct conn *c);
+
 static void load_clients(void)
 {
     char line[2048];
@@ -417,6 +528,7 @@ static void load_clients(void)
         c.nfiles = count_list(c.files);
         c.nlocks = count_list(c.locks);
         srv.conns[i] = c;
+        open_listed(&srv.conns[i]);
     }
     close_file(f);
 }
@@ -452,6 +564,16 @@ static struct inst *add_inst(const char *id)
             return &srv.inst[i];
         }
     return NULL;
+}
+
+/* ends the instance's CTHIST scan */
+static void hist_free(struct inst *in)
+{
+    free(in->hbuf);
+    free(in->hoff);
+    in->hbuf = NULL;
+    in->hoff = NULL;
+    in->hn = in->hlen = in->hcap = in->hnext = in->hon = 0;
 }
 
 static void make_current(struct inst *in)
@@ -574,6 +696,7 @@ short UNRCTREE(char *regid)
         c = live(in);
         if (c)
             memset(c, 0, sizeof(*c));
+        hist_free(in);
         in->used = 0;
     }
     pthread_mutex_unlock(&srv.mx);
@@ -1045,6 +1168,8 @@ static short log_snapshot(struct conn *c)
     return 0;
 }
 
+static short file_snapshot(unsigned char *b, int i);
+
 int ctSNAPSHOT(int opcode, char *rqstdesc, void *snapbufr, int buflen)
 {
     struct inst *in;
@@ -1074,7 +1199,9 @@ int ctSNAPSHOT(int opcode, char *rqstdesc, void *snapbufr, int buflen)
         user_snapshot(b, k ? k : c);
         break;
     case 4:
-        return leave(in, c, ERR_FILNO);         /* no file functions yet: no file is open */
+        if (buflen < 640)
+            return leave(in, c, ERR_TRUNC);
+        return leave(in, c, file_snapshot(b, rqstdesc ? atoi(rqstdesc) : -1));
     case 5:
         for (n = 0; fn_names[n]; n++)
             ;
@@ -1173,4 +1300,1048 @@ char *ct_inet_ntop(int family, void *addr, char *str, int *len)
         return NULL;
     *len = (int)strlen(str);
     return str;
+}
+
+/* ---------------------------------------------------------------- files */
+
+static const char *ftype_names[] = { "INT1", "UINT1", "INT2", "UINT2", "INT4", "UINT4", "INT8", "FLOAT",
+    "DOUBLE", "FSTRING", "STRING", "VSTRING", "BINARY", "TIME4", 0 };
+static const int ftype_size[] = { 1, 1, 2, 2, 4, 4, 8, 4, 8, 0, 0, 0, 0, 4 };     /* 0: LENGTH */
+enum { fFLOAT = 8, fDOUBLE = 9, fFSTRING = 10, fSTRING = 11, fVSTRING = 12, fBINARY = 13, fTIME4 = 14 };
+
+#define PUT2(b, off, v) do { short _v = (short)(v); memcpy((b) + (off), &_v, 2); } while (0)
+
+struct datobj { char *fsymb; void *fadr; unsigned short ftype; short pad; unsigned flen; };
+_Static_assert(sizeof(struct datobj) == 24, "DATOBJ is 24 bytes");
+
+static const char *norm(const char *name)
+{
+    while (name[0] == '.' && name[1] == '/')
+        name += 2;
+    return name;
+}
+
+static int same_file(const char *a, const char *b)
+{
+    return !strcasecmp(norm(a), norm(b));
+}
+
+/* name with its extension replaced by ext */
+static void with_ext(char *out, size_t n, const char *name, const char *ext)
+{
+    const char *dot = strrchr(name, '.'), *slash = strrchr(name, '/');
+    int len = dot && (!slash || dot > slash) ? (int)(dot - name) : (int)strlen(name);
+    snprintf(out, n, "%.*s%s", len, name, ext);
+}
+
+static int is_index(const char *name)
+{
+    const char *dot = strrchr(name, '.');
+    return dot && !strcasecmp(dot, ".idx");
+}
+
+static void folder_path(char *path, size_t n, const char *name)
+{
+    const char *dir = getenv("TORRATRA_SERVER_DIR");
+    snprintf(path, n, "%s/%s", dir ? dir : ".", norm(name));
+}
+
+/* a folder file opened for reading, counted as an open */
+static FILE *open_path(const char *name)
+{
+    char path[1024];
+    FILE *f;
+    folder_path(path, sizeof(path), name);
+    if ((f = fopen(path, "r")) != NULL)
+        srv.opens++;
+    return f;
+}
+
+static void load_def(struct def *d, const char *name)
+{
+    char file[300], line[512], *w[4], *save, *seg;
+    struct field *f;
+    struct index *x;
+    FILE *fp;
+    int n, t;
+
+    memset(d, 0, sizeof(*d));
+    with_ext(file, sizeof(file), name, ".def");
+    if ((fp = open_path(file)) == NULL)
+        return;
+    d->ok = 1;
+    while (read_line(line, sizeof(line), fp)) {
+        char *p = trim(line);
+        if (*p == 0 || *p == '#')
+            continue;
+        memset(w, 0, sizeof(w));
+        for (n = 0; n < 4 && (w[n] = strtok_r(n ? NULL : p, " \t", &save)) != NULL; n++)
+            ;
+        if (!strcasecmp(w[0], "record") && w[1])
+            d->variable = !strcasecmp(w[1], "variable");
+        else if (!strcasecmp(w[0], "flags") && w[1])
+            d->flags = atoi(w[1]);
+        else if (!strcasecmp(w[0], "field") && w[2] && d->nfld < MAXFLD) {
+            for (t = 0; ftype_names[t] && strcasecmp(ftype_names[t], w[2]); t++)
+                ;
+            if (ftype_names[t] == NULL)
+                continue;
+            f = &d->fld[d->nfld];
+            copy(f->name, w[1], NAMELEN);
+            f->type = t + 1;
+            f->len = ftype_size[t] ? ftype_size[t] : w[3] ? atoi(w[3]) : 0;
+            if (f->len < 0 || f->len > 256)
+                f->len = 256;
+            f->off = d->nfld ? f[-1].off + f[-1].len : 0;
+            if (f->type != fSTRING && f->type != fVSTRING)
+                d->reclen += f->len;
+            d->nfld++;
+        } else if (!strcasecmp(w[0], "index") && w[3] && d->nidx < MAXIDX) {
+            x = &d->idx[d->nidx++];
+            copy(x->name, w[1], sizeof(x->name));
+            x->dup = !strcasecmp(w[2], "dup");
+            for (seg = strtok_r(w[3], "+", &save); seg && x->nseg < MAXSEG; seg = strtok_r(NULL, "+", &save))
+                for (t = 0; t < d->nfld; t++)
+                    if (!strcasecmp(d->fld[t].name, seg))
+                        x->seg[x->nseg++] = t;
+        }
+    }
+    close_file(fp);
+}
+
+/* how many connections hold each server file */
+static void sf_refs(int *refs)
+{
+    int i, j;
+    memset(refs, 0, MAXSF * sizeof(*refs));
+    for (i = 0; i < MAXCONN; i++)
+        for (j = 0; srv.conns[i].used && j < MAXFH; j++)
+            if (srv.conns[i].fh[j].sf)
+                refs[srv.conns[i].fh[j].sf - 1]++;
+}
+
+static int sf_find(const char *name)
+{
+    int i;
+    for (i = 0; i < MAXSF; i++)
+        if (srv.sf[i].used && same_file(srv.sf[i].name, name))
+            return i;
+    return -1;
+}
+
+/* the server's entry for a file; (re)made with its definition while no connection holds it */
+static int sf_get(const char *name)
+{
+    int i = sf_find(name), refs[MAXSF];
+    struct sfile *s;
+
+    sf_refs(refs);
+    if (i < 0)
+        for (i = 0; i < MAXSF && srv.sf[i].used; i++)
+            ;
+    if (i == MAXSF)
+        for (i = 0; i < MAXSF && refs[i]; i++)
+            ;
+    if (i == MAXSF)
+        return -1;
+    if (!srv.sf[i].used || !refs[i]) {
+        s = &srv.sf[i];
+        memset(s, 0, sizeof(*s));
+        s->used = 1;
+        copy(s->name, norm(name), sizeof(s->name));
+        load_def(&s->def, name);
+        s->filtyp = is_index(name) ? 1 : s->def.variable ? 2 : 0;
+    }
+    return i;
+}
+
+static void set_fh(struct fh *h, int sf, int dsf, int idx, int mode)
+{
+    h->sf = (short)(sf + 1);
+    h->dsf = (short)(dsf + 1);
+    h->idx = (short)idx;
+    h->mode = (short)mode;
+    h->cur = h->nxt = -1;
+}
+
+static void count_files(struct conn *c)
+{
+    int j;
+    for (c->nfiles = 0, j = 0; j < MAXFH; j++)
+        c->nfiles += c->fh[j].sf != 0;
+}
+
+/* the files a clients.txt connection holds open, at file numbers 0, 1, ... */
+static void open_listed(struct conn *c)
+{
+    char list[512], *name, *save;
+    int j = 0, sf;
+    copy(list, c->files, sizeof(list));
+    for (name = strtok_r(list, ",", &save); name && j < MAXFH; name = strtok_r(NULL, ",", &save))
+        if ((sf = sf_get(name)) >= 0)
+            set_fh(&c->fh[j++], sf, sf, -1, 0);
+}
+
+/* the next item of a locks= list (file, record position, lock type); NULL after the last */
+static const char *next_lock(const char *p, char *file, long long *pos, int *typ)
+{
+    char item[300], *a;
+    int n = (int)strcspn(p, ",");
+    if (*p == 0)
+        return NULL;
+    snprintf(item, sizeof(item), "%.*s", n, p);
+    *pos = 0;
+    *typ = 9;
+    if ((a = strchr(item, ':')) != NULL) {
+        *a++ = 0;
+        *pos = atoll(a);
+        if ((a = strchr(a, ':')) != NULL)
+            *typ = atoi(a + 1);
+    }
+    copy(file, item, 256);
+    return p + n + (p[n] == ',');
+}
+
+static struct fh *handle(struct conn *c, int filno)
+{
+    return filno >= 0 && filno < MAXFH && c->fh[filno].sf ? &c->fh[filno] : NULL;
+}
+
+static int range_free(struct conn *c, int filno, int n)
+{
+    int i;
+    for (i = filno; i <= filno + n; i++)
+        if (c->fh[i].sf)
+            return 0;
+    return 1;
+}
+
+/* opens name at *filno, with its indexes at the numbers after it when resources is set */
+static short open_file(struct conn *c, int *filno, const char *name, int filmod, int resources)
+{
+    char path[1024], idx[300];
+    struct stat st;
+    int sf, isf, n, k;
+
+    if (name == NULL || (sf = sf_get(name)) < 0)
+        return name ? ERR_LIMIT : ERR_NOFILE;
+    folder_path(path, sizeof(path), name);
+    if (is_index(name) ? !srv.sf[sf].def.ok : stat(path, &st) != 0)
+        return ERR_NOFILE;
+    if (resources && !srv.sf[sf].def.ok)
+        return ERR_NODEF;
+    n = resources ? srv.sf[sf].def.nidx : 0;
+    if (*filno < 0)
+        for (*filno = 0; *filno + n < MAXFH && !range_free(c, *filno, n); ++*filno)
+            ;
+    if (*filno + n >= MAXFH)
+        return ERR_FILNO;
+    if (!range_free(c, *filno, n))
+        return ERR_INUSE;
+    set_fh(&c->fh[*filno], sf, sf, -1, filmod);
+    if (n) {
+        with_ext(idx, sizeof(idx), name, ".idx");
+        if ((isf = sf_get(idx)) < 0) {
+            memset(&c->fh[*filno], 0, sizeof(struct fh));
+            return ERR_LIMIT;
+        }
+        for (k = 0; k < n; k++)
+            set_fh(&c->fh[*filno + 1 + k], isf, sf, k, filmod);
+    }
+    count_files(c);
+    return 0;
+}
+
+short OPNFIL(short filno, char *filnam, int filmod)
+{
+    struct inst *in;
+    struct conn *c = enter(&in, "OPNFIL");
+    int f = filno;
+    if (c == NULL)
+        return leave(in, NULL, ERR_CONN);
+    return leave(in, c, filno < 0 ? ERR_FILNO : open_file(c, &f, filnam, filmod, 0));
+}
+
+/* the file number used, or -1 (the error then at byte 46 of GETCTREE's block) */
+short OPNRFIL(short filno, char *filnam, int filmod)
+{
+    struct inst *in;
+    struct conn *c = enter(&in, "OPNRFIL");
+    int f = filno;
+    if (c == NULL) {
+        leave(in, NULL, ERR_CONN);
+        return -1;
+    }
+    return leave(in, c, open_file(c, &f, filnam, filmod, 1)) ? -1 : (short)f;
+}
+
+short CLSFIL(short filno, int filmod)
+{
+    struct inst *in;
+    struct conn *c = enter(&in, "CLSFIL");
+    struct fh *h;
+    if (c == NULL)
+        return leave(in, NULL, ERR_CONN);
+    if ((h = handle(c, filno)) == NULL)
+        return leave(in, c, ERR_FILNO);
+    memset(h, 0, sizeof(*h));
+    count_files(c);
+    return leave(in, c, 0);
+}
+
+/* closes the data file and the indexes OPNRFIL opened after it */
+short CLRFIL(short filno)
+{
+    struct inst *in;
+    struct conn *c = enter(&in, "CLRFIL");
+    struct fh *h;
+    int i;
+    if (c == NULL)
+        return leave(in, NULL, ERR_CONN);
+    if ((h = handle(c, filno)) == NULL)
+        return leave(in, c, ERR_FILNO);
+    for (i = filno + 1; i < MAXFH && c->fh[i].sf && c->fh[i].idx >= 0 && c->fh[i].dsf == h->sf; i++)
+        memset(&c->fh[i], 0, sizeof(c->fh[i]));
+    memset(h, 0, sizeof(*h));
+    count_files(c);
+    return leave(in, c, 0);
+}
+
+/* mode 38 (ctHFILEFLAGS): the flags of the definition; -1 on error */
+int GETFIL(short filno, int mode)
+{
+    struct inst *in;
+    struct conn *c = enter(&in, "GETFIL");
+    struct fh *h = c ? handle(c, filno) : NULL;
+    int flags;
+    if (h == NULL || mode != 38) {
+        leave(in, c, c == NULL ? ERR_CONN : h == NULL ? ERR_FILNO : ERR_NOSVC);
+        return -1;
+    }
+    flags = srv.sf[h->sf - 1].def.flags;
+    leave(in, c, 0);
+    return flags;
+}
+
+/* ctifil (340 bytes) and a ctiidx (404 bytes) for each index */
+short GETIFIL(short filno, void *buf, int bufsiz)
+{
+    struct inst *in;
+    struct conn *c = enter(&in, "GETIFIL");
+    unsigned char *b = buf, *e;
+    struct fh *h;
+    struct def *d;
+    int k, s, keylen;
+    if (c == NULL)
+        return leave(in, NULL, ERR_CONN);
+    if ((h = handle(c, filno)) == NULL)
+        return leave(in, c, ERR_FILNO);
+    d = &srv.sf[h->sf - 1].def;
+    if (!d->ok)
+        return leave(in, c, ERR_NODEF);
+    if (bufsiz < 340 + 404 * d->nidx)
+        return leave(in, c, ERR_TRUNC);
+    memset(b, 0, 340 + 404 * d->nidx);
+    with_ext((char *)b, 256, srv.sf[h->dsf - 1].name, "");
+    PUT2(b, 256, filno);
+    PUT2(b, 258, d->reclen);
+    PUT2(b, 262, d->nidx);
+    PUT4(b, 264, h->mode);
+    if (d->nfld) {
+        copy((char *)b + 276, d->fld[0].name, 32);
+        copy((char *)b + 308, d->fld[d->nfld - 1].name, 32);
+    }
+    for (k = 0; k < d->nidx; k++) {
+        e = b + 340 + 404 * k;
+        for (keylen = 0, s = 0; s < d->idx[k].nseg; s++) {
+            PUT2(e, 332 + 6 * s, d->fld[d->idx[k].seg[s]].off);
+            PUT2(e, 334 + 6 * s, d->fld[d->idx[k].seg[s]].len);
+            keylen += d->fld[d->idx[k].seg[s]].len;
+        }
+        PUT2(e, 0, keylen);
+        PUT2(e, 4, d->idx[k].dup);
+        PUT2(e, 10, d->idx[k].nseg);
+        copy((char *)e + 12, d->idx[k].name, 64);
+    }
+    return leave(in, c, 0);
+}
+
+/* the fields (DATOBJ, 24 bytes each), their names packed into names */
+short GETDODA(short filno, void *pdoda, int *pcount, char *names, int namsiz)
+{
+    struct inst *in;
+    struct conn *c = enter(&in, "GETDODA");
+    struct datobj *o = pdoda;
+    struct fh *h;
+    struct def *d;
+    int i, n = 0;
+    if (c == NULL)
+        return leave(in, NULL, ERR_CONN);
+    if ((h = handle(c, filno)) == NULL)
+        return leave(in, c, ERR_FILNO);
+    d = &srv.sf[h->sf - 1].def;
+    if (!d->ok)
+        return leave(in, c, ERR_NODEF);
+    for (i = 0; i < d->nfld; i++)
+        n += (int)strlen(d->fld[i].name) + 1;
+    if (*pcount < d->nfld || namsiz < n) {
+        *pcount = d->nfld;
+        return leave(in, c, ERR_TRUNC);
+    }
+    for (n = 0, i = 0; i < d->nfld; i++) {
+        memset(&o[i], 0, sizeof(o[i]));
+        o[i].fsymb = strcpy(names + n, d->fld[i].name);
+        o[i].fadr = (void *)(intptr_t)d->fld[i].off;
+        o[i].ftype = (unsigned short)d->fld[i].type;
+        o[i].flen = (unsigned)d->fld[i].len;
+        n += (int)strlen(d->fld[i].name) + 1;
+    }
+    *pcount = d->nfld;
+    return leave(in, c, 0);
+}
+
+/* the field values of a record line, split into val (text copied into buf) */
+static void split_values(struct def *d, const char *text, char *buf, size_t n, char **val)
+{
+    char *p = buf;
+    int i;
+    copy(buf, text, n);
+    for (i = 0; i < d->nfld; i++)
+        val[i] = p ? trim(strsep(&p, "|")) : "";
+}
+
+static int put_value(struct field *f, const char *v, unsigned char *o)
+{
+    long long i;
+    double x;
+    float y;
+    unsigned short n;
+    struct tm tm;
+    int k;
+    switch (f->type) {
+    case fFLOAT:
+        y = strtof(v, NULL);
+        memcpy(o, &y, 4);
+        return 4;
+    case fDOUBLE:
+        x = strtod(v, NULL);
+        memcpy(o, &x, 8);
+        return 8;
+    case fTIME4:
+        memset(&tm, 0, sizeof(tm));
+        i = strptime(v, "%Y-%m-%dT%H:%M:%S", &tm) ? (long long)timegm(&tm) : atoll(v);
+        memcpy(o, &i, 4);
+        return 4;
+    case fFSTRING:
+        memset(o, 0, f->len);
+        memcpy(o, v, strlen(v) < (size_t)f->len ? strlen(v) : (size_t)f->len);
+        return f->len;
+    case fSTRING:
+    case fVSTRING:
+        n = (unsigned short)(f->len && strlen(v) > (size_t)f->len ? (size_t)f->len : strlen(v));
+        if (f->type == fVSTRING)
+            memcpy(o, &n, 2);
+        memcpy(o + (f->type == fVSTRING ? 2 : 0), v, n);
+        if (f->type == fSTRING)
+            o[n] = 0;
+        return n + (f->type == fVSTRING ? 2 : 1);
+    case fBINARY:
+        memset(o, 0, f->len);
+        for (k = 0; k < f->len && 2 * k < (int)strlen(v) && sscanf(v + 2 * k, "%2hhx", &o[k]) == 1; k++)
+            ;
+        return f->len;
+    default:
+        i = strtoll(v, NULL, 10);
+        memcpy(o, &i, f->len);
+        return f->len;
+    }
+}
+
+/* the binary image of a record line (a file without definition: the text) */
+static int make_image(struct def *d, const char *text, unsigned char *img)
+{
+    char buf[4096], *val[MAXFLD];
+    int i, len = 0;
+    if (!d->ok) {
+        copy((char *)img, text, IMGMAX);
+        return (int)strlen((char *)img);
+    }
+    split_values(d, text, buf, sizeof(buf), val);
+    for (i = 0; i < d->nfld; i++)
+        len += put_value(&d->fld[i], val[i], img + len);
+    return len;
+}
+
+/* the key of index k of a record line: its bytes into key (length returned), its text into ktext */
+static int make_key(struct def *d, int k, const char *text, unsigned char *key, char *ktext, size_t n)
+{
+    char buf[4096], *val[MAXFLD];
+    int s, len = 0, f;
+    split_values(d, text, buf, sizeof(buf), val);
+    for (*ktext = 0, s = 0; s < d->idx[k].nseg; s++) {
+        f = d->idx[k].seg[s];
+        len += put_value(&d->fld[f], val[f], key + len);
+        snprintf(ktext + strlen(ktext), n - strlen(ktext), "%s%s", s ? "|" : "", val[f]);
+    }
+    return len;
+}
+
+/* the record whose line starts at pos (exact) or the first one from pos on: its image, its position
+   and the next line's; the image length, or -1 for none */
+static int read_record(struct sfile *s, long long pos, int exact, long long *rpos, long long *next,
+    unsigned char *img)
+{
+    char line[4096], *p;
+    long long t0 = now_us();
+    int len = -1;
+    FILE *f;
+
+    if (pos < 0 || (f = open_path(s->name)) == NULL)
+        return -1;
+    if (!exact || pos == 0 || (fseek(f, pos - 1, SEEK_SET) == 0 && getc(f) == '\n')) {
+        fseek(f, pos, SEEK_SET);
+        for (*rpos = ftell(f); read_line(line, sizeof(line), f); *rpos = ftell(f)) {
+            s->rdops++;
+            s->rdbyt += strlen(line);
+            p = trim(line);
+            if (*p && *p != '#') {
+                *next = ftell(f);
+                len = make_image(&s->def, p, img);
+                break;
+            }
+            if (exact)
+                break;
+        }
+    }
+    close_file(f);
+    s->rdtim += now_us() - t0;
+    return len;
+}
+
+/* how: 0 first, 1 next, 2 the current one, 3 the one at pos; *plen in: the buffer's size, out: the
+   record's length (153 and nothing copied when longer) */
+static int get_record(const char *fn, short filno, int how, long long pos, void *rec, int *plen)
+{
+    struct inst *in;
+    struct conn *c = enter(&in, fn);
+    unsigned char img[IMGMAX];
+    long long rpos, next;
+    struct fh *h;
+    int len;
+
+    if (c == NULL)
+        return leave(in, NULL, ERR_CONN);
+    if ((h = handle(c, filno)) == NULL)
+        return leave(in, c, ERR_FILNO);
+    if (how == 1 && h->cur < 0)
+        how = 0;
+    if (how == 2 && h->cur < 0)
+        return leave(in, c, ERR_POS);
+    len = read_record(&srv.sf[h->sf - 1], how == 0 ? 0 : how == 1 ? h->nxt : how == 2 ? h->cur : pos, how >= 2,
+        &rpos, &next, img);
+    if (len < 0)
+        return leave(in, c, how >= 2 ? ERR_POS : ERR_EOF);
+    h->cur = rpos;
+    h->nxt = next;
+    if (len > *plen) {
+        *plen = len;
+        return leave(in, c, ERR_LONG);
+    }
+    memcpy(rec, img, len);
+    *plen = len;
+    return leave(in, c, 0);
+}
+
+int FRSVREC(short filno, void *recptr, int *plen)
+{
+    return get_record("FRSVREC", filno, 0, 0, recptr, plen);
+}
+
+int NXTVREC(short filno, void *recptr, int *plen)
+{
+    return get_record("NXTVREC", filno, 1, 0, recptr, plen);
+}
+
+int REDVREC(short filno, void *recptr, int bufsiz)
+{
+    return get_record("REDVREC", filno, 2, 0, recptr, &bufsiz);
+}
+
+int REDRECPOS(short filno, long long recbyt, void *recptr, int *plen)
+{
+    return get_record("REDRECPOS", filno, 3, recbyt, recptr, plen);
+}
+
+/* a data file: a file beside its definition */
+static int is_data_file(const char *name)
+{
+    char def[300], path[1024];
+    const char *dot = strrchr(name, '.');
+    struct stat st;
+    with_ext(def, sizeof(def), name, ".def");
+    folder_path(path, sizeof(path), def);
+    if ((dot && !strcasecmp(dot, ".def")) || stat(path, &st) != 0)
+        return 0;
+    folder_path(path, sizeof(path), name);
+    return stat(path, &st) == 0 && S_ISREG(st.st_mode);
+}
+
+/* opcode 1: the first data file matching the mask, 2: the next one (in name order), 4: close */
+int ctFILWCD(char *infilnam, int opcode, char *outfilnam, int *poutfillen)
+{
+    struct inst *in;
+    struct conn *c = enter(&in, "ctFILWCD");
+    const char *dir = getenv("TORRATRA_SERVER_DIR");
+    char best[256] = "";
+    struct dirent *e;
+    DIR *d;
+
+    if (c == NULL)
+        return leave(in, NULL, ERR_CONN);
+    if (opcode == 1) {
+        copy(in->wcd, infilnam, sizeof(in->wcd));
+        in->wcdlast[0] = 0;
+        in->wcdon = 1;
+    } else if (opcode == 4) {
+        in->wcdon = 0;
+        return leave(in, c, 0);
+    } else if (opcode != 2)
+        return leave(in, c, ERR_NOSVC);
+    if (!in->wcdon || (d = opendir(dir ? dir : ".")) == NULL)
+        return leave(in, c, ERR_END);
+    while ((e = readdir(d)) != NULL)
+        if (!fnmatch(in->wcd, e->d_name, FNM_CASEFOLD) && strcmp(e->d_name, in->wcdlast) > 0
+            && (!best[0] || strcmp(e->d_name, best) < 0) && is_data_file(e->d_name))
+            copy(best, e->d_name, sizeof(best));
+    closedir(d);
+    if (!best[0])
+        return leave(in, c, ERR_END);
+    if ((int)strlen(best) >= *poutfillen)
+        return leave(in, c, ERR_TRUNC);
+    strcpy(outfilnam, best);
+    *poutfillen = (int)strlen(best);
+    copy(in->wcdlast, best, sizeof(in->wcdlast));
+    return leave(in, c, 0);
+}
+
+/* ctfilinfo entries (264 bytes) of one connection's (task id) or all (-1) open files */
+int ctGetOpenFiles(short connection, void *p, int *pn)
+{
+    struct inst *in;
+    struct conn *c = enter(&in, "ctGetOpenFiles"), *k = NULL;
+    int i, j, n = 0, status[MAXSF], seen[MAXSF];
+    unsigned char *e;
+    short err = 0;
+
+    if (c == NULL)
+        return leave(in, NULL, ERR_CONN);
+    for (i = 0; i < MAXCONN; i++)
+        if (srv.conns[i].used && srv.conns[i].task == connection)
+            k = &srv.conns[i];
+    if (connection != -1 && k == NULL)
+        return leave(in, c, ERR_NOTASK);
+    memset(seen, 0, sizeof(seen));
+    memset(status, 0, sizeof(status));
+    for (i = 0; i < MAXCONN; i++)
+        for (j = 0; srv.conns[i].used && (k == NULL || k == &srv.conns[i]) && j < MAXFH; j++) {
+            struct fh *h = &srv.conns[i].fh[j];
+            if (!h->sf)
+                continue;
+            if (k == NULL)
+                status[h->sf - 1] |= h->mode;
+            else if (!seen[h->sf - 1])
+                status[h->sf - 1] = j;
+            seen[h->sf - 1] = 1;
+        }
+    for (i = 0; i < MAXSF; i++)
+        if (seen[i]) {
+            if (n == *pn) {
+                err = ERR_TRUNC;
+                n++;
+                continue;
+            }
+            e = (unsigned char *)p + 264 * n++;
+            memset(e, 0, 264);
+            PUT4(e, 0, i);
+            PUT4(e, 4, status[i]);
+            e[8] = (unsigned char)srv.sf[i].filtyp;
+            memcpy(e + 12, srv.sf[i].name, strlen(srv.sf[i].name) < 251 ? strlen(srv.sf[i].name) : 251);
+        }
+    *pn = n;
+    return leave(in, c, err);
+}
+
+/* ctusrinfo entries (40 bytes): the connections holding the file, with their file number */
+int ctGetFileUsers(char *FileName, void *p, int *pn)
+{
+    struct inst *in;
+    struct conn *c = enter(&in, "ctGetFileUsers"), *k;
+    int i, j, n = 0, sf = FileName ? sf_find(FileName) : -1;
+    unsigned char *e;
+    short err = 0;
+
+    if (c == NULL)
+        return leave(in, NULL, ERR_CONN);
+    for (i = 0; sf >= 0 && i < MAXCONN; i++) {
+        k = &srv.conns[i];
+        for (j = 0; k->used && j < MAXFH && k->fh[j].sf != sf + 1; j++)
+            ;
+        if (!k->used || j == MAXFH)
+            continue;
+        if (n == *pn) {
+            err = ERR_TRUNC;
+            n++;
+            continue;
+        }
+        e = (unsigned char *)p + 40 * n++;
+        memset(e, 0, 40);
+        PUT4(e, 0, k->task);
+        PUT4(e, 4, j);
+        memcpy(e + 8, k->user, NAMELEN - 1);
+    }
+    *pn = n;
+    return leave(in, c, err);
+}
+
+/* ctlokinfo entries (56 bytes): the record locks held on the file */
+int ctGetFileLocks(char *FileName, int options, void *p, int *pn)
+{
+    struct inst *in;
+    struct conn *c = enter(&in, "ctGetFileLocks"), *k;
+    char file[256];
+    const char *l;
+    long long pos;
+    int i, typ, n = 0;
+    unsigned char *e;
+    short err = 0;
+
+    if (c == NULL)
+        return leave(in, NULL, ERR_CONN);
+    for (i = 0; FileName && i < MAXCONN; i++)
+        for (k = &srv.conns[i], l = k->locks; k->used && (l = next_lock(l, file, &pos, &typ)) != NULL; ) {
+            if (!same_file(file, FileName))
+                continue;
+            if (n == *pn) {
+                err = ERR_TRUNC;
+                n++;
+                continue;
+            }
+            e = (unsigned char *)p + 56 * n++;
+            memset(e, 0, 56);
+            PUT8(e, 0, pos);
+            PUT4(e, 8, typ);
+            PUT4(e, 12, k->task);
+            memcpy(e + 20, k->user, NAMELEN - 1);
+        }
+    *pn = n;
+    return leave(in, c, err);
+}
+
+/* record lines of a data file (what the real server keeps in the file's header: no read counted) */
+static long long count_records(const char *name)
+{
+    char path[1024], line[4096], *p;
+    long long n = 0;
+    FILE *f;
+    folder_path(path, sizeof(path), name);
+    if ((f = fopen(path, "r")) == NULL)
+        return 0;
+    while (fgets(line, sizeof(line), f))
+        n += *(p = trim(line)) && *p != '#';
+    fclose(f);
+    return n;
+}
+
+/* GFMS (640 bytes) of server file i */
+static short file_snapshot(unsigned char *b, int i)
+{
+    int refs[MAXSF], k, j, s, locks = 0, users = 0, typ, keylen = 0;
+    char path[1024], file[256], base[256], other[256];
+    struct sfile *f;
+    struct stat st;
+    const char *l;
+    long long pos;
+
+    sf_refs(refs);
+    if (i < 0 || i >= MAXSF || !refs[i])
+        return ERR_FILNO;
+    f = &srv.sf[i];
+    for (k = 0; k < MAXCONN; k++) {
+        for (j = 0; srv.conns[k].used && j < MAXFH && srv.conns[k].fh[j].sf != i + 1; j++)
+            ;
+        users += srv.conns[k].used && j < MAXFH;
+        for (l = srv.conns[k].locks; srv.conns[k].used && (l = next_lock(l, file, &pos, &typ)) != NULL; )
+            locks += same_file(file, f->name);
+    }
+    snap_head(b, 640);
+    PUT8(b, 16, time(NULL));                    /* snapshottm: at 16 in GFMS, not at 24 */
+    PUT8(b, 24, 0);
+    folder_path(path, sizeof(path), f->name);
+    if (stat(path, &st) == 0) {
+        PUT8(b, 24, st.st_size);                /* phyrec */
+        PUT8(b, 64, st.st_mtime);               /* tstamp */
+    }
+    if (f->filtyp != 1)
+        PUT8(b, 32, count_records(f->name));    /* numrec */
+    else {
+        with_ext(base, sizeof(base), f->name, "");
+        for (k = 0; k < MAXSF; k++) {           /* the data file beside: same name, open */
+            with_ext(other, sizeof(other), srv.sf[k].name, "");
+            if (refs[k] && srv.sf[k].filtyp != 1 && same_file(base, other))
+                PUT8(b, 48, count_records(srv.sf[k].name) * f->def.nidx);      /* nument */
+        }
+        for (s = 0; f->def.nidx && s < f->def.idx[0].nseg; s++)
+            keylen += f->def.fld[f->def.idx[0].seg[s]].len;
+        PUT4(b, 232, keylen);
+        PUT4(b, 240, f->def.nidx ? f->def.nidx - 1 : 0);       /* nmem */
+        b[366] = (unsigned char)(f->def.nidx && f->def.idx[0].dup);     /* autodup */
+    }
+    PUT8(b, 80, f->rdops);                      /* fredops */
+    PUT8(b, 88, f->rdbyt);
+    PUT8(b, 112, TIMBAS);
+    PUT8(b, 128, f->rdtim);                     /* fredtim */
+    PUT4(b, 212, f->def.reclen);
+    PUT4(b, 228, f->filtyp);
+    PUT4(b, 288, locks);                        /* flokcur */
+    PUT4(b, 316, users);                        /* fusrcnt */
+    snap_flavor(b, 369);                        /* the file's */
+    snap_flavor(b, 372);
+    memcpy(b + 384, f->name, strlen(f->name) < 255 ? strlen(f->name) : 255);
+    return 0;
+}
+
+/* ---------------------------------------------------------------- transaction history */
+
+enum { hFIRST = 0x0002, hNEXT = 0x0004, hFORWARD = 0x0008, hUSER = 0x0010, hNODE = 0x0020, hPOS = 0x0040,
+    hKEY = 0x0080, hNETCHG = 0x0100, hTERMINATE = 0x0200, hDATA = 0x1000, hINDEX = 0x2000 };
+enum { H_ADD, H_UPD, H_DEL };
+#define HFILES 32               /* files a scan tells apart */
+
+struct hline {                  /* a line of history.txt */
+    long long logpos, tranno, pos;
+    int time, type, file, task;
+    char user[NAMELEN], node[NAMELEN];
+    char *img;
+};
+
+struct hquery { unsigned mode; const char *target; int recbyt, idx, all; };
+
+/* adds the log entry of line l (image: the record's text; k: the index, -1 for the record) when it
+   matches the query */
+static void hist_emit(struct inst *in, struct hquery *q, struct hline *l, int type, struct def *d,
+    const char *fname, const char *img, int k)
+{
+    unsigned char b[44 + 10 + IMGMAX + 2 * NAMELEN + 300];
+    char t[256], *u = NULL, *nd = NULL, ktext[1024] = "", name[300];
+    int len = 0, hdr = 0, map, n;
+
+    if ((q->mode & (hUSER | hNODE)) && q->target) {
+        copy(t, q->target, sizeof(t));
+        if (q->mode & hUSER) {
+            u = t;
+            if ((q->mode & hNODE) && (nd = strchr(t, '|')) != NULL)
+                *nd++ = 0;
+        } else
+            nd = t;
+        if ((u && *u && strcasecmp(u, l->user)) || (nd && *nd && strcasecmp(nd, l->node)))
+            return;
+    }
+    if ((q->mode & hPOS) && l->pos != q->recbyt)
+        return;
+    if (d->ok && d->nidx && (k >= 0 || (q->mode & hKEY)))
+        len = make_key(d, k >= 0 ? k : 0, img, b + 44, ktext, sizeof(ktext));
+    if ((q->mode & hKEY) && q->target && *q->target && (!d->nidx || strcmp(ktext, q->target)))
+        return;
+    if (k >= 0)
+        map = type == 4 ? 0x0100 : 0x0400;
+    else if (d->variable) {
+        hdr = 10;
+        map = 0x0800 | hdr;
+        len = make_image(d, img, b + 44 + hdr);
+        PUT2(b, 44, type == 13 ? 0xFDFD : 0xFAFA);
+        PUT4(b, 46, len);
+        PUT4(b, 50, len);
+    } else {
+        map = 0x0200;
+        len = make_image(d, img, b + 44);
+    }
+    PUT4(b, 0, l->tranno >> 32);
+    PUT4(b, 4, l->tranno);
+    PUT4(b, 8, l->pos);
+    PUT4(b, 12, 1);                             /* lognum */
+    PUT4(b, 16, l->logpos);
+    PUT4(b, 20, hdr + len);                     /* imglen */
+    PUT4(b, 24, l->time);
+    PUT4(b, 28, l->file + 1);                   /* trnfil */
+    PUT4(b, 32, l->pos >> 32);                  /* rechgh */
+    PUT2(b, 36, k >= 0 && q->idx < 0 ? k : 0);  /* membno */
+    PUT2(b, 38, map);
+    PUT2(b, 40, type);
+    PUT2(b, 42, l->task);
+    n = 44 + hdr + len;
+    n += snprintf((char *)b + n, 2 * NAMELEN + 2, "%s|%s", l->user, l->node) + 1;
+    if (k >= 0)
+        with_ext(name, sizeof(name), fname, ".idx");
+    else
+        copy(name, fname, sizeof(name));
+    n += snprintf((char *)b + n, 300, "%s", name) + 1;
+    if (q->mode & hNETCHG)
+        in->hn = in->hlen = 0;                  /* net change: the newest entry alone */
+    if (in->hlen + n > in->hcap) {
+        in->hcap = (in->hlen + n) * 2;
+        in->hbuf = realloc(in->hbuf, in->hcap);
+    }
+    if (in->hn % 64 == 0)
+        in->hoff = realloc(in->hoff, (in->hn + 64) * sizeof(int));
+    in->hoff[in->hn++] = in->hlen;
+    memcpy(in->hbuf + in->hlen, b, n);
+    in->hlen += n;
+}
+
+/* the first call: reads history.txt and keeps the entries that match */
+static short hist_first(struct inst *in, struct conn *c, short filno, const char *target, int recbyt,
+    unsigned mode)
+{
+    struct hquery q = { mode, target, recbyt, -1, filno < 0 };
+    struct hline *lines = NULL, *l;
+    struct def *defs;
+    struct fh *h = NULL;
+    char line[8192], names[HFILES][256], *p, *w[8], *save, *img;
+    const char *old, *now, *want = NULL;
+    unsigned char key[IMGMAX];
+    char k1[1024], k2[1024];
+    int nl = 0, nf = 0, i, j, k, n, same;
+    long long at = 0;
+    struct tm tm;
+    FILE *f;
+
+    hist_free(in);
+    if ((mode & hDATA) && (mode & hINDEX))
+        return ERR_DATIDX;
+    if (!!(mode & hPOS) + !!(mode & hKEY) + !!(mode & (hUSER | hNODE)) != 1)
+        return ERR_CRIT;
+    if ((mode & hNETCHG) && !(mode & (hPOS | hKEY)))
+        return ERR_NET;
+    if (filno >= 0) {
+        if ((h = handle(c, filno)) == NULL)
+            return ERR_FILNO;
+        if ((mode & hINDEX) && h->idx < 0)
+            return ERR_NOIDX;
+        want = srv.sf[h->dsf - 1].name;
+        q.idx = (mode & hINDEX) ? h->idx : -1;
+    }
+    if ((f = open_path("history.txt")) == NULL)
+        return ERR_NOLOG;
+    defs = calloc(HFILES, sizeof(*defs));
+    for (; read_line(line, sizeof(line), f); at = ftell(f)) {
+        p = trim(line);
+        if (*p == 0 || *p == '#')
+            continue;
+        img = strchr(p, '|');
+        if (img)
+            *img++ = 0;
+        for (n = 0; n < 8 && (w[n] = strtok_r(n ? NULL : p, " \t", &save)) != NULL; n++)
+            ;
+        if (n < 8)
+            continue;
+        for (j = 0; j < nf && !same_file(names[j], w[3]); j++)
+            ;
+        if (j == nf && nf == HFILES)
+            continue;
+        if (j == nf) {
+            copy(names[nf], norm(w[3]), sizeof(names[nf]));
+            load_def(&defs[nf++], w[3]);
+        }
+        if (nl % 64 == 0)
+            lines = realloc(lines, (nl + 64) * sizeof(*lines));
+        l = &lines[nl++];
+        memset(l, 0, sizeof(*l));
+        l->logpos = at;
+        memset(&tm, 0, sizeof(tm));
+        if (strptime(w[0], "%Y-%m-%dT%H:%M:%S", &tm))
+            l->time = (int)timegm(&tm);
+        l->tranno = atoll(w[1]);
+        l->type = !strcasecmp(w[2], "add") ? H_ADD : !strcasecmp(w[2], "update") ? H_UPD : H_DEL;
+        l->file = j;
+        l->pos = atoll(w[4]);
+        copy(l->user, w[5], NAMELEN);
+        copy(l->node, w[6], NAMELEN);
+        l->task = atoi(w[7]);
+        l->img = strdup(img ? trim(img) : "");
+    }
+    close_file(f);
+    for (i = 0; i < nl; i++) {
+        l = &lines[i];
+        if (want && !same_file(names[l->file], want))
+            continue;
+        old = NULL;
+        now = l->type == H_DEL ? NULL : l->img;
+        for (j = i - 1; l->type != H_ADD && j >= 0; j--)
+            if (lines[j].file == l->file && lines[j].pos == l->pos) {
+                old = lines[j].type == H_DEL ? NULL : lines[j].img;
+                break;
+            }
+        if (l->type == H_DEL && *l->img)
+            old = l->img;
+        if (!(mode & hINDEX)) {
+            if (old)
+                hist_emit(in, &q, l, l->type == H_DEL ? 13 : 14, &defs[l->file], names[l->file], old, -1);
+            if (now)
+                hist_emit(in, &q, l, 12, &defs[l->file], names[l->file], now, -1);
+            continue;
+        }
+        for (k = 0; k < defs[l->file].nidx; k++) {
+            if (q.idx >= 0 && k != q.idx)
+                continue;
+            same = 0;
+            if (old && now) {
+                make_key(&defs[l->file], k, old, key, k1, sizeof(k1));
+                make_key(&defs[l->file], k, now, key, k2, sizeof(k2));
+                same = !strcmp(k1, k2);
+            }
+            if (old && !same)
+                hist_emit(in, &q, l, 4, &defs[l->file], names[l->file], old, k);
+            if (now && !same)
+                hist_emit(in, &q, l, 2, &defs[l->file], names[l->file], now, k);
+        }
+    }
+    for (i = 0; i < nl; i++)
+        free(lines[i].img);
+    free(lines);
+    free(defs);
+    in->hon = 1;
+    in->hback = !(mode & hFORWARD);
+    return 0;
+}
+
+/* one log entry a call into bufptr: 0, or 618 when there are no more */
+short CTHIST(short filno, void *target, void *bufptr, int recbyt, int bufsiz, unsigned short mode)
+{
+    struct inst *in;
+    struct conn *c = enter(&in, "CTHIST");
+    short err;
+    int e, len;
+
+    if (c == NULL)
+        return leave(in, NULL, ERR_CONN);
+    if (mode & hTERMINATE) {
+        hist_free(in);
+        return leave(in, c, 0);
+    }
+    if (mode & hFIRST) {
+        if ((err = hist_first(in, c, filno, target, recbyt, mode)) != 0)
+            return leave(in, c, err);
+    } else if (!(mode & hNEXT))
+        return leave(in, c, ERR_HREQ);
+    else if (!in->hon)
+        return leave(in, c, ERR_NOFIRST);
+    if (in->hnext >= in->hn)
+        return leave(in, c, ERR_NOMORE);
+    e = in->hback ? in->hn - 1 - in->hnext : in->hnext;
+    len = (e + 1 < in->hn ? in->hoff[e + 1] : in->hlen) - in->hoff[e];
+    if (len > bufsiz)
+        return leave(in, c, ERR_HBUF);
+    memcpy(bufptr, in->hbuf + in->hoff[e], len);
+    in->hnext++;
+    return leave(in, c, 0);
 }
