@@ -36,10 +36,12 @@ namespace ctreeACEMonitor
         private string isamPort = "5597";
         private string machineName = "localhost";
         private string dbEngine = "";
+        private const string CtId = "CtId";
         private string CtIdMon = CtId + "SM";
         private string CtIdMon2 = CtId + "SM2";
         private string CtIdMon3 = CtId + "SM3";
         private string CtIdMon4 = CtId + "SM4";
+        private string ctreeMonitorId { get { return CtIdMon4; } }
         private string presetFileName = "";
         private string xmlFilename = "";
         private string sslIsamCert = "";
@@ -856,6 +858,11 @@ namespace ctreeACEMonitor
             DisplayError("Error :" + err.ToString());
         }
 
+        private void DisplayError(TorraTra.Isam.CtreeReturnValues err)
+        {
+            DisplayError((int)err);
+        }
+
         private void DisplayError(CTException ex)
         {
             int errorCode = ex.GetErrorCode();
@@ -888,137 +895,6 @@ namespace ctreeACEMonitor
 
             // Add row
             ConnUsrsGrid.Rows.Add(newLine);
-        }
-
-        private void SetupExtendedConnUsers()
-        {
-            extConnUsrsGrid.Rows.Clear();
-            
-            string[] newLine = new string[extConnUsrsGrid.ColumnCount];
-            newLine[0] = "";               // connId
-            newLine[1] = "";              // user name
-            newLine[2] = "";             // user id
-            newLine[3] = "";               // port number
-            newLine[4] = "";             // task id
-            newLine[5] = "";           // termination signal request
-            newLine[6] = "";           // termination signal pending
-            newLine[7] = "";             // user session marker high
-            newLine[8] = "";             // user session marker low
-            newLine[9] = "";         // appl. specific session marker high
-            newLine[10] = "";        // appl. specific session marker low
-            newLine[INCOMINGREPLICATEDOP] = "";               // replication flags
-            newLine[12] = "";             // user id string
-            newLine[13] = "";              // client name
-            newLine[14] = "";      // open file handles
-            newLine[15] = "";     // overall open transactions
-            newLine[16] = "";     // serializer open transactions
-            newLine[EXTENDED_CONN_STATE] = "";     // connection status
-            newLine[18] = "";      // client hostname
-            newLine[19] = "";             // client ip address
-
-            extConnUsrsGrid.Rows.Add(newLine);
-        }
-        
-        private void SetupFileSnapShot() 
-        {
-            // Reset Contents
-            fileSnapGrid.Rows.Clear();
-
-            // Create Empty rows to feed grid
-            string[] newLine = new string[fileSnapGrid.ColumnCount];
-            newLine[0] = "";        // File Name
-            newLine[1] = "";        // Id
-            newLine[1+1] = "";        // Number
-            newLine[2+1] = "";        // Type
-            newLine[3+1] = "";        // Size
-            newLine[4+1] = "";  // Opens
-            newLine[5+1] = "";        // User
-
-            // Add rows (One for each line in the grid)
-            for (int index = 0; index < countOpenFiles; index++) 
-            {
-                fileSnapGrid.Rows.Add(newLine);
-            }
-        }
-
-        private void SetupSqlSnapShot() 
-        {
-            // Reset Contents
-            SqlSnapGrid.Rows.Clear();
-
-            // Create Empty rows to feed grid
-            object[] newLine = new object[SqlSnapGrid.ColumnCount];
-            newLine[0] = "";        // Session Id
-            newLine[1] = "";        // User Name
-            newLine[2] = "";        // Task Id
-            newLine[3] = "";        // Catalog Name
-            newLine[4] = "";        // Database Name
-            newLine[5] = "";        // Last SQL Command
-            newLine[6] = "";        // Client Host Name
-            newLine[FIRST_COLL_ERR] = "";     // Collation Error Codes
-
-            // Add rows (One for each line in the grid)
-            for (int index = 0; index < countSqlSnapShot; index++) 
-            {
-                SqlSnapGrid.Rows.Add(newLine);
-            }
-        }
-
-        private void SetupUserSnapShot() 
-        {
-            // Reset Contents
-            UserSnapGrid.Rows.Clear();
-
-            // Create Empty rows to feed grid
-            string[] newLine = new string[UserSnapGrid.ColumnCount];
-            newLine[0] = "";        // User Name
-            newLine[1] = "";        // User Function
-            newLine[1+1] = "";        // User File Name
-            newLine[2+1] = "";        // User State
-
-            // Add rows (One for each line in the grid)
-            for (int index = 0; index < countOpenUsers; index++) 
-            {
-                UserSnapGrid.Rows.Add(newLine);
-            }
-        }
-
-        private void SetupFilesStatsGrid()
-        {
-            if (logged)
-            {
-                // Reset Grid
-                fileStatsGrid.Rows.Clear();
-                fileStatsGrid.Columns.Clear();
-
-                // Setup Columns
-                fileStatsGrid.Columns.Add("first", "Files Statistics");
-                fileStatsGrid.Columns[0].Width = 150;
-                fileStatsGrid.Columns[0].SortMode = DataGridViewColumnSortMode.NotSortable;
-                fileStatsGrid.Columns.Add("fileName", "Name");
-                fileStatsGrid.Columns[1].Width = 150;
-                fileStatsGrid.Columns["fileName"].SortMode = DataGridViewColumnSortMode.NotSortable;
-
-                foreach (StatCounter c in StatCounters.Values)
-                {
-                    if (c.Function == FUNCTION.NONE)
-                    {
-                        fileStatsGrid.Columns.Add(c.Counter, c.Counter);
-                    }
-                    else
-                    {
-                        fileStatsGrid.Columns.Add(c.Counter, c.Counter + '-' + c.Function.ToString().ToLower());
-                    }
-                    fileStatsGrid.Columns[c.Counter].Width = c.InitialWidth;
-                    fileStatsGrid.Columns[c.Counter].SortMode = DataGridViewColumnSortMode.NotSortable;
-
-                }
-
-                fileStatsGrid.Columns.Add("key", "");
-                fileStatsGrid.Columns["key"].Width = 0;
-                fileStatsGrid.Columns["key"].Visible = false;
-                fileStatsGrid.Columns["key"].SortMode = DataGridViewColumnSortMode.NotSortable;
-            }
         }
     }
 }

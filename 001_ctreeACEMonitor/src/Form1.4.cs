@@ -7,7 +7,6 @@ using TorraTra.Isam;
 using TorraTra.Helper;
 using TorraTra.ServerCounters;
 using TorraTra.ServerMonitor;
-using TorraTra.ClientMonitor;
 
 #if (XMLCONFIG)
 using System.Configuration;

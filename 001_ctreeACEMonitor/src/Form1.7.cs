@@ -397,6 +397,30 @@ namespace ctreeACEMonitor
         }
 
         #region PlugIn methods
+        public event BeforeConnected BeforeConnection;
+        public bool IsAdvanced { get { return true; } }
+        public bool NeedsServer { get { return true; } }
+        public bool IsLogged { get { return logged; } }
+        public string PluginName { get { return "Server Monitor"; } }
+        public string ConnectionString { get { return dbEngine; } }
+
+        public void SetIsPlugin()
+        {
+            IsPlugin = true;
+        }
+
+        public Icon GetImages()
+        {
+            return Icon;
+        }
+
+        // The monitor has a ToolStrip and no ToolBar: it is hidden and nothing is handed over.
+        public ToolBar HideToolBar()
+        {
+            toolStrip1.Visible = false;
+            return null;
+        }
+
         private void agentPause_Click(object sender, EventArgs e)
         {
             raSTAT retStats = new raSTAT();
@@ -405,7 +429,7 @@ namespace ctreeACEMonitor
             
             // Replication calls run on the "repl" instance; the method switches back to CtId at
             // the end so later monitor calls reach the main server again.
-            ctree.SwitchCtree("repl");
+            mCtree.SwitchCtree("repl");
             int ret = 0;
             // The same PAUSE operation toggles the state: an empty argument resumes the agent and
             // "Y" pauses it. The flag changes only on SUCCESS.
@@ -430,7 +454,7 @@ namespace ctreeACEMonitor
             SetPauseButton(true);
             if (ret != (int)CtreeReturnValues.SUCCESS)
                 MessageBox.Show("Error # : " + ret, "Pause Replication Agent");
-            ctree.SwitchCtree(CtId);
+            mCtree.SwitchCtree(CtId);
         }
 
         private void agentStop_Click(object sender, EventArgs e)
@@ -440,7 +464,7 @@ namespace ctreeACEMonitor
                 raSTAT retStats = new raSTAT();
                 readyToolStripStatusLabel.BackColor = Color.LightSalmon;
                 readyToolStripStatusLabel.Text = "Shutting down replication agent...";
-                ctree.SwitchCtree("repl");
+                mCtree.SwitchCtree("repl");
                 // A successful shutdown is followed by a repaint and a five-second wait before the
                 // state is reset.
                 int ret = ctmon.ReplAgentOp(REPL_AGENT_CODE.REPL_AGENT_OP_SHUTDOWN, "", ref retStats);
@@ -456,7 +480,7 @@ namespace ctreeACEMonitor
                 // Calling the connect handler while connected disconnects: it stops the timer,
                 // logs off and unregisters "repl".
                 agentConn_Click(sender, e);
-                ctree.SwitchCtree(CtId);
+                mCtree.SwitchCtree(CtId);
             }
         }
 
@@ -493,10 +517,10 @@ namespace ctreeACEMonitor
                 loggedToRepl = false;
                 agentPause.Enabled = false;
                 groupBox8.Enabled = agentStop.Enabled = agentPause.Enabled = boolean = false;
-                ctree.SwitchCtree("repl");
+                mCtree.SwitchCtree("repl");
                 ctmon.Logof();
-                ctree.UnRegisterCtree("repl");
-                ctree.SwitchCtree("CtId");
+                mCtree.UnRegisterCtree("repl");
+                mCtree.SwitchCtree("CtId");
                 return;
             }
             #region Determine default server
@@ -574,22 +598,22 @@ namespace ctreeACEMonitor
                 r_userName = serConnectDialog.UserName;
                 r_userPassword = new StringBuilder(serConnectDialog.UserPassword);
                 //Register ctreeMonitor 
-                ret = ctree.RegisterCtree("repl");
-                ret = ctree.SwitchCtree("repl");
+                ret = (CtreeReturnValues)mCtree.RegisterCtree("repl");
+                ret = (CtreeReturnValues)mCtree.SwitchCtree("repl");
 
-                ret = ctmon.Logon(r_userName, r_userPassword.ToString(), r_dbEngine, sslIsamMode, sslIsamCert);
-                ctree.SwitchCtree("CtId");
+                ret = (CtreeReturnValues)ctmon.Logon(r_userName, r_userPassword.ToString(), r_dbEngine, sslIsamMode, sslIsamCert);
+                mCtree.SwitchCtree("CtId");
                 // Connection-class failures and all other failures both unregister "repl", so a
                 // failed attempt leaves no instance behind.
                 if (ret == CtreeReturnValues.CONNECTION || ret == CtreeReturnValues.SESLIMIT || ret == CtreeReturnValues.NOTCONNECTED || ret == CtreeReturnValues.NOCONNECT)
                 {
                     new MessageBoxEx((int) ret, "Connection Error").Show();
-                    ctree.UnRegisterCtree("repl");
+                    mCtree.UnRegisterCtree("repl");
                 }
                 else if (ret != CtreeReturnValues.SUCCESS)
                 {
                     DisplayError(ret);
-                    ctree.UnRegisterCtree("repl");
+                    mCtree.UnRegisterCtree("repl");
                 }
                 if (ret == CtreeReturnValues.SUCCESS)
                 {
@@ -842,18 +866,18 @@ namespace ctreeACEMonitor
             // Create a new context for this thread
             TorraTra.CtreeDb.ctdb.ThrdAttach();
             // Register and switch to c-tree and c-treeACE
-            CtreeReturnValues ret = ctree.RegisterCtree(CtIdMon3);
+            CtreeReturnValues ret = (CtreeReturnValues)mCtree.RegisterCtree(CtIdMon3);
             // TASKINIT is accepted along with SUCCESS, so an instance that is already registered
             // is still used.
             if(ret==CtreeReturnValues.SUCCESS ||  ret==CtreeReturnValues.TASKINIT)
             {
-                ret = ctree.SwitchCtree(CtIdMon3);
-                ret = ctmon.Logon(userName, userPassword.ToString(), dbEngine, sslIsamMode, sslIsamCert);
+                ret = (CtreeReturnValues)mCtree.SwitchCtree(CtIdMon3);
+                ret = (CtreeReturnValues)ctmon.Logon(userName, userPassword.ToString(), dbEngine, sslIsamMode, sslIsamCert);
                 ctmon.SetNode(Environment.MachineName);
                 if (ret != CtreeReturnValues.SUCCESS)
                 {
                     DisplayError(ret);
-                    ctree.UnRegisterCtree(CtIdMon3);
+                    mCtree.UnRegisterCtree(CtIdMon3);
                     return;
                 }
                 do
@@ -873,9 +897,9 @@ namespace ctreeACEMonitor
                 while (!bw.CancellationPending);
                 // The worker switches back to its own instance before logging off, so only the
                 // snapshot session is closed.
-                ctree.SwitchCtree(CtIdMon3);
+                mCtree.SwitchCtree(CtIdMon3);
                 ctmon.Logof();
-                ctree.UnRegisterCtree(CtIdMon3);
+                mCtree.UnRegisterCtree(CtIdMon3);
             }
             else
                 DisplayError(ret);

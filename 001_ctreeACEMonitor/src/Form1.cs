@@ -7,7 +7,6 @@ using TorraTra.Helper;
 
 using TorraTra.ServerCounters;
 using TorraTra.CtreeDb;
-using TorraTra.IsamMtc;
 
 namespace ctreeACEMonitor
 {
