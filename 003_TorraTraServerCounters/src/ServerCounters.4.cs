@@ -250,7 +250,8 @@ namespace TorraTra.ServerCounters
         static readonly string[] FunctionNames = { "Summary", "InitISAMXtd", "CLISAM", "cttestfunc", "ctklusr", "STPUSR",
             "SYSCFG", "USERLIST", "USERINFO", "ctGetConnectionInfo", "SETNODE", "ctSNAPSHOT", "IOPERFORMANCEX", "CTSQLCTL",
             "OPNFIL", "CLSFIL", "OPNRFIL", "CLRFIL", "GETFIL", "GETIFIL", "GETDODA", "FRSVREC", "NXTVREC", "REDVREC", "REDRECPOS",
-            "ctFILWCD", "CTHIST", "ctGetOpenFiles", "ctGetFileUsers", "ctGetFileLocks" };
+            "ctFILWCD", "CTHIST", "ctGetOpenFiles", "ctGetFileUsers", "ctGetFileLocks",
+            "SYSMON", "ctMEMSTAT", "ctQUIET", "STPSRVX", "ctReplAgentOp", "SA_LOGON", "SA_LOGOF", "SA_USERS", "SA_GROUP" };
 
         public ServerCounters(COUNTERS_TYPE type) : this()
         {

@@ -25,6 +25,9 @@
  *     sql on|off           the server runs SQL (CTSQLCTL answers; default off)
  *     sqlcache D S L       SQL cache limits shown by the SQL snapshot (sctdscmax, sctsscmax, sctlscmax)
  *     user NAME PASSWORD   a user allowed to log on (names case-insensitive, passwords exact)
+ *     group NAME DESCRIPTION   a group of users (SA_GROUP)
+ *     member USER GROUP    USER (a user line before) belongs to GROUP; the members of group ADMIN are
+ *                          the administrators (SA_LOGON, SA_USERS, SA_GROUP, STPSRVX)
  *     cfg INDEX VALUE      any other configuration value, at its SYSCFG array index
  *
  *   clients.txt  connections of other clients, one connection a line of key=value words:
@@ -67,6 +70,8 @@
  *     connections N peak N calls N memory BYTES high BYTES
  *     io reads N bytes N writes N bytes N opens N closes N
  *     function NUMBER NAME calls N time MICROSECONDS         (a line for each timed function with calls)
+ *   memory file  written, not read: the file ctMEMSTAT SCREEN_TRACKING names (relative: in the folder)
+ *     gets a line each call: YYYY-MM-DDTHH:MM:SS KIND ALLOCATED INUSE ... (the counters chosen, UTC)
  *
  * Counters (counted by the stand-in from its own work, since the library was loaded):
  *   calls: every call of a server function (scttot_call); elapsed times from a monotonic clock in
@@ -74,14 +79,15 @@
  *   first call; memory = what it holds for instances and its own connections (high mark kept);
  *   io: each line read from a folder file is one read (its bytes), each snapshot.txt append one
  *   write; opens / closes of folder files (sphyopncnt, sphyclscnt); files and locks of the
- *   connections as listed. Fields it has no value for are 0.
+ *   connections as listed; sctdatfls: the files ctQUIET flushed. Fields it has no value for are 0.
  *
  * ctSNAPSHOT(opcode, rqstdesc, buffer, buflen): 1 system snapshot (SystemSnapshotInfo, 1928
  * bytes), 2 user snapshot of the caller's connection (GUMS, 576), 3 of the task id in rqstdesc as
  * decimal text, 4 file snapshot of the server file number in rqstdesc (GFMS, 640), 5 function
  * times (WRKSTT entries of 16 bytes: entry 0 cnt = n, entries 1..n = function number, calls, time), 7 start
  * function timing (nests), 8 stop, 9 clear, 23 log to snapshot.txt. A call is timed when timing
- * is on all through it (the start, stop and clear calls themselves are not); sct_diagflg has
+ * is on all through it (the start, stop and clear calls themselves are not); the starts a connection
+ * has not stopped end with it (logoff, kill, stop); sct_diagflg has
  * 0x10000000 while timing is on. Snapshots: client_ver = server_ver = 21, fixlen = the size,
  * sflvr = 2 (not 1: no reversing), salgn 8, spntr 8.
  * IOPERFORMANCEX: unsigned int[32] = read operations, bytes read, write operations, bytes written.
@@ -116,6 +122,30 @@
  * "USER|NODE\0", the file name (NAME.idx for keys) and "\0".
  * CTSQLCTL: see the function.
  *
+ * Events: a logon (InitISAMXtd, SA_LOGON), a logoff (CLISAM, SA_LOGOF, STPUSR, UNRCTREE of a logged on
+ * instance), a killed connection (ctklusr), a ctQUIET and a STPSRVX each put a text message with its
+ * code (1 logon, 2 logoff, 3 killed, 4 quiesce, 5 stop) in the queue (MAXMSG, the oldest goes) of each
+ * active monitor. SYSMON(0 main | 1 performance, timeout, buffer, buflen): the first call of a
+ * connection makes it that monitor's reader (another connection's call then gets 560); a call returns
+ * the next message with its code, waiting up to timeout seconds (-1: no limit; 156 when none came);
+ * SYSMON 100 / 101 cancels that monitor: its reader's waiting call (or else its next call) returns 128
+ * with "... monitor cancelled", its queue empties, the next caller becomes its reader. It ends too with its reader's
+ * connection (the waiting call returns 7). 760: the message is longer than buflen (it stays queued).
+ * ctQUIET(filespec, timeout, action): see the function. While a block is in force, the calls it holds
+ * up, of connections other than the one that set it, wait up to the timeout given with it for the
+ * unblock, then are refused with 827: logons (InitISAMXtd, SA_LOGON) by QT logons or API, file opens
+ * (OPNFIL, OPNRFIL) by QT files, log files or API, every other call by API except CLISAM, STPUSR,
+ * cttestfunc, SYSMON, ctQUIET, STPSRVX and SA_LOGOF. Transactions: none are made here.
+ * STPSRVX(user, password, server, delay): an administrator's; after delay seconds the server stops:
+ * every connection ends (listed clients too), blocks and monitors with them; logons get 133 and calls
+ * 7 until server.txt changes, which starts it again.
+ * ctMEMSTAT: 1 memory by kind (instances, connections, files, buffers (CTHIST scans), messages (SYSMON
+ * queues)); 4 "+KIND,-KIND,+ALL,-ALL" chooses counters; 3 appends them to the memory file.
+ * SA_LOGON (an administrator's InitISAMXtd), SA_LOGOF, SA_ERROR (the error of the instance's last
+ * call), SA_USERS / SA_GROUP action 1 (list): the settings' users / groups as a linked list
+ * (_saUSRI 512 bytes, _saGRPI 176) at info->usr_next / grp_next, kept until the next list call.
+ * ctReplAgentOp: no replication agent runs here: 454.
+ *
  * Numbers and encodings:
  *   - times in connection info are seconds since 1970-01-01 00:00 UTC; 0 = never (no
  *     transactions yet). Current time = time of the query; request time = the connection's last
@@ -142,7 +172,11 @@
  *   133 no such server (name / #port not the folder's, or no folder); 450 unknown user;
  *   451 wrong password; 454 service not supported; 518 instance registered already;
  *   519 no such instance; 166 instance already logged on; 760 truncated (buffer too small);
- *   1104 SSL logon refused (SSL off, no or wrong certificate, or SSL required but not asked).
+ *   1104 SSL logon refused (SSL off, no or wrong certificate, or SSL required but not asked);
+ *   1..5 SYSMON message codes, 156 SYSMON timeout, 128 SYSMON cancelled, 560 monitor active on
+ *   another connection; 826 ctQUIET improper action (block and unblock together; 1 at byte 46),
+ *   101 ctQUIET unblock with none of those blocks in force, 827 refused by a ctQUIET block;
+ *   589 not an administrator; 133 also while the server is stopped.
  *
  * Instances: REGCTREE registers an instance (process wide) and makes it the calling thread's
  * current one; SWTCTREE switches; the current instance is per thread. A thread without one gets
@@ -155,6 +189,7 @@
 #include <dirent.h>
 #include <fnmatch.h>
 #include <pthread.h>
+#include <stdarg.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -180,7 +215,8 @@ enum { ERR_NOINIT = 1, ERR_CONN = 7, ERR_LIMIT = 11, ERR_FILNO = 22, ERR_WRITE =
     ERR_NOINST = 519, ERR_SQLOPT = 749, ERR_TRUNC = 760, ERR_SSL = 1104, ERR_NOFILE = 12, ERR_INUSE = 46,
     ERR_EOF = 101, ERR_END = 128, ERR_LONG = 153, ERR_POS = 160, ERR_NODEF = 408, ERR_NOLOG = 611,
     ERR_NOFIRST = 612, ERR_DATIDX = 613, ERR_NOIDX = 615, ERR_NOMORE = 618, ERR_HBUF = 620, ERR_NET = 624,
-    ERR_CRIT = 625, ERR_HREQ = 627 };
+    ERR_CRIT = 625, ERR_HREQ = 627, ERR_TIMEOUT = 156, ERR_BUSY = 560, ERR_ADMIN = 589, ERR_IMPROPER = 826,
+    ERR_BLOCKED = 827 };
 
 /* SYSCFG array indexes (SYSCFG_IDX in ServerCounters.2.cs) */
 enum { cfgFILES = 0, cfgUSERS = 1, cfgCONNECTIONS = 100, cfgDEAD_CLIENT_INTERVAL = 121,
@@ -194,7 +230,31 @@ enum { cfgFILES = 0, cfgUSERS = 1, cfgCONNECTIONS = 100, cfgDEAD_CLIENT_INTERVAL
 #define TIMBAS 1000000LL        /* scthrtimbas: elapsed times in microseconds */
 #define TIMING_ACTIVE 0x10000000u       /* sct_diagflg bit while function timing is on */
 
-struct user { char name[NAMELEN]; char pwd[NAMELEN]; };
+struct user { char name[NAMELEN]; char pwd[NAMELEN]; char groups[256]; };     /* groups: "A,B" */
+struct group { char name[NAMELEN]; char desc[64]; };
+
+/* SYSMON message codes (the event kinds) */
+enum { EV_LOGON = 1, EV_LOGOFF, EV_KILL, EV_QUIESCE, EV_STOP };
+#define MAXMSG 64
+#define MSGLEN 256
+
+/* a SYSMON monitor: 0 main, 1 performance */
+struct monitor {
+    unsigned owner;             /* serial of the connection reading it; 0: not active */
+    unsigned gen;               /* changes when it is cancelled or its reader goes */
+    unsigned gone;              /* the reader it had when cancelled, until that one's next call */
+    int n, first, code[MAXMSG];
+    char msg[MAXMSG][MSGLEN];
+};
+
+/* ctQUIET action bits (ctmon.ctQT): what each one blocks, or unblocks, and its name */
+enum { QT_FILES = 0x0002, QT_LOGON = 0x0010, QT_TRAN = 0x0020, QT_LOGFILES = 0x0100, QT_API = 0x4000,
+    QT_FLUSH = 0x060000 };
+static const struct { unsigned bit, blocks; const char *name; } qt_acts[] = {
+    { 0x0002, QT_FILES, "files" }, { 0x0010, QT_LOGON, "logons" }, { 0x0020, QT_TRAN, "transactions" },
+    { 0x0100, QT_LOGFILES, "log files" }, { 0x4000, QT_API, "API" },
+    { 0x0800, QT_FILES, "files" }, { 0x0400, QT_LOGON, "logons" }, { 0x0200, QT_TRAN, "transactions" },
+    { 0x1000, QT_FILES | QT_LOGFILES, "log files" }, { 0x8000, QT_API, "API" } };
 
 /* a file definition (NAME.def) */
 struct field { char name[NAMELEN]; int type, len, off; };
@@ -233,8 +293,9 @@ struct settings {
     int files, connections, deadclient;
     int sql;
     int sqlcache[3];            /* dsc, ssc, lsc cache limits */
-    int nusers;
+    int nusers, ngroups;
     struct user users[MAXUSERS];
+    struct group groups[MAXUSERS];
     int cfgset[CFGLMT];
     int cfg[CFGLMT];
 };
@@ -249,6 +310,7 @@ struct conn {
     int logtim, rqstim, trntim;
     int nfiles, nlocks;
     int fn;
+    int starts;                 /* function timing starts not yet stopped */
     unsigned ip4;
     unsigned ip6[4];
     long long mem;
@@ -274,6 +336,7 @@ struct inst {
 
 static struct {
     pthread_mutex_t mx;
+    pthread_cond_t cv;          /* signalled on events, cancels, unblocks and connection ends */
     struct settings set;
     struct timespec set_mtime, cli_mtime;
     off_t set_size, cli_size;
@@ -291,20 +354,29 @@ static struct {
     unsigned timeset;           /* changes with each start, stop and clear */
     struct { unsigned cnt; long long tim; } fst[64];            /* by function number - 1 */
     struct sfile sf[MAXSF];
-} srv = { PTHREAD_MUTEX_INITIALIZER };
+    struct monitor mon[2];
+    time_t stop_at;             /* STPSRVX: when the server stops (0: not asked) */
+    int stopped;
+    unsigned qblock, qowner;    /* ctQUIET: the blocks in force and the serial of who set them */
+    int qtimeout;
+    long long datfls;           /* files flushed by ctQUIET */
+    unsigned memon;             /* ctMEMSTAT counters chosen (bit = kind) */
+} srv = { PTHREAD_MUTEX_INITIALIZER, PTHREAD_COND_INITIALIZER };
 
 static __thread int cur_slot = -1;
 static __thread unsigned cur_gen;
 static __thread int cur_fn;             /* the running call: function number, start, timing set */
 static __thread long long cur_t0;
 static __thread unsigned cur_timed;
+static __thread short cur_refused;      /* the call was refused by a ctQUIET block */
 
 /* function numbers (position from 1): new names go at the end; 003's ServerCounters.4.cs
    FunctionNames holds a copy */
 static const char *fn_names[] = { "InitISAMXtd", "CLISAM", "cttestfunc", "ctklusr", "STPUSR",
     "SYSCFG", "USERLIST", "USERINFO", "ctGetConnectionInfo", "SETNODE", "ctSNAPSHOT", "IOPERFORMANCEX",
     "CTSQLCTL", "OPNFIL", "CLSFIL", "OPNRFIL", "CLRFIL", "GETFIL", "GETIFIL", "GETDODA", "FRSVREC", "NXTVREC",
-    "REDVREC", "REDRECPOS", "ctFILWCD", "CTHIST", "ctGetOpenFiles", "ctGetFileUsers", "ctGetFileLocks", 0 };
+    "REDVREC", "REDRECPOS", "ctFILWCD", "CTHIST", "ctGetOpenFiles", "ctGetFileUsers", "ctGetFileLocks", "SYSMON",
+    "ctMEMSTAT", "ctQUIET", "STPSRVX", "ctReplAgentOp", "SA_LOGON", "SA_LOGOF", "SA_USERS", "SA_GROUP", 0 };
 
 static long long now_us(void)
 {
@@ -388,9 +460,15 @@ static void load_settings(void)
     int changed;
     FILE *f = open_in_dir("server.txt", &srv.set_mtime, &srv.set_size, &changed);
     struct settings *s = &srv.set;
+    int i;
 
     if (!changed)
         return;
+    if (srv.stopped) {          /* a stopped server starts again, with the listed clients */
+        srv.stopped = 0;
+        memset(&srv.cli_mtime, 0, sizeof(srv.cli_mtime));
+        srv.cli_size = 0;
+    }
     memset(s, 0, sizeof(*s));
     if (f == NULL)
         return;
@@ -429,6 +507,18 @@ static void load_settings(void)
                 copy(s->users[s->nusers].pwd, pw, NAMELEN);
                 s->nusers++;
             }
+        } else if (!strcasecmp(key, "group") && s->ngroups < MAXUSERS) {
+            char *n = strtok(val, " \t"), *d = strtok(NULL, "");
+            if (n) {
+                copy(s->groups[s->ngroups].name, n, NAMELEN);
+                copy(s->groups[s->ngroups].desc, d ? trim(d) : "", 64);
+                s->ngroups++;
+            }
+        } else if (!strcasecmp(key, "member")) {
+            char *u = strtok(val, " \t"), *g = strtok(NULL, " \t"), *l;
+            for (i = 0; u && g && i < s->nusers; i++)
+                if (!strcasecmp(s->users[i].name, u) && strlen(l = s->users[i].groups) + strlen(g) < 254)
+                    sprintf(l + strlen(l), "%s%s", *l ? "," : "", g);
         } else if (!strcasecmp(key, "cfg")) {
             int i = -1, v = 0;
             if (sscanf(val, "%d %d", &i, &v) == 2 && i >= 0 && i < CFGLMT) {
@@ -536,7 +626,8 @@ static void load_clients(void)
 static void load(void)
 {
     load_settings();
-    load_clients();
+    if (!srv.stopped)
+        load_clients();
 }
 
 /* ---------------------------------------------------------------- instances */
@@ -623,10 +714,127 @@ static void touch(struct conn *c, const char *fn)
     c->fn = fn_number(fn);
 }
 
-/* start of a server call: lock, read the folder, find the connection (NULL if none) */
+/* ---------------------------------------------------------------- events, stop and blocks */
+
+static struct timespec after(int sec)
+{
+    struct timespec t;
+    clock_gettime(CLOCK_REALTIME, &t);
+    t.tv_sec += sec;
+    return t;
+}
+
+static int passed(const struct timespec *t)
+{
+    struct timespec n = after(0);
+    return n.tv_sec > t->tv_sec || (n.tv_sec == t->tv_sec && n.tv_nsec >= t->tv_nsec);
+}
+
+/* a server event: a message for each active monitor (when one holds MAXMSG, its oldest goes) */
+static void post(int code, const char *fmt, ...)
+{
+    struct monitor *m;
+    va_list ap;
+    int i;
+    for (m = srv.mon; m < srv.mon + 2; m++) {
+        if (!m->owner)
+            continue;
+        if (m->n == MAXMSG) {
+            m->first = (m->first + 1) % MAXMSG;
+            m->n--;
+        }
+        i = (m->first + m->n++) % MAXMSG;
+        m->code[i] = code;
+        va_start(ap, fmt);
+        vsnprintf(m->msg[i], MSGLEN, fmt, ap);
+        va_end(ap);
+    }
+    pthread_cond_broadcast(&srv.cv);
+}
+
+static void mon_off(struct monitor *m)
+{
+    m->gone = m->owner;
+    m->owner = 0;
+    m->gen++;
+    m->n = 0;
+    pthread_cond_broadcast(&srv.cv);
+}
+
+/* ends a connection: ev (EV_LOGOFF, EV_KILL by, 0: none) goes to the monitors; the monitor it reads
+   and its function timing starts end with it */
+static void drop_conn(struct conn *c, int ev, struct conn *by)
+{
+    int m;
+    if (ev == EV_KILL)
+        post(ev, "Connection killed: user %s, task %d (by %s, task %d)", c->user, c->task, by->user, by->task);
+    else if (ev)
+        post(ev, "Logoff: user %s, task %d", c->user, c->task);
+    for (m = 0; m < 2; m++)
+        if (srv.mon[m].owner == c->serial)
+            mon_off(&srv.mon[m]);
+    if (c->starts) {
+        srv.timing = srv.timing > c->starts ? srv.timing - c->starts : 0;
+        srv.timeset++;
+    }
+    memset(c, 0, sizeof(*c));
+    pthread_cond_broadcast(&srv.cv);
+}
+
+/* the STPSRVX delay is over: every connection ends, the blocks with them; logons fail until
+   server.txt changes */
+static void check_stop(void)
+{
+    int i;
+    if (srv.stop_at == 0 || time(NULL) < srv.stop_at)
+        return;
+    for (i = 0; i < MAXCONN; i++)
+        if (srv.conns[i].used)
+            drop_conn(&srv.conns[i], 0, NULL);
+    srv.stopped = 1;
+    srv.stop_at = 0;
+    srv.qblock = 0;
+}
+
+/* waits for a signal (lock held), at most until *dl (NULL: no limit) or a due stop */
+static void wait_change(const struct timespec *dl)
+{
+    struct timespec t = { 0, 0 };
+    if (dl)
+        t = *dl;
+    if (srv.stop_at && (!dl || srv.stop_at < t.tv_sec)) {
+        t.tv_sec = srv.stop_at;
+        t.tv_nsec = 0;
+    }
+    if (t.tv_sec)
+        pthread_cond_timedwait(&srv.cv, &srv.mx, &t);
+    else
+        pthread_cond_wait(&srv.cv, &srv.mx);
+    check_stop();
+}
+
+/* the ctQUIET blocks that hold up a call of fn */
+static unsigned blocked_by(const char *fn)
+{
+    char w[40];
+    snprintf(w, sizeof(w), " %s ", fn);
+    if (strstr(" CLISAM STPUSR cttestfunc SYSMON ctQUIET STPSRVX SA_LOGOF ", w))
+        return 0;
+    if (strstr(" InitISAMXtd SA_LOGON ", w))
+        return QT_LOGON | QT_API;
+    if (strstr(" OPNFIL OPNRFIL ", w))
+        return QT_FILES | QT_LOGFILES | QT_API;
+    return QT_API;
+}
+
+/* start of a server call: lock, read the folder, find the connection (NULL if none); a call that a
+   ctQUIET block holds up (not one of the connection that set it) waits up to the quiesce timeout,
+   then is refused (NULL, cur_refused) */
 static struct conn *enter(struct inst **pin, const char *fn)
 {
     struct conn *c;
+    struct timespec dl;
+    unsigned what = blocked_by(fn);
     pthread_mutex_lock(&srv.mx);
     cur_t0 = now_us();
     if (srv.start_us == 0)
@@ -634,12 +842,21 @@ static struct conn *enter(struct inst **pin, const char *fn)
     srv.calls++;
     cur_fn = fn_number(fn);
     cur_timed = srv.timing ? srv.timeset : 0;
+    cur_refused = 0;
+    check_stop();
     load();
     *pin = current();
     c = live(*pin);
     if (c) {
         touch(c, fn);
         c->flags = 1;
+    }
+    if ((srv.qblock & what) && (c || (what & QT_LOGON)) && !(c && c->serial == srv.qowner)) {
+        for (dl = after(srv.qtimeout); (srv.qblock & what) && !passed(&dl); )
+            wait_change(&dl);
+        cur_refused = srv.qblock & what ? ERR_BLOCKED : 0;
+        if ((c = live(*pin)) != NULL && cur_refused)
+            c->flags = 0, c = NULL;
     }
     return c;
 }
@@ -655,6 +872,8 @@ static short leave(struct inst *in, struct conn *c, short err)
     }
     if (c && c->used)
         c->flags = 0;
+    if (cur_refused)
+        err = cur_refused;
     set_err(in, err);
     pthread_mutex_unlock(&srv.mx);
     return err;
@@ -695,7 +914,7 @@ short UNRCTREE(char *regid)
     if (in) {
         c = live(in);
         if (c)
-            memset(c, 0, sizeof(*c));
+            drop_conn(c, EV_LOGOFF, NULL);
         hist_free(in);
         in->used = 0;
     }
@@ -786,7 +1005,7 @@ static short check_logon(const char *servname, const char *userid, const char *u
     }
     if ((p = strchr(name, '@')) != NULL)
         *p = 0;                 /* any host is this machine */
-    if (!s->loaded)
+    if (!s->loaded || srv.stopped)
         return ERR_SERVER;
     if (name[0] == '#' ? atoi(name + 1) != s->port || s->port == 0 : strcasecmp(name, s->name) != 0)
         return ERR_SERVER;
@@ -810,19 +1029,37 @@ static int count_conns(void)
     return n;
 }
 
-short InitISAMXtd(short bufs, short fils, short sect, short dbufs, int userprof, char *userid,
-    char *userword, char *servname)
+/* whether the settings' user is a member of group */
+static int in_group(const char *user, const char *group)
+{
+    char list[260], key[40];
+    int i;
+    snprintf(key, sizeof(key), ",%s,", group);
+    for (i = 0; i < srv.set.nusers; i++)
+        if (user && !strcasecmp(srv.set.users[i].name, user)) {
+            snprintf(list, sizeof(list), ",%s,", srv.set.users[i].groups);
+            return strcasestr(list, key) != NULL;
+        }
+    return 0;
+}
+
+/* InitISAMXtd and SA_LOGON (an administrator's: a member of group ADMIN) */
+static short logon(const char *fn, short fils, int userprof, char *userid, char *userword, char *servname)
 {
     struct inst *in;
-    struct conn *c = enter(&in, "InitISAMXtd");
+    struct conn *c = enter(&in, fn);
     int ssl, i;
     short err;
 
     if (in == NULL)
         return leave(in, NULL, ERR_NOINST);
+    if (cur_refused)
+        return leave(in, NULL, cur_refused);
     if (c)
         return leave(in, c, ERR_ACTIVE);
     err = check_logon(servname, userid, userword, in->cert, &ssl);
+    if (err == 0 && !strcmp(fn, "SA_LOGON") && !in_group(userid, "ADMIN"))
+        err = ERR_ADMIN;
     if (err)
         return leave(in, NULL, err);
     for (i = 0; i < MAXCONN && srv.conns[i].used; i++)
@@ -842,18 +1079,31 @@ short InitISAMXtd(short bufs, short fils, short sect, short dbufs, int userprof,
     copy(c->user, userid, NAMELEN);
     copy(c->node, in->node, NAMELEN);
     copy(c->comm, ssl ? "SSLTCP" : "TCPIP", NAMELEN);
-    touch(c, "InitISAMXtd");
+    touch(c, fn);
     in->conn = i;
     in->conn_serial = c->serial;
     if (count_conns() > srv.peak_logons)
         srv.peak_logons = count_conns();
+    post(EV_LOGON, "Logon: user %s, task %d", c->user, c->task);
     return leave(in, NULL, 0);
+}
+
+short InitISAMXtd(short bufs, short fils, short sect, short dbufs, int userprof, char *userid,
+    char *userword, char *servname)
+{
+    return logon("InitISAMXtd", fils, userprof, userid, userword, servname);
+}
+
+/* fpwd (the security file's password) is not used */
+int SA_LOGON(char *uid, char *pwd, char *fpwd, char *server)
+{
+    return logon("SA_LOGON", 0, 0, uid, pwd, server);
 }
 
 static void end_conn(struct inst *in, struct conn *c)
 {
     if (c)
-        memset(c, 0, sizeof(*c));
+        drop_conn(c, EV_LOGOFF, NULL);
     if (in)
         in->conn = -1;
 }
@@ -862,6 +1112,14 @@ short CLISAM(void)
 {
     struct inst *in;
     struct conn *c = enter(&in, "CLISAM");
+    end_conn(in, c);
+    return leave(in, NULL, 0);
+}
+
+int SA_LOGOF(void)
+{
+    struct inst *in;
+    struct conn *c = enter(&in, "SA_LOGOF");
     end_conn(in, c);
     return leave(in, NULL, 0);
 }
@@ -895,10 +1153,9 @@ short ctklusr(short task, char *uid)
         return leave(in, NULL, ERR_CONN);
     for (i = 0; i < MAXCONN; i++)
         if (srv.conns[i].used && srv.conns[i].task == task) {
+            drop_conn(&srv.conns[i], EV_KILL, c);
             if (&srv.conns[i] == c)
-                end_conn(in, c), c = NULL;
-            else
-                memset(&srv.conns[i], 0, sizeof(srv.conns[i]));
+                in->conn = -1, c = NULL;
             return leave(in, c, 0);
         }
     return leave(in, c, ERR_NOTASK);
@@ -1114,6 +1371,7 @@ static void system_snapshot(unsigned char *b)
     PUT4(b, 1604, srv.set.connections);         /* sctmaxusr */
     PUT8(b, 1696, srv.opens);                   /* sphyopncnt */
     PUT8(b, 1704, srv.closes);                  /* sphyclscnt */
+    PUT8(b, 1672, srv.datfls);                  /* sctdatfls: files flushed by ctQUIET */
 }
 
 /* GUMS, 576 bytes: one connection */
@@ -1217,11 +1475,14 @@ int ctSNAPSHOT(int opcode, char *rqstdesc, void *snapbufr, int buflen)
         break;
     case 7:
         srv.timing++;
+        c->starts++;
         srv.timeset++;
         break;
     case 8:
         if (srv.timing > 0)
             srv.timing--;
+        if (c->starts > 0)
+            c->starts--;
         srv.timeset++;
         break;
     case 9:
@@ -2343,5 +2604,318 @@ short CTHIST(short filno, void *target, void *bufptr, int recbyt, int bufsiz, un
         return leave(in, c, ERR_HBUF);
     memcpy(bufptr, in->hbuf + in->hoff[e], len);
     in->hnext++;
+    return leave(in, c, 0);
+}
+
+/* ---------------------------------------------------------------- monitors, quiesce, stop */
+
+/* mode 0 main, 1 performance monitor: the next event message, its code the event kind (waits up to
+   timeout seconds, -1: no limit); 100, 101 cancel that monitor (its reader's waiting or next call gets 128) */
+short SYSMON(short mode, int timeout, char *buffer, int buflen)
+{
+    struct inst *in;
+    struct conn *c = enter(&in, "SYSMON");
+    struct timespec dl = after(timeout);
+    struct monitor *m;
+    unsigned gen;
+    int code, cancelled;
+
+    if (c == NULL)
+        return leave(in, NULL, ERR_CONN);
+    if (mode != 0 && mode != 1 && mode != 100 && mode != 101)
+        return leave(in, c, ERR_NOSVC);
+    m = &srv.mon[mode % 100];
+    if (mode >= 100) {
+        mon_off(m);
+        return leave(in, c, 0);
+    }
+    if (!(cancelled = m->gone == c->serial)) {
+        if (m->owner && m->owner != c->serial)
+            return leave(in, c, ERR_BUSY);
+        m->owner = c->serial;
+        for (gen = m->gen; m->gen == gen && m->n == 0 && (timeout < 0 || !passed(&dl)); )
+            wait_change(timeout < 0 ? NULL : &dl);
+        if ((c = live(in)) == NULL)
+            return leave(in, NULL, ERR_CONN);
+        cancelled = m->gen != gen;
+    }
+    if (cancelled) {
+        if (m->gone == c->serial)
+            m->gone = 0;
+        snprintf(buffer, buflen, "%s monitor cancelled", mode ? "Performance" : "Main");
+        return leave(in, c, ERR_END);
+    }
+    if (m->n == 0)
+        return leave(in, c, ERR_TIMEOUT);
+    if ((int)strlen(m->msg[m->first]) >= buflen)
+        return leave(in, c, ERR_TRUNC);
+    strcpy(buffer, m->msg[m->first]);
+    code = m->code[m->first];
+    m->first = (m->first + 1) % MAXMSG;
+    m->n--;
+    return leave(in, c, (short)code);
+}
+
+/* action: ctmon.ctQT bits. Blocks hold up the calls of the other connections (see enter) up to timeout
+   seconds; unblocks lift them (101: none of them was in force); a flush counts the files held open as
+   flushed. Block and unblock together: 826 with 1 at byte 46. filespec is not used. */
+int ctQUIET(char *filespec, int timeout, int action)
+{
+    struct inst *in;
+    struct conn *c = enter(&in, "ctQUIET");
+    char text[MSGLEN];
+    unsigned blk = 0, unb = 0;
+    int i, k, n, refs[MAXSF];
+
+    if (c == NULL)
+        return leave(in, NULL, ERR_CONN);
+    n = snprintf(text, sizeof(text), "Quiesce:");
+    for (i = 0; i < (int)(sizeof(qt_acts) / sizeof(qt_acts[0])); i++)
+        if (action & qt_acts[i].bit) {
+            n += snprintf(text + n, sizeof(text) - n, "%s %s", blk | unb ? "," : i < 5 ? " block" : " unblock",
+                qt_acts[i].name);
+            *(i < 5 ? &blk : &unb) |= qt_acts[i].blocks;
+        }
+    if (blk && unb) {
+        leave(in, c, 1);
+        return ERR_IMPROPER;
+    }
+    if (unb && !(srv.qblock & unb))
+        return leave(in, c, ERR_EOF);
+    srv.qblock = (srv.qblock | blk) & ~unb;
+    if (blk) {
+        srv.qowner = c->serial;
+        srv.qtimeout = timeout > 0 ? timeout : 0;
+        n += snprintf(text + n, sizeof(text) - n, "; timeout %d s", srv.qtimeout);
+    }
+    if (action & QT_FLUSH) {
+        sf_refs(refs);
+        for (k = 0, i = 0; i < MAXSF; i++)
+            k += refs[i] > 0;
+        srv.datfls += k;
+        snprintf(text + n, sizeof(text) - n, "; %d files flushed", k);
+    }
+    post(EV_QUIESCE, "%s (by %s, task %d)", text, c->user, c->task);
+    return leave(in, c, 0);
+}
+
+/* stops the server after delay seconds (see check_stop); admnuser must be a member of group ADMIN */
+short STPSRVX(char *admnuser, char *userword, char *servname, short delay)
+{
+    struct inst *in;
+    struct conn *c = enter(&in, "STPSRVX");
+    int ssl;
+    short err = check_logon(servname, admnuser, userword, in ? in->cert : "", &ssl);
+
+    if (err == 0 && !in_group(admnuser, "ADMIN"))
+        err = ERR_ADMIN;
+    if (err)
+        return leave(in, c, err);
+    if (delay < 0)
+        delay = 0;
+    srv.stop_at = time(NULL) + delay;
+    post(EV_STOP, "Server stop in %d s (by %s)", delay, admnuser);
+    check_stop();
+    return leave(in, c, 0);
+}
+
+int ctReplAgentOp(int opcd, char *ibuf, int ilen, char *obuf, int *polen)
+{
+    struct inst *in;
+    struct conn *c = enter(&in, "ctReplAgentOp");
+    return leave(in, c, c ? ERR_NOSVC : ERR_CONN);
+}
+
+/* ---------------------------------------------------------------- memory */
+
+static const char *mem_kinds[] = { "instances", "connections", "files", "buffers", "messages", 0 };
+
+/* memory of kind k: allocated (entries and buffers held) and in use (instances with a connection, the
+   program's own connections, files held open, bytes filled, messages queued) */
+static void mem_kind(int k, long long *alc, long long *use)
+{
+    int i, refs[MAXSF];
+    *alc = *use = 0;
+    sf_refs(refs);
+    for (i = 0; k == 0 && i < MAXINST; i++)
+        if (srv.inst[i].used) {
+            *alc += sizeof(struct inst);
+            *use += live(&srv.inst[i]) ? sizeof(struct inst) : 0;
+        }
+    for (i = 0; k == 1 && i < MAXCONN; i++)
+        if (srv.conns[i].used) {
+            *alc += sizeof(struct conn);
+            *use += srv.conns[i].external ? 0 : sizeof(struct conn);
+        }
+    for (i = 0; k == 2 && i < MAXSF; i++)
+        if (srv.sf[i].used) {
+            *alc += sizeof(struct sfile);
+            *use += refs[i] ? sizeof(struct sfile) : 0;
+        }
+    for (i = 0; k == 3 && i < MAXINST; i++)
+        if (srv.inst[i].used && srv.inst[i].hbuf) {
+            *alc += srv.inst[i].hcap + (srv.inst[i].hn + 63) / 64 * 64 * sizeof(int);
+            *use += srv.inst[i].hlen + srv.inst[i].hn * sizeof(int);
+        }
+    for (i = 0; k == 4 && i < 2; i++)
+        if (srv.mon[i].owner) {
+            *alc += sizeof(struct monitor);
+            *use += srv.mon[i].n * (long long)sizeof(srv.mon[i].msg[0]);
+        }
+}
+
+/* SCREEN_TRACKING: a line "YYYY-MM-DDTHH:MM:SS KIND ALLOCATED INUSE ..." of the chosen counters */
+static short mem_unload(const char *filnam)
+{
+    char path[1100], text[1024];
+    const char *dir = getenv("TORRATRA_SERVER_DIR");
+    time_t t = time(NULL);
+    long long alc, use;
+    int k, n;
+    FILE *f;
+
+    if (srv.memon == 0)
+        return 0;
+    n = (int)strftime(text, sizeof(text), "%Y-%m-%dT%H:%M:%S", gmtime(&t));
+    for (k = 0; mem_kinds[k]; k++)
+        if (srv.memon & 1u << k) {
+            mem_kind(k, &alc, &use);
+            n += snprintf(text + n, sizeof(text) - n, " %s %lld %lld", mem_kinds[k], alc, use);
+        }
+    n += snprintf(text + n, sizeof(text) - n, "\n");
+    if (filnam[0] == '/')
+        copy(path, filnam, sizeof(path));
+    else
+        snprintf(path, sizeof(path), "%s/%s", dir ? dir : ".", filnam);
+    if (filnam[0] == 0 || (f = fopen(path, "a")) == NULL)
+        return ERR_WRITE;
+    srv.opens++;
+    srv.wrbyt += fwrite(text, 1, (size_t)n, f);
+    srv.wrops++;
+    close_file(f);
+    return 0;
+}
+
+/* mode 1: memory by kind (memUSAGE: count, then 64-byte entries alloc, use, name); 3: append the
+   chosen counters to the file named in the memSTAT block (relative: in the folder); 4: option text
+   "+NAME,-NAME,..." chooses counters, NAME a kind or ALL */
+int ctMEMSTAT(int mode, void *datblk)
+{
+    struct inst *in;
+    struct conn *c = enter(&in, "ctMEMSTAT");
+    unsigned char *b = datblk;
+    char opts[1024], *w, *save;
+    long long alc, use;
+    int k, n, on;
+
+    if (c == NULL)
+        return leave(in, NULL, ERR_CONN);
+    if (mode == 1) {
+        for (n = 0; mem_kinds[n]; n++)
+            ;
+        if (*(int *)b < n)
+            return leave(in, c, ERR_TRUNC);
+        for (k = 0; k < n; k++) {
+            mem_kind(k, &alc, &use);
+            PUT8(b, 8 + 64 * k, alc);
+            PUT8(b, 16 + 64 * k, use);
+            copy((char *)b + 24 + 64 * k, mem_kinds[k], 48);
+        }
+        PUT4(b, 0, n);
+        return leave(in, c, 0);
+    }
+    if (mode == 3)
+        return leave(in, c, mem_unload((char *)b));
+    if (mode != 4)
+        return leave(in, c, ERR_NOSVC);
+    copy(opts, (char *)b, sizeof(opts));
+    for (w = strtok_r(opts, ",", &save); w; w = strtok_r(NULL, ",", &save)) {
+        w = trim(w);
+        on = *w != '-';
+        w += *w == '+' || *w == '-';
+        for (k = 0; mem_kinds[k]; k++)
+            if (!strcasecmp(w, "ALL") || !strcasecmp(w, mem_kinds[k]))
+                srv.memon = on ? srv.memon | 1u << k : srv.memon & ~(1u << k);
+    }
+    return leave(in, c, 0);
+}
+
+/* ---------------------------------------------------------------- security administration */
+
+struct sausri { char pass[64], group[255], id[32], desc[64], memory[11], memrule[2], begdat[11], enddat[11],
+    lgnlmt[11], lgnrsm[11], mstlgn[21], pwdexp[11]; struct sausri *next; };
+struct sagrpi { char id[32], desc[64], memory[32], memrule[2], user[32]; struct sagrpi *next; };
+_Static_assert(sizeof(struct sausri) == 512 && sizeof(struct sagrpi) == 176, "_saUSRI and _saGRPI");
+#define SA_LIST 1
+static struct sausri *sa_users;         /* the lists SA_USERS and SA_GROUP gave last */
+static struct sagrpi *sa_groups;
+
+/* the error of the current instance's last call */
+int SA_ERROR(void)
+{
+    struct inst *in;
+    short err = 0;
+    pthread_mutex_lock(&srv.mx);
+    if ((in = current()) != NULL)
+        memcpy(&err, in->gv + 46, sizeof(err));
+    pthread_mutex_unlock(&srv.mx);
+    return err;
+}
+
+/* action 1 (list): info->next = the settings' users (id, groups "A,B"; no passwords) */
+int SA_USERS(short action, struct sausri *info)
+{
+    struct inst *in;
+    struct conn *c = enter(&in, "SA_USERS");
+    struct sausri **p, *u;
+    int i;
+
+    if (c == NULL)
+        return leave(in, NULL, ERR_CONN);
+    if (!in_group(c->user, "ADMIN"))
+        return leave(in, c, ERR_ADMIN);
+    if (action != SA_LIST)
+        return leave(in, c, ERR_NOSVC);
+    for (; sa_users; sa_users = u) {
+        u = sa_users->next;
+        free(sa_users);
+    }
+    for (p = &sa_users, i = 0; i < srv.set.nusers; i++, p = &(*p)->next) {
+        *p = calloc(1, sizeof(**p));
+        copy((*p)->id, srv.set.users[i].name, sizeof((*p)->id));
+        copy((*p)->group, srv.set.users[i].groups, sizeof((*p)->group));
+    }
+    info->next = sa_users;
+    return leave(in, c, 0);
+}
+
+/* action 1 (list): info->next = the settings' groups (id, description, first member) */
+int SA_GROUP(short action, struct sagrpi *info)
+{
+    struct inst *in;
+    struct conn *c = enter(&in, "SA_GROUP");
+    struct sagrpi **p, *g;
+    int i, j;
+
+    if (c == NULL)
+        return leave(in, NULL, ERR_CONN);
+    if (!in_group(c->user, "ADMIN"))
+        return leave(in, c, ERR_ADMIN);
+    if (action != SA_LIST)
+        return leave(in, c, ERR_NOSVC);
+    for (; sa_groups; sa_groups = g) {
+        g = sa_groups->next;
+        free(sa_groups);
+    }
+    for (p = &sa_groups, i = 0; i < srv.set.ngroups; i++, p = &(*p)->next) {
+        *p = calloc(1, sizeof(**p));
+        copy((*p)->id, srv.set.groups[i].name, sizeof((*p)->id));
+        copy((*p)->desc, srv.set.groups[i].desc, sizeof((*p)->desc));
+        for (j = 0; j < srv.set.nusers && !in_group(srv.set.users[j].name, srv.set.groups[i].name); j++)
+            ;
+        if (j < srv.set.nusers)
+            copy((*p)->user, srv.set.users[j].name, sizeof((*p)->user));
+    }
+    info->next = sa_groups;
     return leave(in, c, 0);
 }

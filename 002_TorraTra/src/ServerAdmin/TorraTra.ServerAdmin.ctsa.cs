@@ -97,6 +97,7 @@ public unsafe class ctsa {
     }
 
     const string CTSA_ISAM_DLL = "TorraTraTool2.dll";
+    const short SA_LIST = 1;
 
     [DllImport(CTSA_ISAM_DLL, CallingConvention = CallingConvention.Cdecl, EntryPoint="SA_ERROR", CharSet = CharSet.Ansi)]
     static extern int SA_ERROR();
@@ -154,6 +155,7 @@ public unsafe class ctsa {
         Marshal.FreeHGlobal(ip2);
         Marshal.FreeHGlobal(ip3);
         Marshal.FreeHGlobal(ip4);
+        if (ret == 0) ListUsersAndGroups();
         return ret;
     }
 
@@ -167,6 +169,7 @@ public unsafe class ctsa {
         Marshal.FreeHGlobal(ip2);
         Marshal.FreeHGlobal(ip3);
         Marshal.FreeHGlobal(ip4);
+        if (ret == 0) ListUsersAndGroups();
         return ret;
     }
 
@@ -197,6 +200,17 @@ public unsafe class ctsa {
     }
 
     static _saUSRI * sp_usr_list;
+    /// <summary>
+    /// Points both cursors at the lists of users and groups the native side holds; run after a logon.
+    /// </summary>
+    static void ListUsersAndGroups() {
+        _saUSRI usr = new _saUSRI();
+        _saGRPI grp = new _saGRPI();
+        SA_USERS(SA_LIST, &usr);
+        sp_usr_list = usr.usr_next;
+        SA_GROUP(SA_LIST, &grp);
+        sp_grp_list = grp.grp_next;
+    }
     /// <summary>
     /// Same cursor walk as GroupNext, over the user list.
     /// </summary>
