@@ -59,7 +59,7 @@ namespace ctreeACEMonitor
         private string usrName = "";
         private string nodeName = "";
         private bool allFiles = true;
-        private TorraTra.ServerMonitor.ctmon.HISTORY_MODE mode = TorraTra.ServerMonitor.ctmon.HISTORY_MODE.ctHISTnode | TorraTra.ServerMonitor.ctmon.HISTORY_MODE.ctHISTinfo | TorraTra.ServerMonitor.ctmon.HISTORY_MODE.ctHISTnet;
+        private TorraTra.ServerMonitor.ctmon.HISTORY_MODE mode = TorraTra.ServerMonitor.ctmon.HISTORY_MODE.ctHISTnode | TorraTra.ServerMonitor.ctmon.HISTORY_MODE.ctHISTdata | TorraTra.ServerMonitor.ctmon.HISTORY_MODE.ctHISTinfo | TorraTra.ServerMonitor.ctmon.HISTORY_MODE.ctHISTnet;
         private Dictionary<int, string> Errors = new Dictionary<int, string>();
 
         public Form1()
@@ -668,6 +668,7 @@ namespace ctreeACEMonitor
                         }
 
                         TorraTra.ServerMonitor.ctmon.SetNode(Environment.MachineName);
+                        serverIsSql = false;
                         if (TorraTra.ServerMonitor.ctmon.SQLCTL((StringBuilder)null, "wrongoptioname", (StringBuilder)null) > 0)
                         {
                             serverIsSql = true;

@@ -87,6 +87,7 @@ namespace ctreeACEMonitor {
                         foreach (DataGridViewRow roww in FunctionsGrid.Rows)
                         {
                             roww.Visible = false;
+                            roww.Cells[4].Value = "0";
                         }
                     }
                     clearFunctions.Enabled = startCollFunctions.Enabled = true;
@@ -813,7 +814,7 @@ namespace ctreeACEMonitor {
         private void SysCfgGrid_MouseMove(object sender, MouseEventArgs e)
         {
             DataGridView.HitTestInfo hit = SysCfgGrid.HitTest(e.X, e.Y);
-            if (hit.Type == DataGridViewHitTestType.Cell && hit.RowIndex >= 0 && (string)SysCfgGrid.Rows[hit.RowIndex].Cells[0].Value == "208")
+            if (hit.Type == DataGridViewHitTestType.Cell && hit.RowIndex >= 0 && (string)SysCfgGrid.Rows[hit.RowIndex].Cells[1].Value == "FEACHK")
             {
                 string text1 = SysCfgGrid.Rows[hit.RowIndex].Cells[4].Value.ToString();
                 try

@@ -33,7 +33,8 @@
  *   clients.txt  connections of other clients, one connection a line of key=value words:
  *     user=NAME node=NODE addr=IPv4-or-IPv6 comm=PROTOCOL logon=YYYY-MM-DDTHH:MM:SS
  *     last=FUNCTION mem=BYTES files=a.dat,b.dat locks=a.dat:OFFSET[:TYPE],...
- *     (all but user optional; files and locks are the files they hold open (their file numbers
+ *     (all optional; without user, a connection with no user name, as the server's own are;
+ *     files and locks are the files they hold open (their file numbers
  *     0, 1, ... in that order) and their record locks, TYPE the lock type number, default 9 (write).
  *     They get task ids when the file is read; a killed one stays gone until the file changes.
  *
@@ -105,7 +106,9 @@
  * Record reads: FRSVREC first, NXTVREC next (first without a current record), REDVREC the current,
  * REDRECPOS the record whose line starts at recbyt (it becomes the current one). Each line read from a
  * folder file counts as a read of the server (and of the file for record reads).
- * ctFILWCD(mask, 1 first | 2 next | 4 close): the data files matching the mask, in name order.
+ * ctFILWCD(mask, 1 first | 2 next | 4 close): the data files matching the mask, in name order,
+ * each with the folder's path before it (TORRATRA_SERVER_DIR/NAME); a file name given with that
+ * path (to ctFILWCD and the other functions) is the name without it.
  * CTHIST(filno, target, buf, recbyt, bufsiz, mode): 0x0002 first chooses the entries and gives the
  * first, 0x0004 next gives the next, 0x0200 ends. Mode: 0x2000 index entries, else data entries (0x1000;
  * both: 613); exactly one criterion (625): 0x0040 position = recbyt, 0x0080 key = target, 0x0010
@@ -605,8 +608,6 @@ static void load_clients(void)
                     c.logtim = (int)timegm(&tm);
             }
         }
-        if (c.user[0] == 0)
-            continue;
         for (i = 0; i < MAXCONN && srv.conns[i].used; i++)
             ;
         if (i == MAXCONN)
@@ -1577,6 +1578,11 @@ _Static_assert(sizeof(struct datobj) == 24, "DATOBJ is 24 bytes");
 
 static const char *norm(const char *name)
 {
+    const char *dir = getenv("TORRATRA_SERVER_DIR");
+    size_t n = dir ? strlen(dir) : 0;
+    if (n && !strncmp(name, dir, n) && (name[n] == '/' || dir[n - 1] == '/'))
+        for (name += n; *name == '/'; name++)
+            ;
     while (name[0] == '.' && name[1] == '/')
         name += 2;
     return name;
@@ -2153,14 +2159,14 @@ int ctFILWCD(char *infilnam, int opcode, char *outfilnam, int *poutfillen)
     struct inst *in;
     struct conn *c = enter(&in, "ctFILWCD");
     const char *dir = getenv("TORRATRA_SERVER_DIR");
-    char best[256] = "";
+    char best[256] = "", path[1024];
     struct dirent *e;
     DIR *d;
 
     if (c == NULL)
         return leave(in, NULL, ERR_CONN);
     if (opcode == 1) {
-        copy(in->wcd, infilnam, sizeof(in->wcd));
+        copy(in->wcd, norm(infilnam), sizeof(in->wcd));
         in->wcdlast[0] = 0;
         in->wcdon = 1;
     } else if (opcode == 4) {
@@ -2177,10 +2183,11 @@ int ctFILWCD(char *infilnam, int opcode, char *outfilnam, int *poutfillen)
     closedir(d);
     if (!best[0])
         return leave(in, c, ERR_END);
-    if ((int)strlen(best) >= *poutfillen)
+    folder_path(path, sizeof(path), best);
+    if ((int)strlen(path) >= *poutfillen)
         return leave(in, c, ERR_TRUNC);
-    strcpy(outfilnam, best);
-    *poutfillen = (int)strlen(best);
+    strcpy(outfilnam, path);
+    *poutfillen = (int)strlen(path);
     copy(in->wcdlast, best, sizeof(in->wcdlast));
     return leave(in, c, 0);
 }
