@@ -25,7 +25,7 @@ namespace ctreeACEMonitor
                     string funcName = cRow.Cells[2].Value.ToString();
                     foreach (string func in FavoriteFunctions)
                     {
-                        if (func.Contains(funcName))
+                        if (func.StartsWith(cRow.Cells[3].Value + "|") && func.Split('|')[2] == funcName)
                         {
                             FavoriteFunctions.Remove(func);
                             break;

@@ -734,25 +734,25 @@ namespace ctreeACEMonitor
 	                                                    if (numOfRows > 0 && gridRow < numOfRows)
 	                                                    {
 	                                                        // The rate is the change since the previous refresh
-	                                                        // divided by whole seconds (TimeSpan.Seconds, 0 to
-	                                                        // 59). For example, a counter that rose from 1000 to
-	                                                        // 4000 over 3 seconds shows 1,000. Under one second
-	                                                        // the cell shows 0 instead of dividing by zero.
-	                                                        if (diff.Seconds < 1)
+	                                                        // divided by the seconds between them. For example, a
+	                                                        // counter that rose from 1000 to 4000 over 3 seconds
+	                                                        // shows 1,000. Under one second the cell shows 0
+	                                                        // instead of dividing by zero.
+	                                                        if (diff.TotalSeconds < 1)
 	                                                        {
 	                                                            columns[col.Index].Value = 0;
 	                                                        }
 	                                                        else
 	                                                        {
-	                                                            columns[col.Index].Value = ((counter.Value - prevStatValues[x, roIndex]) / diff.Seconds).ToString("N0");
+	                                                            columns[col.Index].Value = ((counter.Value - prevStatValues[x, roIndex]) / diff.TotalSeconds).ToString("N0");
 	                                                        }
 	                                                    }
 	                                                    else
 	                                                    {
-	                                                        if (diff.Seconds < 1)
+	                                                        if (diff.TotalSeconds < 1)
 	                                                            dataRow[col.Index] = "0.00";
 	                                                        else
-	                                                            dataRow[col.Index] = ((counter.Value - prevStatValues[x, roIndex]) / diff.Seconds).ToString("N0");
+	                                                            dataRow[col.Index] = ((counter.Value - prevStatValues[x, roIndex]) / diff.TotalSeconds).ToString("N0");
 	                                                    }
 	                                                }
 	                                                // The current value is stored even on the first
@@ -794,12 +794,11 @@ namespace ctreeACEMonitor
                         
                         DataGridViewRow nRow=null;
                         int nRowIndex = 0;
-                        // Existing rows are reused only while x is below the row count minus the
-                        // two totals rows. Here x counts every file, including filtered ones,
-                        // while gridRow counts only the displayed rows.
-                        if (numOfRows >0 && x < numOfRows-2)
+                        // The row just filled: an existing one while gridRow is below the row
+                        // count (gridRow counts only the displayed rows, after the totals rows).
+                        if (numOfRows >0 && gridRow < numOfRows)
                         {
-                            nRowIndex = x;
+                            nRowIndex = gridRow;
                             nRow = filesStatsGrid.Rows[nRowIndex];
                         }
                         else

@@ -107,9 +107,9 @@ namespace ctreeACEMonitor
                 if (openFilesGrid.CurrentCell != null)
                 {
                     string fileName = openFilesGrid.Rows[openFilesGrid.CurrentCell.RowIndex].Cells[1].Value.ToString();
-                    // The snapshot view reads the file number straight from column 0 instead of
+                    // The snapshot view reads the server file number from column 4 instead of
                     // decoding the name.
-                    string fileNumber = openFilesGrid.Rows[openFilesGrid.CurrentCell.RowIndex].Cells[0].Value.ToString();
+                    string fileNumber = openFilesGrid.Rows[openFilesGrid.CurrentCell.RowIndex].Cells[4].Value.ToString();
                     RefreshFileSnap(fileName, fileNumber);
                 }
             }
@@ -171,6 +171,20 @@ namespace ctreeACEMonitor
                 else
                     grid.Sort(column, ListSortDirection.Descending);
             }
+        }
+
+        private void filesStatsGrid_Sorted(object sender, EventArgs e)
+        {
+            // Mono's grid sorts without raising SortCompare: the totals rows go back to rows 0 and 1.
+            string[] totals = { "Totals Row - Function", "Totals Row - Value" };
+            for (int i = 0; filesStatTotalsRow && i < totals.Length; i++)
+                foreach (DataGridViewRow row in filesStatsGrid.Rows)
+                    if (totals[i].Equals(row.Cells[0].Value) && row.Index != i)
+                    {
+                        filesStatsGrid.Rows.Remove(row);
+                        filesStatsGrid.Rows.Insert(i, row);
+                        break;
+                    }
         }
 
         private void allCB_CheckedChanged(object sender, EventArgs e)

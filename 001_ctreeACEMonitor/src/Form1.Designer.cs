@@ -1086,6 +1086,7 @@ namespace ctreeACEMonitor
             this.filesStatsGrid.RowHeadersVisible = false;
             this.filesStatsGrid.SelectionMode = DataGridViewSelectionMode.FullRowSelect;
             this.filesStatsGrid.SortCompare += new DataGridViewSortCompareEventHandler(this.filesStatsGrid_SortCompare);
+            this.filesStatsGrid.Sorted += new System.EventHandler(this.filesStatsGrid_Sorted);
             this.filesStatsGrid.ColumnDisplayIndexChanged += new DataGridViewColumnEventHandler(this.filesStatsGrid_ColumnDisplayIndexChanged);
             this.filesStatsGrid.ColumnWidthChanged += new DataGridViewColumnEventHandler(this.filesStatsGrid_ColumnWidthChanged);
             this.filesStatsGrid.MouseMove += new MouseEventHandler(this.filesStatsGrid_MouseMove);
@@ -1617,6 +1618,7 @@ namespace ctreeACEMonitor
             this.SFMembersCB.Location = new Point(220, 17);
             this.SFMembersCB.Name = "SFMembersCB";
             this.SFMembersCB.Text = "Superfile Members";
+            this.SFMembersCB.CheckedChanged += new System.EventHandler(this.dataCB_CheckedChanged);
             // tabFilesHist
             this.tabFilesHist.Controls.Add(this.splitContainer2);
             this.tabFilesHist.Controls.Add(this.panel7);

@@ -46,6 +46,8 @@
  *   NAME.def     the definition of NAME.EXT, a line each:
  *     record fixed|variable      fixed (default) or variable-length records
  *     flags N                    header flags (GETFIL ctHFILEFLAGS; the monitor hides files with 1)
+ *     super N                    superfile type of the file and its indexes (ctGetOpenFiles suptyp,
+ *                                GFMS suptyp): 1 host, 2 member (default 0: none)
  *     field NAME TYPE [LENGTH]   TYPE one of INT1 UINT1 INT2 UINT2 INT4 UINT4 INT8 FLOAT DOUBLE FSTRING
  *                                STRING VSTRING BINARY TIME4 (type codes 1..14); LENGTH (at most 256) for
  *                                FSTRING and BINARY, the maximum for STRING and VSTRING; fixed fields first
@@ -264,7 +266,7 @@ struct field { char name[NAMELEN]; int type, len, off; };
 struct index { char name[64]; int dup, nseg, seg[MAXSEG]; };   /* seg: field numbers */
 struct def {
     int ok;                     /* read from a definition */
-    int variable, flags, reclen, nfld, nidx;    /* reclen: the fixed fields' length */
+    int variable, flags, super, reclen, nfld, nidx;     /* reclen: the fixed fields' length */
     struct field fld[MAXFLD];
     struct index idx[MAXIDX];
 };
@@ -1648,6 +1650,8 @@ static void load_def(struct def *d, const char *name)
             d->variable = !strcasecmp(w[1], "variable");
         else if (!strcasecmp(w[0], "flags") && w[1])
             d->flags = atoi(w[1]);
+        else if (!strcasecmp(w[0], "super") && w[1])
+            d->super = atoi(w[1]);
         else if (!strcasecmp(w[0], "field") && w[2] && d->nfld < MAXFLD) {
             for (t = 0; ftype_names[t] && strcasecmp(ftype_names[t], w[2]); t++)
                 ;
@@ -2233,6 +2237,7 @@ int ctGetOpenFiles(short connection, void *p, int *pn)
             PUT4(e, 0, i);
             PUT4(e, 4, status[i]);
             e[8] = (unsigned char)srv.sf[i].filtyp;
+            e[9] = (unsigned char)srv.sf[i].def.super;
             memcpy(e + 12, srv.sf[i].name, strlen(srv.sf[i].name) < 251 ? strlen(srv.sf[i].name) : 251);
         }
     *pn = n;
@@ -2370,6 +2375,7 @@ static short file_snapshot(unsigned char *b, int i)
     PUT8(b, 128, f->rdtim);                     /* fredtim */
     PUT4(b, 212, f->def.reclen);
     PUT4(b, 228, f->filtyp);
+    PUT4(b, 244, f->def.super);                 /* suptyp */
     PUT4(b, 288, locks);                        /* flokcur */
     PUT4(b, 316, users);                        /* fusrcnt */
     snap_flavor(b, 369);                        /* the file's */
