@@ -162,7 +162,7 @@ namespace ctreeACEMonitor
             try
             {
                 toolName = ((ToolStripMenuItem)sender).Text + ".exe";
-                Process.Start(toolName);
+                Process.Start(Path.Combine(Application.StartupPath, toolName));
             }
             catch (Exception ex)
             {
@@ -542,6 +542,8 @@ namespace ctreeACEMonitor
                 ACEServer server = new ACEServer();
                 server.FriendlyName = "Default Server";
                 server.HostOrIP = machineName;
+                server.ServerName = serverName;
+                server.IsamPortNumber = isamPort;
                 server.UserName = userName;
                 server.UserPassword = userPassword.ToString();
                 servers.Items.Add(server);

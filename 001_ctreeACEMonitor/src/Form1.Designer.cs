@@ -2020,7 +2020,7 @@ namespace ctreeACEMonitor
             this.backgroundWorker3.DoWork += new DoWorkEventHandler(this.backgroundWorker3_DoWork);
             this.backgroundWorker4.WorkerSupportsCancellation = true;
             this.backgroundWorker4.DoWork += new DoWorkEventHandler(this.backgroundWorker4_DoWork);
-            this.helpProvider.HelpNamespace = "ctreeACEMonitor.chm";
+            this.helpProvider.HelpNamespace = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "ctreeACEMonitor.html");
             this.loginImageList.ColorDepth = ColorDepth.Depth32Bit;
             this.loginImageList.ImageSize = new Size(16, 16);
             this.loginImageList.Images.Add(new Bitmap(16, 16));

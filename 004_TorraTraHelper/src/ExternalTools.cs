@@ -6,7 +6,7 @@ namespace TorraTra.Helper
 {
     /// <summary>
     /// Fills a Tools menu with the other programs found beside the running one. Each item's text
-    /// is the program's file name without ".exe"; the caller starts Text + ".exe".
+    /// is the program's file name without ".exe"; the caller starts Text + ".exe" from the program's folder.
     /// </summary>
     public class ExternalTools
     {
