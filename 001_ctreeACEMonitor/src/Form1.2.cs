@@ -114,7 +114,9 @@ namespace ctreeACEMonitor
                 TorraTra.Isam.mCtree.SwitchCtree(CtId);
                 TorraTra.ServerMonitor.ctmon.Logof();
                 TorraTra.Isam.mCtree.UnRegisterCtree(CtId);
+            }
 
+            // the monitors' own connections end too, logged on or not: a waiting SYSMON would keep the process alive
                 if (IsMonitorMainActive)
                 {
                     TorraTra.Isam.mCtree.SwitchCtree(CtIdMon);
@@ -128,7 +130,6 @@ namespace ctreeACEMonitor
                     TorraTra.ServerMonitor.ctmon.Logof();
                     TorraTra.Isam.mCtree.UnRegisterCtree(CtIdMon2);
                 }
-            }
 
             if (WindowState != FormWindowState.Minimized)
             {

@@ -604,6 +604,8 @@ namespace ctreeACEMonitor
 
                     timer1.Enabled = false;
                     this.Text = "Server Monitor";
+                    connToolStripStatusLabel.Text = connToolStripStatusLabel.ToolTipText = "Disconnected";
+                    connToolStripStatusLabel.Image = null;
                     logged = false;
                 }
             }
