@@ -30,7 +30,7 @@ namespace ctreeACEMonitor.Tests
                 {
                     ToolStripButton button = Get<ToolStripButton>(form, "collectSnapshotsButton");
                     button.Checked = true;
-                    using (SystemMonitorTests.Answer(box =>
+                    using (Answer<Form>(box =>
                     {
                         ((Snapshots)box).snapshotInterval.Value = 1;
                         ((Snapshots)box).logFuncTimingsCB.Checked = true;

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
+using static ctreeACEMonitor.Tests.FormTests;
 
 namespace ctreeACEMonitor.Tests
 {
@@ -49,32 +50,26 @@ namespace ctreeACEMonitor.Tests
         /// </summary>
         internal static Timer AnswerDialogs(string fileName, string description, List<string> shown)
         {
-            Timer timer = new Timer { Interval = 100 };
-            timer.Tick += (s, e) =>
+            return FormTests.Answer<Form>(box =>
             {
-                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                List<Control> controls = Controls(box).ToList();
+                Button button = controls.OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == "Save" || b.Text.Replace("&", "") == "Open");
+                if (box is UDFDescription)
                 {
-                    List<Control> controls = Controls(box).ToList();
-                    Button button = controls.OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == "Save" || b.Text.Replace("&", "") == "Open");
-                    if (box is UDFDescription)
-                    {
-                        ((UDFDescription)box).textBox1.Text = description;
-                        box.DialogResult = DialogResult.OK;
-                    }
-                    else if (button != null)
-                    {
-                        controls.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = fileName;
-                        button.PerformClick();
-                    }
-                    else
-                    {
-                        shown.Add(string.Join("|", controls.Select(c => c.Text)));
-                        box.Close();
-                    }
+                    ((UDFDescription)box).textBox1.Text = description;
+                    box.DialogResult = DialogResult.OK;
                 }
-            };
-            timer.Start();
-            return timer;
+                else if (button != null)
+                {
+                    controls.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = fileName;
+                    button.PerformClick();
+                }
+                else
+                {
+                    shown.Add(string.Join("|", controls.Select(c => c.Text)));
+                    box.Close();
+                }
+            });
         }
 
         private static IEnumerable<Control> Controls(Control parent)
@@ -115,11 +110,6 @@ namespace ctreeACEMonitor.Tests
             using (AnswerDialogs(null, description, new List<string>()))
                 FormTests.Call(form, "setFunctionToolStripMenuItem_Click", Get<ToolStripMenuItem>(form, function), EventArgs.Empty);
             return favorites;
-        }
-
-        private static T Get<T>(Form1 form, string field)
-        {
-            return FormTests.Get<T>(form, field);
         }
 
         [Fact]

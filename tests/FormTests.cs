@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -34,22 +35,32 @@ namespace ctreeACEMonitor.Tests
         }
 
         /// <summary>
+        /// While the returned timer runs, each modal box of type T the form opens goes to answer,
+        /// which closes it or sets its result.
+        /// </summary>
+        internal static Timer Answer<T>(Action<T> answer) where T : Form
+        {
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (T box in Application.OpenForms.OfType<T>().Where(f => f.Modal).ToList())
+                    answer(box);
+            };
+            timer.Start();
+            return timer;
+        }
+
+        /// <summary>
         /// Answers the message boxes the form opens while the returned timer runs: each box's texts
         /// are added to shown and the box is closed.
         /// </summary>
         internal static Timer AnswerMessageBoxes(List<string> shown)
         {
-            Timer timer = new Timer { Interval = 100 };
-            timer.Tick += (s, e) =>
+            return Answer<MessageBoxEx>(box =>
             {
-                foreach (Form box in Application.OpenForms.OfType<MessageBoxEx>().ToList())
-                {
-                    shown.Add(string.Join("|", box.Controls.Cast<Control>().Select(c => c.Text)));
-                    box.Close();
-                }
-            };
-            timer.Start();
-            return timer;
+                shown.Add(string.Join("|", box.Controls.Cast<Control>().Select(c => c.Text)));
+                box.Close();
+            });
         }
 
         internal static Form1 NewForm(string user, string password)

@@ -38,19 +38,6 @@ namespace ctreeACEMonitor.Tests
                 return key.GetValue(name);
         }
 
-        /// <summary>Answers the modal forms of type T that open while the returned timer runs.</summary>
-        internal static Timer Answer<T>(Action<T> answer) where T : Form
-        {
-            Timer timer = new Timer { Interval = 100 };
-            timer.Tick += (s, e) =>
-            {
-                foreach (T form in Application.OpenForms.OfType<T>().ToList())
-                    answer(form);
-            };
-            timer.Start();
-            return timer;
-        }
-
         public void Dispose()
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
@@ -94,7 +81,7 @@ namespace ctreeACEMonitor.Tests
                 using (new OpenFilesFolder())   // a file limit: Form1_Activated lists the open files
                 using (Form1 next = new Form1())
                 using (FormTests.AnswerMessageBoxes(shown))
-                using (UserSettings.Answer<ServerConnect>(dialog => { dialogs++; dialog.Close(); }))
+                using (FormTests.Answer<ServerConnect>(dialog => { dialogs++; dialog.Close(); }))
                 {
                     FormTests.Call(next, "Form1_Load", null, EventArgs.Empty);
                     FormTests.Call(next, "Form1_Activated", null, EventArgs.Empty);
@@ -120,7 +107,7 @@ namespace ctreeACEMonitor.Tests
                 FormTests.Get<ToolStripButton>(form, "refreshToolStripButton").PerformClick();
                 Assert.Contains(users.Rows.Cast<DataGridViewRow>(), row => admin(row));
 
-                using (UserSettings.Answer<Options>(options => { options.RefreshRate.Value = 2; options.DialogResult = DialogResult.OK; }))
+                using (FormTests.Answer<Options>(options => { options.RefreshRate.Value = 2; options.DialogResult = DialogResult.OK; }))
                     FormTests.Call(form, "autoRefreshToolStripMenuItem_Click", null, EventArgs.Empty);
                 Timer timer = FormTests.Get<Timer>(form, "timer1");
                 ToolStripButton autoRefresh = FormTests.Get<ToolStripButton>(form, "autoRefreshToolStripButton");

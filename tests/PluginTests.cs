@@ -20,7 +20,7 @@ namespace ctreeACEMonitor.Tests
             using (new UserSettings())
             using (new OpenFilesFolder())   // a file limit: Form1_Activated lists the open files
             using (Form1 form = new Form1())
-            using (UserSettings.Answer<ServerConnect>(dialog => { dialogs++; dialog.Close(); }))
+            using (FormTests.Answer<ServerConnect>(dialog => { dialogs++; dialog.Close(); }))
             {
                 IPlugin plugin = form;
                 plugin.SetIsPlugin();

@@ -36,7 +36,7 @@ namespace ctreeACEMonitor.Tests
                 dialog.customTimeoutUpDown.Value = 1;
 
                 List<string> shown = new List<string>();
-                using (SystemMonitorTests.Answer(box => { shown.Add(box.Text); box.Close(); }))
+                using (Answer<Form>(box => { shown.Add(box.Text); box.Close(); }))
                 {
                     Call<Quiesce>(dialog, "quiesceButton_Click");
                     Assert.Equal(0, mCtree.RegisterCtree("QuiescedLogon"));

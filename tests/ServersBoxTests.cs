@@ -35,7 +35,7 @@ namespace ctreeACEMonitor.Tests
                 ToolStripComboBox box = FormTests.Get<ToolStripComboBox>(form, "serversCB");
                 Assert.Equal(new object[] { "Default Server" }, box.Items.Cast<object>());
 
-                using (UserSettings.Answer<ServerManager>(manager =>
+                using (FormTests.Answer<ServerManager>(manager =>
                 {
                     Field<TextBox>(manager, "serverNameTB").Text = "TESTSERVER";
                     Field<Button>(manager, "changeButton").PerformClick();

@@ -38,22 +38,6 @@ namespace ctreeACEMonitor.Tests
         }
 
         /// <summary>
-        /// While the returned timer runs, each modal box the form opens goes to answer, which
-        /// closes it or sets its result.
-        /// </summary>
-        internal static Timer Answer(Action<Form> answer)
-        {
-            Timer timer = new Timer { Interval = 100 };
-            timer.Tick += (s, e) =>
-            {
-                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
-                    answer(box);
-            };
-            timer.Start();
-            return timer;
-        }
-
-        /// <summary>
         /// Waits until the monitor worker waits in SYSMON: its connection shows an active SYSMON call.
         /// </summary>
         private static DataGridView WaitForTheReader(Form1 form)
