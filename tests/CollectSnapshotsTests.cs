@@ -13,11 +13,6 @@ namespace ctreeACEMonitor.Tests
     /// </summary>
     public class CollectSnapshotsTests
     {
-        public CollectSnapshotsTests()
-        {
-            Assert.NotNull(StandInServer.Folder);
-        }
-
         [Fact]
         public void SnapshotsWithFunctionTimingsAreLoggedEveryIntervalUntilStopped()
         {

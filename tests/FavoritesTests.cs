@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 using static ctreeACEMonitor.Tests.FormTests;
+using static ctreeACEMonitor.Tests.ServerTabsTests;
 
 namespace ctreeACEMonitor.Tests
 {
@@ -14,11 +15,6 @@ namespace ctreeACEMonitor.Tests
     /// </summary>
     public class FavoritesTests
     {
-        public FavoritesTests()
-        {
-            Assert.NotNull(StandInServer.Folder);
-        }
-
         /// <summary>
         /// A form logged on and set up as the program does once it is connected (Form1_Activated);
         /// Dispose logs off.
@@ -90,11 +86,6 @@ namespace ctreeACEMonitor.Tests
             grid.ClearSelection();
             foreach (DataGridViewRow row in grid.Rows)
                 row.Selected = names.Contains(row.Cells[column].Value);
-        }
-
-        private static DataGridViewRow Row(DataGridView grid, int column, string text)
-        {
-            return grid.Rows.Cast<DataGridViewRow>().Single(r => text.Equals(r.Cells[column].Value));
         }
 
         /// <summary>

@@ -14,11 +14,6 @@ namespace ctreeACEMonitor.Tests
     /// </summary>
     public class FormTests
     {
-        public FormTests()
-        {
-            Assert.NotNull(StandInServer.Folder);
-        }
-
         internal static void Set(Form1 form, string field, object value)
         {
             typeof(Form1).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, value);

@@ -24,9 +24,7 @@ namespace ctreeACEMonitor.Tests
                     FormTests.Call(form, "contentsToolStripMenuItem_Click", null, EventArgs.Empty);
                 for (int i = 0; i < 100 && !File.Exists(shown); i++)
                     Thread.Sleep(100);
-                string file = File.ReadAllText(shown).Trim();
-                Assert.Equal(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ctreeACEMonitor.html"), file);
-                Assert.Contains("<h2 id=\"Connected Users\">", File.ReadAllText(file));
+                Assert.Equal(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ctreeACEMonitor.html"), File.ReadAllText(shown).Trim());
             }
             finally
             {

@@ -15,11 +15,6 @@ namespace ctreeACEMonitor.Tests
     /// </summary>
     public class MemoryUsageTests
     {
-        public MemoryUsageTests()
-        {
-            Assert.NotNull(StandInServer.Folder);
-        }
-
         [Fact]
         public void ColoursFollowTheMemoryAndTickedCountersAreCollectedUntilStopped()
         {

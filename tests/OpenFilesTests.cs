@@ -47,11 +47,6 @@ namespace ctreeACEMonitor.Tests
     /// </summary>
     public class OpenFilesTests
     {
-        public OpenFilesTests()
-        {
-            Assert.NotNull(StandInServer.Folder);
-        }
-
         private static string[] Column(DataGridView grid, int column)
         {
             return grid.Rows.Cast<DataGridViewRow>().Select(r => Convert.ToString(r.Cells[column].Value)).ToArray();

@@ -54,11 +54,6 @@ namespace ctreeACEMonitor.Tests
 
     public class OptionsTests
     {
-        public OptionsTests()
-        {
-            Assert.NotNull(StandInServer.Folder);
-        }
-
         [Fact]
         public void AutoConnectAndRememberPasswordConnectTheNextStartWithoutTheDialog()
         {

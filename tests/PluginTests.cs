@@ -8,11 +8,6 @@ namespace ctreeACEMonitor.Tests
 {
     public class PluginTests
     {
-        public PluginTests()
-        {
-            Assert.NotNull(StandInServer.Folder);
-        }
-
         [Fact]
         public void AHostHandsTheConnectionValuesAndTheMonitorConnectsWithoutTheDialog()
         {

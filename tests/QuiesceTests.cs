@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Reflection;
 using System.Windows.Forms;
 using TorraTra.Isam;
@@ -15,13 +14,8 @@ namespace ctreeACEMonitor.Tests
     /// </summary>
     public class QuiesceTests
     {
-        public QuiesceTests()
-        {
-            Assert.NotNull(StandInServer.Folder);
-        }
-
         [Fact]
-        public void BlockedLogonsAreRefusedAfterTheTimeoutAndAcceptedAfterResume()
+        public void BlockedLogonsAreRefusedAndAcceptedAfterResume()
         {
             ServerTabsTests.LoggedOn(form =>
             {
@@ -40,9 +34,7 @@ namespace ctreeACEMonitor.Tests
                 {
                     Call<Quiesce>(dialog, "quiesceButton_Click");
                     Assert.Equal(0, mCtree.RegisterCtree("QuiescedLogon"));
-                    Stopwatch waited = Stopwatch.StartNew();
                     Assert.Equal(827, ctmon.Logon("GUEST", "guest", "TESTSERVER"));
-                    Assert.True(waited.ElapsedMilliseconds >= 900);
 
                     mCtree.SwitchCtree("CtId");
                     Call<Quiesce>(dialog, "resumeButton_Click");

@@ -15,33 +15,18 @@ namespace ctreeACEMonitor.Tests
     /// </summary>
     public class ServerTabsTests
     {
-        public ServerTabsTests()
-        {
-            Assert.NotNull(StandInServer.Folder);
-        }
-
         internal static DataGridViewRow Row(DataGridView grid, int column, string text)
         {
-            return grid.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells[column].Value == text);
+            return grid.Rows.Cast<DataGridViewRow>().Single(r => text.Equals(r.Cells[column].Value));
         }
 
         /// <summary>
-        /// Runs body on a form logged on as ADMIN, and logs off whatever happens.
+        /// Runs body on a form logged on as ADMIN and set up as the program does, and logs off whatever happens.
         /// </summary>
         internal static void LoggedOn(Action<Form1> body)
         {
-            using (Form1 form = NewForm("ADMIN", "secret"))
-            {
-                try
-                {
-                    Assert.True((bool)Call(form, "Login", false));
-                    body(form);
-                }
-                finally
-                {
-                    Call(form, "Logoff");
-                }
-            }
+            using (FavoritesTests.Connected connected = new FavoritesTests.Connected())
+                body(connected.Form);
         }
 
         [Fact]
@@ -91,8 +76,6 @@ namespace ctreeACEMonitor.Tests
             {
                 LoggedOn(form =>
                 {
-                    Call(form, "SetupCategories");
-                    Call(form, "SetupSystemConfig");
                     Call(form, "RefreshSystemConfig");
                     DataGridView grid = Get<DataGridView>(form, "SysCfgGrid");
                     Assert.Equal("16", Row(grid, 1, "USERS").Cells[4].Value);
@@ -122,7 +105,6 @@ namespace ctreeACEMonitor.Tests
             {
                 LoggedOn(form =>
                 {
-                    Call(form, "SetupIOPerf");
                     Call(form, "RefreshIOPerformances");
                     DataGridView grid = Get<DataGridView>(form, "IoPerfGrid");
                     double reads = double.Parse((string)Row(grid, 1, "Read operations").Cells[2].Value);

@@ -10,11 +10,6 @@ namespace ctreeACEMonitor.Tests
 {
     public class ServersBoxTests
     {
-        public ServersBoxTests()
-        {
-            Assert.NotNull(StandInServer.Folder);
-        }
-
         private static T Field<T>(ServerManager manager, string name)
         {
             return (T)typeof(ServerManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager);

@@ -14,11 +14,6 @@ namespace ctreeACEMonitor.Tests
     /// </summary>
     public class SnapshotTabsTests
     {
-        public SnapshotTabsTests()
-        {
-            Assert.NotNull(StandInServer.Folder);
-        }
-
         private static double Number(DataGridViewRow row, int column)
         {
             return double.Parse((string)row.Cells[column].Value);
@@ -29,8 +24,6 @@ namespace ctreeACEMonitor.Tests
         {
             LoggedOn(form =>
             {
-                Call(form, "SetupCategories");
-                Call(form, "SetupSystemSnapShot");
                 Call(form, "RefreshSystemSnapShot");
                 DataGridView grid = Get<DataGridView>(form, "SysSnapGrid");
                 DataGridViewRow calls = Row(grid, 1, "scttot_call");
@@ -55,8 +48,6 @@ namespace ctreeACEMonitor.Tests
             {
                 LoggedOn(form =>
                 {
-                    Call(form, "SetupCategories");
-                    Call(form, "SetupUserSnapShot");
                     Call(form, "RefreshUserSnapShot", true);
                     Call(form, "RefreshConnUsrs", false);
                     ComboBox box = Get<ComboBox>(form, "usersCB");
@@ -84,8 +75,6 @@ namespace ctreeACEMonitor.Tests
                 LoggedOn(form =>
                 {
                     Assert.Contains(Get<TabPage>(form, "tabSqlSnp"), Get<TabControl>(form, "tabControl1").TabPages.Cast<TabPage>());
-                    Call(form, "SetupCategories");
-                    Call(form, "SetupSqlSnapShot");
                     Call(form, "RefreshSqlSnapShot");
                     Assert.Equal("40", Row(Get<DataGridView>(form, "SqlSnapGrid"), 1, "sctdscmax").Cells[4].Value);
 
@@ -107,7 +96,6 @@ namespace ctreeACEMonitor.Tests
         {
             LoggedOn(form =>
             {
-                Call(form, "SetupFunctions");
                 DataGridViewRow row = Row(Get<DataGridView>(form, "FunctionsGrid"), 1, "ctGetConnectionInfo");
                 try
                 {

@@ -18,11 +18,6 @@ namespace ctreeACEMonitor.Tests
     /// </summary>
     public class SystemMonitorTests
     {
-        public SystemMonitorTests()
-        {
-            Assert.NotNull(StandInServer.Folder);
-        }
-
         /// <summary>
         /// Runs the form's message loop until done() holds, for at most 10 seconds.
         /// </summary>
