@@ -117,19 +117,19 @@ namespace ctreeACEMonitor
             }
 
             // the monitors' own connections end too, logged on or not: a waiting SYSMON would keep the process alive
-                if (IsMonitorMainActive)
-                {
-                    TorraTra.Isam.mCtree.SwitchCtree(CtIdMon);
-                    TorraTra.ServerMonitor.ctmon.Logof();
-                    TorraTra.Isam.mCtree.UnRegisterCtree(CtIdMon);
-                }
+            if (IsMonitorMainActive)
+            {
+                TorraTra.Isam.mCtree.SwitchCtree(CtIdMon);
+                TorraTra.ServerMonitor.ctmon.Logof();
+                TorraTra.Isam.mCtree.UnRegisterCtree(CtIdMon);
+            }
 
-                if (IsMonitorPerfActive)
-                {
-                    TorraTra.Isam.mCtree.SwitchCtree(CtIdMon2);
-                    TorraTra.ServerMonitor.ctmon.Logof();
-                    TorraTra.Isam.mCtree.UnRegisterCtree(CtIdMon2);
-                }
+            if (IsMonitorPerfActive)
+            {
+                TorraTra.Isam.mCtree.SwitchCtree(CtIdMon2);
+                TorraTra.ServerMonitor.ctmon.Logof();
+                TorraTra.Isam.mCtree.UnRegisterCtree(CtIdMon2);
+            }
 
             if (WindowState != FormWindowState.Minimized)
             {

@@ -16,7 +16,7 @@ namespace TorraTra.Helper
             foreach (string file in Directory.GetFiles(Application.StartupPath, "*.exe"))
             {
                 string name = Path.GetFileName(file);
-                if (string.Equals(name, self, StringComparison.OrdinalIgnoreCase) || name.EndsWith(".vshost.exe", StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(name, self, StringComparison.OrdinalIgnoreCase))
                     continue;
                 menu.DropDownItems.Add(new ToolStripMenuItem(Path.GetFileNameWithoutExtension(file)));
             }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
@@ -13,9 +12,9 @@ namespace TorraTra.Helper
     public class MessageBoxEx : Form
     {
         private PictureBox iconBox;
-        private Label messageLabel;
+        protected Label messageLabel;
         private CheckBox comboCB;
-        private List<Button> buttons = new List<Button>();
+        private Button okButton;
 
         public MessageBoxEx(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon)
         {
@@ -23,7 +22,6 @@ namespace TorraTra.Helper
             this.Text = caption;
             messageLabel.Text = text;
             SetIcon(icon);
-            SetButtons(buttons);
         }
 
         public MessageBoxEx(string text, string caption)
@@ -94,46 +92,13 @@ namespace TorraTra.Helper
                 case MessageBoxIcon.Error:          iconBox.Image = SystemIcons.Error.ToBitmap(); break;
                 case MessageBoxIcon.Warning:        iconBox.Image = SystemIcons.Warning.ToBitmap(); break;
                 case MessageBoxIcon.Information:    iconBox.Image = SystemIcons.Information.ToBitmap(); break;
-                case MessageBoxIcon.Question:       iconBox.Image = SystemIcons.Question.ToBitmap(); break;
                 default:                            iconBox.Visible = false; break;
             }
         }
 
-        private void SetButtons(MessageBoxButtons buttonSet)
-        {
-            switch (buttonSet)
-            {
-                case MessageBoxButtons.OKCancel:
-                    AddButton("Cancel", DialogResult.Cancel); AddButton("OK", DialogResult.OK); break;
-                case MessageBoxButtons.YesNo:
-                    AddButton("No", DialogResult.No); AddButton("Yes", DialogResult.Yes); break;
-                case MessageBoxButtons.YesNoCancel:
-                    AddButton("Cancel", DialogResult.Cancel); AddButton("No", DialogResult.No); AddButton("Yes", DialogResult.Yes); break;
-                case MessageBoxButtons.RetryCancel:
-                    AddButton("Cancel", DialogResult.Cancel); AddButton("Retry", DialogResult.Retry); break;
-                case MessageBoxButtons.AbortRetryIgnore:
-                    AddButton("Ignore", DialogResult.Ignore); AddButton("Retry", DialogResult.Retry); AddButton("Abort", DialogResult.Abort); break;
-                default:
-                    AddButton("OK", DialogResult.OK); break;
-            }
-        }
-
-        private void AddButton(string text, DialogResult result)
-        {
-            Button button = new Button();
-            button.Text = text;
-            button.DialogResult = result;
-            button.Size = new Size(75, 23);
-            buttons.Add(button);
-            this.Controls.Add(button);
-            if (result == DialogResult.Cancel || buttons.Count == 1)
-                this.CancelButton = button;
-            this.AcceptButton = button;
-        }
-
         /// <summary>
-        /// Sizes the box to its text; the check box goes under the text and the buttons, added
-        /// from the right, under it.
+        /// Sizes the box to its text; the check box goes under the text and the OK button, on the
+        /// right, under it.
         /// </summary>
         protected override void OnLoad(EventArgs e)
         {
@@ -146,14 +111,8 @@ namespace TorraTra.Helper
                 y = comboCB.Bottom + 8;
                 width = Math.Max(width, comboCB.Right + 16);
             }
-            int x = width - 12;
-            foreach (Button button in buttons)
-            {
-                x -= button.Width;
-                button.Location = new Point(x, y);
-                x -= 6;
-            }
-            this.ClientSize = new Size(width, y + 23 + 12);
+            okButton.Location = new Point(width - 12 - okButton.Width, y);
+            this.ClientSize = new Size(width, y + okButton.Height + 12);
             base.OnLoad(e);
         }
 
@@ -162,6 +121,7 @@ namespace TorraTra.Helper
             this.iconBox        = new PictureBox();
             this.messageLabel   = new Label();
             this.comboCB        = new CheckBox();
+            this.okButton       = new Button();
             this.SuspendLayout();
             // 
             // iconBox
@@ -182,14 +142,26 @@ namespace TorraTra.Helper
             // 
             this.comboCB.AutoSize   = true;
             this.comboCB.Name       = "comboCB";
+            this.comboCB.TabIndex   = 1;
             this.comboCB.Visible    = false;
+            // 
+            // okButton
+            // 
+            this.okButton.DialogResult  = DialogResult.OK;
+            this.okButton.Name          = "okButton";
+            this.okButton.Size          = new Size( 75, 23 );
+            this.okButton.TabIndex      = 0;
+            this.okButton.Text          = "OK";
             // 
             // MessageBoxEx
             // 
+            this.AcceptButton       = this.okButton;
+            this.CancelButton       = this.okButton;
             this.ClientSize         = new Size( 300, 100 );
             this.Controls.Add( this.iconBox );
             this.Controls.Add( this.messageLabel );
             this.Controls.Add( this.comboCB );
+            this.Controls.Add( this.okButton );
             this.FormBorderStyle    = FormBorderStyle.FixedDialog;
             this.MaximizeBox        = false;
             this.MinimizeBox        = false;

@@ -72,9 +72,9 @@ namespace TorraTra.Helper
         private void addButton_Click(object sender, EventArgs e)
         {
             string name = friendlyNameTB.Text.Trim();
-            if (name.Length == 0 || servers.GetServer(name) != null)
+            if (name.Length == 0)
             {
-                MessageBox.Show("Enter a server name that is not in the list", "Servers Manager");
+                MessageBox.Show("Enter a server name", "Servers Manager");
                 return;
             }
             ACEServer server = new ACEServer();
@@ -88,14 +88,12 @@ namespace TorraTra.Helper
         {
             if (serversLB.SelectedIndex < 0)
                 return;
-            string name = friendlyNameTB.Text.Trim();
-            ACEServer other = servers.GetServer(name);
-            ACEServer server = servers.Items[serversLB.SelectedIndex];
-            if (name.Length == 0 || (other != null && other != server))
+            if (friendlyNameTB.Text.Trim().Length == 0)
             {
-                MessageBox.Show("Enter a server name that is not in the list", "Servers Manager");
+                MessageBox.Show("Enter a server name", "Servers Manager");
                 return;
             }
+            ACEServer server = servers.Items[serversLB.SelectedIndex];
             SetServer(server);
             serversLB.Items[serversLB.SelectedIndex] = server.FriendlyName;
         }

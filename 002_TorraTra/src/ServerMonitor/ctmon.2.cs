@@ -265,34 +265,11 @@ namespace TorraTra.ServerMonitor
             return S;
         }
 
-        // CTSQLCTL: Option is the input; Control and Output may be null
+        // CTSQLCTL: Option is the input; the only caller passes null for Control and Output
         public static unsafe int SQLCTL(StringBuilder Control, String Option, StringBuilder Output)
         {
-            IntPtr C = IntPtr.Zero, O = IntPtr.Zero;
-            int csize = 0, osize = 0;
-            if (Control != null)
-            {
-                csize = Math.Max(Control.Capacity, Control.Length + 1);
-                C = Marshal.AllocHGlobal(csize);
-                byte[] b = Encoding.Default.GetBytes(Control.ToString() + "\0");
-                Marshal.Copy(b, 0, C, b.Length);
-            }
-            if (Output != null)
-            {
-                osize = Math.Max(Output.Capacity, 1);
-                O = Marshal.AllocHGlobal(osize);
-                *(sbyte*)O = 0;
-            }
             IntPtr I = Marshal.StringToHGlobalAnsi(Option);
-            int ret = CTSQLCTL((sbyte*)C, csize, (sbyte*)I, Option == null ? 0 : Option.Length + 1, (sbyte*)O, osize);
-            if (Output != null)
-            {
-                Output.Length = 0;
-                Output.Append(new String((sbyte*)O));
-                Marshal.FreeHGlobal(O);
-            }
-            if (Control != null)
-                Marshal.FreeHGlobal(C);
+            int ret = CTSQLCTL(null, 0, (sbyte*)I, Option == null ? 0 : Option.Length + 1, null, 0);
             Marshal.FreeHGlobal(I);
             return ret;
         }
