@@ -80,6 +80,12 @@ namespace ctreeACEMonitor.Tests
                 Call(form, "Logoff");
                 Assert.Equal("Disconnected", Get<ToolStripStatusLabel>(form, "connToolStripStatusLabel").Text);
 
+                Set(form, "sslIsamMode", 1);
+                using (AnswerMessageBoxes(new List<string>()))
+                    Assert.True((bool)Call(form, "Login", false));
+                Assert.Equal("Connected with \"Basic\" SSL protocol", Get<ToolStripStatusLabel>(form, "connToolStripStatusLabel").ToolTipText);
+                Call(form, "Logoff");
+
                 Set(form, "userPassword", new StringBuilder("wrong"));
                 List<string> shown = new List<string>();
                 using (AnswerMessageBoxes(shown))

@@ -88,6 +88,12 @@ namespace ctreeACEMonitor.Tests
                 Assert.Equal(new FileInfo(OpenFilesFolder.Path("hcparts.dat")).Length.ToString(), Value("phyrec"));
                 Assert.Equal("2", Value("numrec"));
                 Assert.Equal("2", Value("fusrcnt"));
+
+                File.WriteAllText(OpenFilesFolder.Path("clients.txt"), "user=CLERK node=WS-1 files=hcstock.dat\n");
+                string shown = null;
+                using (FormTests.Answer<TorraTra.Helper.MessageBoxSuspend>(box => { shown = string.Join("|", box.Controls.Cast<Control>().Select(c => c.Text)); box.Close(); }))
+                    FormTests.Call(form, "RefreshOpenFiles", FormTests.Get<int>(form, "currentOpenFileTaskID"));
+                Assert.Contains("Error : 97\r\nBad User Identifier", shown);
             }
         }
     }

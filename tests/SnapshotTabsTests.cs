@@ -43,7 +43,7 @@ namespace ctreeACEMonitor.Tests
         public void UserSnapshotShowsTheConnectionChosenInTheBox()
         {
             string clients = Path.Combine(StandInServer.Folder, "clients.txt");
-            File.WriteAllLines(clients, new[] { "user=ORDERS node=WS-ORDERS addr=192.168.10.21" });
+            File.WriteAllLines(clients, new[] { "user=ORDERS node=WS-ORDERS addr=192.168.10.21 last=NXTVREC" });
             try
             {
                 LoggedOn(form =>
@@ -57,6 +57,14 @@ namespace ctreeACEMonitor.Tests
                     Assert.Equal("ORDERS", Row(grid, 1, "sct_userid").Cells[4].Value);
                     Assert.Equal("WS-ORDERS", Row(grid, 1, "snodname").Cells[4].Value);
                     Assert.Equal("192.168.10.21", Row(grid, 1, "sipaddr").Cells[4].Value);
+                    Assert.Equal("22", Row(grid, 1, "srqsfunc").Cells[4].Value);
+
+                    // clients listed while connected count in the system snapshot's users high mark
+                    File.AppendAllLines(clients, Enumerable.Repeat("user=GUEST", 20));
+                    Call(form, "SetupSystemSnapShot");
+                    Call(form, "RefreshSystemSnapShot");
+                    DataGridView system = Get<DataGridView>(form, "SysSnapGrid");
+                    Assert.True(Number(Row(system, 1, "sctnusersx"), 4) >= Number(Row(system, 1, "sctnusers"), 4));
                 });
             }
             finally

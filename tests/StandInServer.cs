@@ -32,7 +32,7 @@ namespace ctreeACEMonitor.Tests
             Directory.CreateDirectory(Folder);
             File.WriteAllLines(Path.Combine(Folder, "server.txt"), new[] {
                 "name TESTSERVER", "port 6597", "version 11.2.1", "connections 16", "sql on", "sqlcache 40 20 10",
-                "user ADMIN secret", "user GUEST guest" });
+                "ssl on", "user ADMIN secret", "user GUEST guest" });
             Environment.SetEnvironmentVariable("TORRATRA_SERVER_DIR", Folder);
         }
     }

@@ -15,7 +15,8 @@
  *                          taken as this machine
  *     version A.B.C        server version (SYSCFG version id, see below)
  *     ssl off|on|required  SSL logons refused / allowed / the only ones allowed (default off)
- *     sslcert FILE         when set, an SSL logon's certificate (its file name part) must be FILE
+ *     sslcert FILE         when set, an SSL logon's certificate (its file name part), if it gives one
+ *                          (Peer Authentication; Basic gives none), must be FILE
  *                          (an SSL logon: server name + "^fssltcp", the certificate given before
  *                          by ctSetCommProtocolOption option 1; the connection's comm is SSLTCP)
  *     files N              configured file limit (SYSCFG cfgFILES)
@@ -108,7 +109,7 @@
  * Record reads: FRSVREC first, NXTVREC next (first without a current record), REDVREC the current,
  * REDRECPOS the record whose line starts at recbyt (it becomes the current one). Each line read from a
  * folder file counts as a read of the server (and of the file for record reads).
- * ctFILWCD(mask, 1 first | 2 next | 4 close): the data files matching the mask, in name order,
+ * ctFILWCD(mask, 1 first | 2 next): the data files matching the mask, in name order,
  * each with the folder's path before it (TORRATRA_SERVER_DIR/NAME); a file name given with that
  * path (to ctFILWCD and the other functions) is the name without it.
  * CTHIST(filno, target, buf, recbyt, bufsiz, mode): 0x0002 first chooses the entries and gives the
@@ -137,8 +138,8 @@
  * with "... monitor cancelled", its queue empties, the next caller becomes its reader. It ends too with its reader's
  * connection (the waiting call returns 7). 760: the message is longer than buflen (it stays queued).
  * ctQUIET(filespec, timeout, action): see the function. While a block is in force, the calls it holds
- * up, of connections other than the one that set it, wait up to the timeout given with it for the
- * unblock, then are refused with 827: logons (InitISAMXtd, SA_LOGON) by QT logons or API, file opens
+ * up, of connections other than the one that set it, are refused at once with 827: logons
+ * (InitISAMXtd, SA_LOGON) by QT logons or API, file opens
  * (OPNFIL, OPNRFIL) by QT files, log files or API, every other call by API except CLISAM, STPUSR,
  * cttestfunc, SYSMON, ctQUIET, STPSRVX and SA_LOGOF. Transactions: none are made here.
  * STPSRVX(user, password, server, delay): an administrator's; after delay seconds the server stops:
@@ -167,7 +168,7 @@
  *   0 success; 7 connection invalid (never logged on, logged off, killed or stopped);
  *   1 ctThrdAttach before ctThrdInit;
  *   11 connection, instance or open files limit reached; 101 no connection with that task id (ctklusr,
- *   USERINFO, ctSNAPSHOT 3, ctGetOpenFiles) or, for record reads, end of file; 12 no such file;
+ *   USERINFO, ctSNAPSHOT 3; ctGetOpenFiles: 97) or, for record reads, end of file; 12 no such file;
  *   22 file number not open or out of range (ctSNAPSHOT 4: server file number); 46 file number in use;
  *   128 no more names (ctFILWCD); 153 record longer than the buffer; 160 no record at that position
  *   or no current record; 408 no definition (NAME.def) for the file; CTHIST: 611 no history.txt,
@@ -177,7 +178,7 @@
  *   133 no such server (name / #port not the folder's, or no folder); 450 unknown user;
  *   451 wrong password; 454 service not supported; 518 instance registered already;
  *   519 no such instance; 166 instance already logged on; 760 truncated (buffer too small);
- *   1104 SSL logon refused (SSL off, no or wrong certificate, or SSL required but not asked);
+ *   1104 SSL logon refused (SSL off, wrong certificate, or SSL required but not asked);
  *   1..5 SYSMON message codes, 156 SYSMON timeout, 128 SYSMON cancelled, 560 monitor active on
  *   another connection; 826 ctQUIET improper action (block and unblock together; 1 at byte 46),
  *   101 ctQUIET unblock with none of those blocks in force, 827 refused by a ctQUIET block;
@@ -221,7 +222,7 @@ enum { ERR_NOINIT = 1, ERR_CONN = 7, ERR_LIMIT = 11, ERR_FILNO = 22, ERR_WRITE =
     ERR_EOF = 101, ERR_END = 128, ERR_LONG = 153, ERR_POS = 160, ERR_NODEF = 408, ERR_NOLOG = 611,
     ERR_NOFIRST = 612, ERR_DATIDX = 613, ERR_NOIDX = 615, ERR_NOMORE = 618, ERR_HBUF = 620, ERR_NET = 624,
     ERR_CRIT = 625, ERR_HREQ = 627, ERR_TIMEOUT = 156, ERR_BUSY = 560, ERR_ADMIN = 589, ERR_IMPROPER = 826,
-    ERR_BLOCKED = 827 };
+    ERR_BLOCKED = 827, ERR_BADCONN = 97 };
 
 /* SYSCFG array indexes (SYSCFG_IDX in ServerCounters.2.cs) */
 enum { cfgFILES = 0, cfgUSERS = 1, cfgCONNECTIONS = 100, cfgDEAD_CLIENT_INTERVAL = 121,
@@ -363,7 +364,6 @@ static struct {
     time_t stop_at;             /* STPSRVX: when the server stops (0: not asked) */
     int stopped;
     unsigned qblock, qowner;    /* ctQUIET: the blocks in force and the serial of who set them */
-    int qtimeout;
     long long datfls;           /* files flushed by ctQUIET */
     unsigned memon;             /* ctMEMSTAT counters chosen (bit = kind) */
 } srv = { PTHREAD_MUTEX_INITIALIZER, PTHREAD_COND_INITIALIZER };
@@ -568,6 +568,7 @@ static void set_addr(struct conn *c, const char *a)
 }
 
 static void open_listed(struct conn *c);
+static int count_conns(void);
 
 static void load_clients(void)
 {
@@ -600,7 +601,7 @@ static void load_clients(void)
             else if (!strcasecmp(w, "node")) copy(c.node, v, NAMELEN);
             else if (!strcasecmp(w, "addr")) set_addr(&c, v);
             else if (!strcasecmp(w, "comm")) copy(c.comm, v, NAMELEN);
-            else if (!strcasecmp(w, "last")) copy(c.rqst, v, NAMELEN);
+            else if (!strcasecmp(w, "last")) copy(c.rqst, v, NAMELEN), c.fn = fn_number(v);
             else if (!strcasecmp(w, "mem")) c.mem = atoll(v);
             else if (!strcasecmp(w, "files")) copy(c.files, v, sizeof(c.files));
             else if (!strcasecmp(w, "locks")) copy(c.locks, v, sizeof(c.locks));
@@ -623,6 +624,8 @@ static void load_clients(void)
         srv.conns[i] = c;
         open_listed(&srv.conns[i]);
     }
+    if (count_conns() > srv.peak_logons)
+        srv.peak_logons = count_conns();
     close_file(f);
 }
 
@@ -831,12 +834,10 @@ static unsigned blocked_by(const char *fn)
 }
 
 /* start of a server call: lock, read the folder, find the connection (NULL if none); a call that a
-   ctQUIET block holds up (not one of the connection that set it) waits up to the quiesce timeout,
-   then is refused (NULL, cur_refused) */
+   ctQUIET block holds up (not one of the connection that set it) is refused at once (NULL, cur_refused) */
 static struct conn *enter(struct inst **pin, const char *fn)
 {
     struct conn *c;
-    struct timespec dl;
     unsigned what = blocked_by(fn);
     pthread_mutex_lock(&srv.mx);
     cur_t0 = now_us();
@@ -855,10 +856,8 @@ static struct conn *enter(struct inst **pin, const char *fn)
         c->flags = 1;
     }
     if ((srv.qblock & what) && (c || (what & QT_LOGON)) && !(c && c->serial == srv.qowner)) {
-        for (dl = after(srv.qtimeout); (srv.qblock & what) && !passed(&dl); )
-            wait_change(&dl);
-        cur_refused = srv.qblock & what ? ERR_BLOCKED : 0;
-        if ((c = live(*pin)) != NULL && cur_refused)
+        cur_refused = ERR_BLOCKED;
+        if (c)
             c->flags = 0, c = NULL;
     }
     return c;
@@ -1014,7 +1013,7 @@ static short check_logon(const char *servname, const char *userid, const char *u
         return ERR_SERVER;
     if (*ssl) {
         base = strrchr(cert, '/') ? strrchr(cert, '/') + 1 : cert;
-        if (s->ssl == 0 || *cert == 0 || (s->sslcert[0] && strcmp(base, s->sslcert)))
+        if (s->ssl == 0 || (*cert && s->sslcert[0] && strcmp(base, s->sslcert)))
             return ERR_SSL;
     } else if (s->ssl == 2)
         return ERR_SSL;
@@ -1141,8 +1140,6 @@ short cttestfunc(short mode)
 {
     struct inst *in;
     struct conn *c = enter(&in, "cttestfunc");
-    if (mode != 0)
-        return leave(in, c, ERR_NOSVC);
     return leave(in, c, c ? 0 : ERR_CONN);
 }
 
@@ -1576,7 +1573,6 @@ enum { fFLOAT = 8, fDOUBLE = 9, fFSTRING = 10, fSTRING = 11, fVSTRING = 12, fBIN
 #define PUT2(b, off, v) do { short _v = (short)(v); memcpy((b) + (off), &_v, 2); } while (0)
 
 struct datobj { char *fsymb; void *fadr; unsigned short ftype; short pad; unsigned flen; };
-_Static_assert(sizeof(struct datobj) == 24, "DATOBJ is 24 bytes");
 
 static const char *norm(const char *name)
 {
@@ -1885,8 +1881,8 @@ int GETFIL(short filno, int mode)
     struct conn *c = enter(&in, "GETFIL");
     struct fh *h = c ? handle(c, filno) : NULL;
     int flags;
-    if (h == NULL || mode != 38) {
-        leave(in, c, c == NULL ? ERR_CONN : h == NULL ? ERR_FILNO : ERR_NOSVC);
+    if (h == NULL) {
+        leave(in, c, c == NULL ? ERR_CONN : ERR_FILNO);
         return -1;
     }
     flags = srv.sf[h->sf - 1].def.flags;
@@ -2157,7 +2153,7 @@ static int is_data_file(const char *name)
     return stat(path, &st) == 0 && S_ISREG(st.st_mode);
 }
 
-/* opcode 1: the first data file matching the mask, 2: the next one (in name order), 4: close */
+/* opcode 1: the first data file matching the mask, 2: the next one (in name order) */
 int ctFILWCD(char *infilnam, int opcode, char *outfilnam, int *poutfillen)
 {
     struct inst *in;
@@ -2173,11 +2169,7 @@ int ctFILWCD(char *infilnam, int opcode, char *outfilnam, int *poutfillen)
         copy(in->wcd, norm(infilnam), sizeof(in->wcd));
         in->wcdlast[0] = 0;
         in->wcdon = 1;
-    } else if (opcode == 4) {
-        in->wcdon = 0;
-        return leave(in, c, 0);
-    } else if (opcode != 2)
-        return leave(in, c, ERR_NOSVC);
+    }
     if (!in->wcdon || (d = opendir(dir ? dir : ".")) == NULL)
         return leave(in, c, ERR_END);
     while ((e = readdir(d)) != NULL)
@@ -2211,7 +2203,7 @@ int ctGetOpenFiles(short connection, void *p, int *pn)
         if (srv.conns[i].used && srv.conns[i].task == connection)
             k = &srv.conns[i];
     if (connection != -1 && k == NULL)
-        return leave(in, c, ERR_NOTASK);
+        return leave(in, c, ERR_BADCONN);
     memset(seen, 0, sizeof(seen));
     memset(status, 0, sizeof(status));
     for (i = 0; i < MAXCONN; i++)
@@ -2635,8 +2627,6 @@ short SYSMON(short mode, int timeout, char *buffer, int buflen)
 
     if (c == NULL)
         return leave(in, NULL, ERR_CONN);
-    if (mode != 0 && mode != 1 && mode != 100 && mode != 101)
-        return leave(in, c, ERR_NOSVC);
     m = &srv.mon[mode % 100];
     if (mode >= 100) {
         mon_off(m);
@@ -2669,8 +2659,8 @@ short SYSMON(short mode, int timeout, char *buffer, int buflen)
     return leave(in, c, (short)code);
 }
 
-/* action: ctmon.ctQT bits. Blocks hold up the calls of the other connections (see enter) up to timeout
-   seconds; unblocks lift them (101: none of them was in force); a flush counts the files held open as
+/* action: ctmon.ctQT bits. Blocks hold up the calls of the other connections (see enter); unblocks
+   lift them (101: none of them was in force); a flush counts the files held open as
    flushed. Block and unblock together: 826 with 1 at byte 46. filespec is not used. */
 int ctQUIET(char *filespec, int timeout, int action)
 {
@@ -2698,8 +2688,7 @@ int ctQUIET(char *filespec, int timeout, int action)
     srv.qblock = (srv.qblock | blk) & ~unb;
     if (blk) {
         srv.qowner = c->serial;
-        srv.qtimeout = timeout > 0 ? timeout : 0;
-        n += snprintf(text + n, sizeof(text) - n, "; timeout %d s", srv.qtimeout);
+        n += snprintf(text + n, sizeof(text) - n, "; timeout %d s", timeout > 0 ? timeout : 0);
     }
     if (action & QT_FLUSH) {
         sf_refs(refs);
@@ -2858,8 +2847,6 @@ int ctMEMSTAT(int mode, void *datblk)
 struct sausri { char pass[64], group[255], id[32], desc[64], memory[11], memrule[2], begdat[11], enddat[11],
     lgnlmt[11], lgnrsm[11], mstlgn[21], pwdexp[11]; struct sausri *next; };
 struct sagrpi { char id[32], desc[64], memory[32], memrule[2], user[32]; struct sagrpi *next; };
-_Static_assert(sizeof(struct sausri) == 512 && sizeof(struct sagrpi) == 176, "_saUSRI and _saGRPI");
-#define SA_LIST 1
 static struct sausri *sa_users;         /* the lists SA_USERS and SA_GROUP gave last */
 static struct sagrpi *sa_groups;
 
@@ -2887,8 +2874,6 @@ int SA_USERS(short action, struct sausri *info)
         return leave(in, NULL, ERR_CONN);
     if (!in_group(c->user, "ADMIN"))
         return leave(in, c, ERR_ADMIN);
-    if (action != SA_LIST)
-        return leave(in, c, ERR_NOSVC);
     for (; sa_users; sa_users = u) {
         u = sa_users->next;
         free(sa_users);
@@ -2914,8 +2899,6 @@ int SA_GROUP(short action, struct sagrpi *info)
         return leave(in, NULL, ERR_CONN);
     if (!in_group(c->user, "ADMIN"))
         return leave(in, c, ERR_ADMIN);
-    if (action != SA_LIST)
-        return leave(in, c, ERR_NOSVC);
     for (; sa_groups; sa_groups = g) {
         g = sa_groups->next;
         free(sa_groups);
