@@ -54,7 +54,7 @@ namespace ctreeACEMonitor.Tests
         {
             using (new OpenFilesFolder())
             using (FavoritesTests.Connected connected = new FavoritesTests.Connected())
-            using (FavoritesTests.AnswerDialogs(null, null, new List<string>()))
+            using (Timer boxes = FavoritesTests.AnswerDialogs(null, null, new List<string>()))
             {
                 Form1 form = connected.Form;
                 string view = View("hcview.xml", new object[] { "File name", 150, 0, "NONE", "NONE" }, new object[] { "numrec", 60, 70, "NONE", "AVG" },
@@ -100,6 +100,25 @@ namespace ctreeACEMonitor.Tests
                 grid = LoadView(form, saved);
                 Assert.Equal(new[] { "File name", "numrec", "phyrec", "phyrec %", "nument", "fredops", "fredops\nx Sec." }, grid.Columns.Cast<DataGridViewColumn>().Select(c => c.HeaderText));
                 Assert.Equal(new[] { 150, 60, 111, 80, 70, 70, 80 }, grid.Columns.Cast<DataGridViewColumn>().Select(c => c.Width));
+
+                // Select columns: a combo cell entered keeps its value, a choice in it applies
+                boxes.Stop();
+                using (FormTests.Answer<SelectColumns>(box =>
+                {
+                    DataGridView counters = box.Controls.OfType<DataGridView>().Single();
+                    DataGridViewRow phyrec = counters.Rows.Cast<DataGridViewRow>().Single(r => "phyrec".Equals(r.Cells[1].Value));
+                    DataGridViewRow fredbyt = counters.Rows.Cast<DataGridViewRow>().Single(r => "fredbyt".Equals(r.Cells[1].Value));
+                    counters.CurrentCell = phyrec.Cells[3];
+                    counters.BeginEdit(true);
+                    fredbyt.Cells[0].Value = true;
+                    counters.CurrentCell = fredbyt.Cells[4];
+                    counters.BeginEdit(true);
+                    ((ComboBox)counters.EditingControl).SelectedItem = "SUM";
+                    box.AcceptButton.PerformClick();
+                }))
+                    FormTests.Call(form, "selectColumnsToolStripMenuItem_Click", null, EventArgs.Empty);
+                Assert.Equal(new[] { "File name", "numrec", "phyrec", "phyrec %", "nument", "fredops", "fredops\nx Sec.", "fredbyt" }, grid.Columns.Cast<DataGridViewColumn>().Select(c => c.HeaderText));
+                Assert.Equal(new[] { "Totals Row - Function", "AVG", "SUM", "", "MAX", "MIN", "", "SUM" }, Row(grid, 0));
             }
         }
 

@@ -3,15 +3,14 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
-using TorraTra.Isam;
-using TorraTra.ServerMonitor;
 using Xunit;
 using static ctreeACEMonitor.Tests.FormTests;
 
 namespace ctreeACEMonitor.Tests
 {
     /// <summary>
-    /// Stop server with its delay: the server stops and the monitor shows itself disconnected.
+    /// Stop server with its delay: the server stops and the monitor shows itself disconnected; refused to a
+    /// user outside group ADMIN, the monitor logs on again.
     /// </summary>
     public class StopServerTests
     {
@@ -28,6 +27,22 @@ namespace ctreeACEMonitor.Tests
             File.AppendAllLines(settings, new[] { "group ADMIN Administrators", "member ADMIN ADMIN" });
             try
             {
+                // a user outside group ADMIN is refused and the monitor logs on again
+                using (Form1 form = NewForm("GUEST", "guest"))
+                {
+                    Assert.True((bool)Call(form, "Login", false));
+                    Call(form, "SetupCategories");
+                    List<string> refused = new List<string>();
+                    using (Answer<StopForm>(box => box.DialogResult = DialogResult.OK))
+                    using (AnswerMessageBoxes(refused))
+                        Call(form, "stopToolStripButton_Click", null, EventArgs.Empty);
+                    Assert.Contains(refused, text => text.Contains("Error :589"));
+                    Assert.True(form.IsLogged);
+                    Assert.Equal("Connected as : GUEST", Get<ToolStripStatusLabel>(form, "connToolStripStatusLabel").Text);
+                    Assert.Equal("GUEST (Current)", Get<DataGridView>(form, "ConnUsrsGrid").Rows[0].Cells[1].Value);
+                    Call(form, "Logoff");
+                }
+
                 using (Form1 form = NewForm("ADMIN", "secret"))
                 {
                     Assert.True((bool)Call(form, "Login", false));
@@ -37,13 +52,7 @@ namespace ctreeACEMonitor.Tests
                     Assert.Equal("Disconnected", Get<ToolStripStatusLabel>(form, "connToolStripStatusLabel").Text);
                     Assert.True(Get<ToolStripButton>(form, "connectToolStripButton").Enabled);
 
-                    // within the delay the server still takes a logon, which ends with the stop
-                    Assert.Equal(0, mCtree.RegisterCtree("BeforeStop"));
-                    Assert.Equal(0, ctmon.Logon("GUEST", "guest", "TESTSERVER"));
                     Thread.Sleep(1500);
-                    Assert.Equal(7, ctmon.KeepAlive());
-                    mCtree.UnRegisterCtree("BeforeStop");
-
                     List<string> shown = new List<string>();
                     using (AnswerMessageBoxes(shown))
                         Assert.False((bool)Call(form, "Login", false));

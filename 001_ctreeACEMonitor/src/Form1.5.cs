@@ -587,7 +587,10 @@ namespace ctreeACEMonitor
                 {
                     DisplayError(retValue);
                     // User has been killed
+                    mCtree.UnRegisterCtree(CtId);
+                    logged = false;
                     Login(false);
+                    SetupGrids();
                 }
                 else
                 {

@@ -578,6 +578,7 @@ namespace ctreeACEMonitor
             this.readyToolStripStatusLabel, this.connToolStripStatusLabel, this.miscToolStripStatusLabel, this.timeToolStripStatusLabel});
             this.statusStrip1.Location = new Point(0, 658);
             this.statusStrip1.Name = "statusStrip1";
+            this.statusStrip1.ShowItemToolTips = true;
             this.statusStrip1.Size = new Size(1000, 22);
             this.readyToolStripStatusLabel.Name = "readyToolStripStatusLabel";
             this.readyToolStripStatusLabel.Text = "Ready";
@@ -1891,6 +1892,7 @@ namespace ctreeACEMonitor
             this.label10.Text = "Rate (sec.) :";
             this.MemorySamplingRate.Location = new Point(75, 19);
             this.MemorySamplingRate.Maximum = new decimal(new int[] { 3600, 0, 0, 0 });
+            this.MemorySamplingRate.Minimum = new decimal(new int[] { 1, 0, 0, 0 });
             this.MemorySamplingRate.Name = "MemorySamplingRate";
             this.MemorySamplingRate.Size = new Size(55, 20);
             this.MemorySamplingRate.Value = new decimal(new int[] { 5, 0, 0, 0 });

@@ -28,6 +28,8 @@ namespace ctreeACEMonitor
         public SelectColumns(ServerCounters fileCounters, SortedList<int, StatCounter> statCounters)
         {
             InitializeComponent();
+            // set here: Mono makes it on a combo cell's first edit, which rebinds the grid and blanks that cell
+            BindingContext = new BindingContext();
             this.statCounters = statCounters;
             functionColumn.Items.AddRange(Enum.GetNames(typeof(FUNCTION)));
             totalsColumn.Items.AddRange(Enum.GetNames(typeof(TOTALS)));

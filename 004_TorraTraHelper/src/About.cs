@@ -1,26 +1,21 @@
 using System;
 using System.Drawing;
-using System.Reflection;
 using System.Windows.Forms;
 
 namespace TorraTra.Helper
 {
     /// <summary>
-    /// The About box: the product's image, name and version.
+    /// The About box: the product's image and name.
     /// </summary>
     public class About : Form
     {
         private PictureBox pictureBox1;
         private Label productLabel;
-        private Label versionLabel;
         private Button okButton;
 
         public About()
         {
             InitializeComponent();
-            Assembly program = Assembly.GetEntryAssembly();
-            if (program != null)
-                versionLabel.Text = "Version " + program.GetName().Version;
         }
 
         public Bitmap Bmp
@@ -39,7 +34,6 @@ namespace TorraTra.Helper
         {
             this.pictureBox1    = new PictureBox();
             this.productLabel   = new Label();
-            this.versionLabel   = new Label();
             this.okButton       = new Button();
             this.SuspendLayout();
             // 
@@ -57,12 +51,6 @@ namespace TorraTra.Helper
             this.productLabel.Location  = new Point( 72, 14 );
             this.productLabel.Name      = "productLabel";
             // 
-            // versionLabel
-            // 
-            this.versionLabel.AutoSize  = true;
-            this.versionLabel.Location  = new Point( 74, 42 );
-            this.versionLabel.Name      = "versionLabel";
-            // 
             // okButton
             // 
             this.okButton.DialogResult  = DialogResult.OK;
@@ -79,7 +67,6 @@ namespace TorraTra.Helper
             this.ClientSize         = new Size( 294, 111 );
             this.Controls.Add( this.pictureBox1 );
             this.Controls.Add( this.productLabel );
-            this.Controls.Add( this.versionLabel );
             this.Controls.Add( this.okButton );
             this.FormBorderStyle    = FormBorderStyle.FixedDialog;
             this.MaximizeBox        = false;
