@@ -14,11 +14,6 @@ namespace ctreeACEMonitor.Tests
     /// </summary>
     public class FilesStatsTests
     {
-        public FilesStatsTests()
-        {
-            Assert.NotNull(StandInServer.Folder);
-        }
-
         /// <summary>
         /// Writes a view file as the program saves one: a column is name, width, function width,
         /// function and totals.

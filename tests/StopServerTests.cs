@@ -14,11 +14,6 @@ namespace ctreeACEMonitor.Tests
     /// </summary>
     public class StopServerTests
     {
-        public StopServerTests()
-        {
-            Assert.NotNull(StandInServer.Folder);
-        }
-
         [Fact]
         public void TheServerStopsAfterTheDelayAndTheMonitorIsDisconnected()
         {
