@@ -61,7 +61,6 @@ namespace ctreeACEMonitor.Tests
 
                     // clients listed while connected count in the system snapshot's users high mark
                     File.AppendAllLines(clients, Enumerable.Repeat("user=GUEST", 20));
-                    Call(form, "SetupSystemSnapShot");
                     Call(form, "RefreshSystemSnapShot");
                     DataGridView system = Get<DataGridView>(form, "SysSnapGrid");
                     Assert.True(Number(Row(system, 1, "sctnusersx"), 4) >= Number(Row(system, 1, "sctnusers"), 4));

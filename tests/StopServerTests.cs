@@ -41,7 +41,7 @@ namespace ctreeACEMonitor.Tests
                 using (Form1 form = NewForm("ADMIN", "secret"))
                 {
                     Assert.True((bool)Call(form, "Login", false));
-                    using (Answer<Form>(box => { ((StopForm)box).Delay.Value = 1; box.DialogResult = DialogResult.OK; }))
+                    using (Answer<StopForm>(box => { box.Delay.Value = 1; box.DialogResult = DialogResult.OK; }))
                         Call(form, "stopToolStripButton_Click", null, EventArgs.Empty);
                     Assert.False(form.IsLogged);
                     Assert.Equal("Disconnected", Get<ToolStripStatusLabel>(form, "connToolStripStatusLabel").Text);

@@ -11,7 +11,7 @@ namespace TorraTra.Helper
     /// </summary>
     public class MessageBoxEx : Form
     {
-        private PictureBox iconBox;
+        protected PictureBox iconBox;
         protected Label messageLabel;
         private CheckBox comboCB;
         private Button okButton;

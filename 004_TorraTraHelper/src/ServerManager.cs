@@ -71,8 +71,7 @@ namespace TorraTra.Helper
 
         private void addButton_Click(object sender, EventArgs e)
         {
-            string name = friendlyNameTB.Text.Trim();
-            if (name.Length == 0)
+            if (friendlyNameTB.Text.Trim().Length == 0)
             {
                 MessageBox.Show("Enter a server name", "Servers Manager");
                 return;
