@@ -17,9 +17,8 @@ namespace TorraTra.Helper
 
             try
             {
-                XmlReader reader = XmlReader.Create(filename);
-                servers = (ctreeACEServers)SerializerObj.Deserialize(reader);
-                reader.Close();
+                using (XmlReader reader = XmlReader.Create(filename))
+                    servers = (ctreeACEServers)SerializerObj.Deserialize(reader);
             }
             catch
             {
