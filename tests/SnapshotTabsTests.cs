@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using TorraTra.ServerCounters;
 using Xunit;
 using static ctreeACEMonitor.Tests.FormTests;
 using static ctreeACEMonitor.Tests.ServerTabsTests;
@@ -36,6 +37,16 @@ namespace ctreeACEMonitor.Tests
                 Assert.True(Number(calls, 4) >= before + 20);
                 Assert.True(Number(calls, 8) > 0);
                 Assert.Equal("1,000,000", Row(grid, 1, "scthrtimbas").Cells[4].Value);
+
+                // auto scaling by a maximum of 1, which no division brings a value under, still ends
+                Counter counter = Get<ServerCounters>(form, "myCounters").Counters["scttot_call"];
+                counter.Divisor = 1;
+                counter.MaxValue = 1;
+                Assert.True(System.Threading.Tasks.Task.Run(() =>
+                {
+                    TorraTra.Isam.mCtree.SwitchCtree("CtId");
+                    Get<ServerCounters>(form, "myCounters").Update();
+                }).Wait(10000));
             });
         }
 

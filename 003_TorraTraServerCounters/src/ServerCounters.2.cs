@@ -1067,7 +1067,7 @@ namespace TorraTra.ServerCounters
                     else 
                         highLow = false;
                     if (highLow == true) 
-                        scthrtimbas = (UInt32)ctmon.RevInt64(globalSS.scthrtimbas);
+                        scthrtimbas = ctmon.RevInt64(globalSS.scthrtimbas);
                     else 
                         scthrtimbas = globalSS.scthrtimbas;
                     if (scthrtimbas == 0) 

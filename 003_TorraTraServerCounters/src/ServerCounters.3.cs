@@ -500,7 +500,7 @@ namespace TorraTra.ServerCounters
 		//-----------------------------------------------------------------------------
 		public void Clear()
 		{
-			m_ScaledValuePerSecond = m_ScaledValue = m_ValuePerSecond = m_Value = 0.0;
+			m_ScaledValuePerSecondEx = m_ScaledValueEx = m_ScaledValuePerSecond = m_ScaledValue = m_ValuePerSecond = m_Value = 0.0;
 			m_PreviousValue = 0.0;
 			// Forces the next SetValue to treat its reading as the baseline, so the first rate
 			// after a clear is 0 instead of a jump from zero.
@@ -717,8 +717,8 @@ namespace TorraTra.ServerCounters
 
 							// In MULTIPLY mode each step divides by the maximum again. Example:
 							// with max 1000 and a value of 2,500,000, the multiplier becomes 2 and
-							// the shown value 2.5.
-							while (m_ScaledValue > m_maxValue)
+							// the shown value 2.5. A maximum of 1 or less cannot bring it down.
+							while (m_ScaledValue > m_maxValue && m_maxValue > 1)
 							{
 								m_Multiplier++;
 								m_ScaledValue /= m_maxValue;
@@ -791,7 +791,7 @@ namespace TorraTra.ServerCounters
 								m_ScaledValuePerSecond = m_ScaledValuePerSecondEx;
 							}
 
-							while (m_ScaledValuePerSecond > m_maxValuePerSecond)
+							while (m_ScaledValuePerSecond > m_maxValuePerSecond && m_maxValuePerSecond > 1)
 							{
 								++m_MultiplierPerSecond;
 								m_ScaledValuePerSecond /= m_maxValuePerSecond;
