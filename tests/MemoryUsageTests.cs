@@ -47,6 +47,8 @@ namespace ctreeACEMonitor.Tests
                     Call(form, "memCollectButton_Click", collect, EventArgs.Empty);
                     Assert.Equal("Stop Collecting", collect.Text);
                     SystemMonitorTests.PumpUntil(() => File.Exists(file) && File.ReadAllLines(file).Length >= 2);
+                    // no file named: the server's error, not an exception
+                    Assert.NotEqual(0, ctmon.MemStat(ctmon.MEMSTAT_MODE.SCREEN_TRACKING, null, 0, 1));
 
                     collect.Checked = false;
                     Call(form, "memCollectButton_Click", collect, EventArgs.Empty);

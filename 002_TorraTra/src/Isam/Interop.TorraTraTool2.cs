@@ -100,6 +100,7 @@ namespace TorraTra.Isam
                 ix= ((IFIL_STRUCT)ifil).ix;
                 rfstfld=((IFIL_STRUCT)ifil).rfstfld;
                 rlstfld=((IFIL_STRUCT)ifil).rlstfld;
+                tfilno=((IFIL_STRUCT)ifil).tfilno;
                 // Marks the struct as filled in. A default-constructed value keeps isValid false.
                 isValid = true;
             }
@@ -425,26 +426,26 @@ namespace TorraTra.Isam
             public UInt32 extra;
 
             /// <summary>
-            /// Each field takes the single byte found at its 4-byte-aligned offset in source, so
-            /// source must hold at least 53 bytes or an IndexOutOfRangeException is thrown.
+            /// Each field takes the 4 bytes found at its 4-byte-aligned offset in source, so
+            /// source must hold at least 60 bytes or an ArgumentException is thrown.
             /// </summary>
             public NOTIFY_STRUCT(byte[] source)
             {
-                this.action = source[0];
-                this.actor = source[4];
-                this.tranhw = source[8];
-                this.tranlw = source[12];
-                this.opcode = source[16];
-                this.objhandle = source[20];
-                this.idxmemno = source[24];
-                this.contents = source[28];
-                this.controls = source[32];
-                this.datahw = source[36];
-                this.datalw = source[40];
-                this.auxdhw = source[44];
-                this.auxdlw = source[48];
-                this.varlen = source[52];
-                this.extra = 52;
+                this.action = BitConverter.ToUInt32(source, 0);
+                this.actor = BitConverter.ToInt32(source, 4);
+                this.tranhw = BitConverter.ToInt32(source, 8);
+                this.tranlw = BitConverter.ToInt32(source, 12);
+                this.opcode = BitConverter.ToInt32(source, 16);
+                this.objhandle = BitConverter.ToInt32(source, 20);
+                this.idxmemno = BitConverter.ToInt32(source, 24);
+                this.contents = BitConverter.ToUInt32(source, 28);
+                this.controls = BitConverter.ToUInt32(source, 32);
+                this.datahw = BitConverter.ToInt32(source, 36);
+                this.datalw = BitConverter.ToInt32(source, 40);
+                this.auxdhw = BitConverter.ToInt32(source, 44);
+                this.auxdlw = BitConverter.ToInt32(source, 48);
+                this.varlen = BitConverter.ToUInt32(source, 52);
+                this.extra = BitConverter.ToUInt32(source, 56);
             }
          };
 

@@ -476,6 +476,7 @@ namespace TorraTra.ServerMonitor
 
             // Avoid 64k boundry during allocation...
             IntPtr ptr = Marshal.AllocHGlobal(192 * (*pnconnections));
+            Marshal.Copy(new byte[192 * (*pnconnections)], 0, ptr, 192 * (*pnconnections));
             psconninfo = (ctconinf*)ptr.ToPointer();
 
             // retrieve
@@ -694,7 +695,7 @@ namespace TorraTra.ServerMonitor
         public static unsafe int MemStat(ctmon.MEMSTAT_MODE Mode, String Option, long Seqlow, long Seqhgh)
         {
             IntPtr P;
-            int i, j;
+            int i, j, ret;
 
             // The options mode sends only the option text, or a null pointer when Option is null.
             // All other modes build a memSTAT block instead.
@@ -704,31 +705,33 @@ namespace TorraTra.ServerMonitor
                 if (Option != null)
                     P = Marshal.StringToHGlobalAnsi(Option);
 
-                return ctMEMSTAT((int)ctmon.MEMSTAT_MODE.MEMSTATopts, P);
+                ret = ctMEMSTAT((int)ctmon.MEMSTAT_MODE.MEMSTATopts, P);
+                Marshal.FreeHGlobal(P);
+                return ret;
             }
             else
             {
+                P = IntPtr.Zero;
                 if (Option != null)
-                    Marshal.StringToHGlobalAnsi(Option);
+                    P = Marshal.StringToHGlobalAnsi(Option);
 
                 // allocate structure
                 memSTAT MS = new memSTAT();
 
                 MS.filnam = new Byte[1024];
-                sbyte* CBuff = (sbyte*)Marshal.StringToHGlobalAnsi(Option).ToPointer();
-                // Option must not be null in this branch because its length is read. Each byte is
-                // copied with a zero after it, so filnam stays terminated. filnam holds 1024
-                // bytes, which bounds the option length.
-                for (i = 0; i < Option.Length; ++i)
+                sbyte* CBuff = (sbyte*)P.ToPointer();
+                // A null Option leaves filnam empty. Each byte is copied with a zero after it, so
+                // filnam stays terminated. filnam holds 1024 bytes, which bounds the option length.
+                for (i = 0; Option != null && i < Option.Length; ++i)
                 {
                     j = i + 1;
                     MS.filnam[i] = (byte)CBuff[i];
                     MS.filnam[j] = 0;
                 }
+                Marshal.FreeHGlobal(P);
 
-                // These fixed values are sent whatever is passed in Seqlow and Seqhgh.
-                MS.seqhgh = 0;
-                MS.seqlow = 1;
+                MS.seqhgh = Seqhgh;
+                MS.seqlow = Seqlow;
 
                 // setup the params
                 IntPtr IP;
@@ -736,7 +739,9 @@ namespace TorraTra.ServerMonitor
                 // StructureToPtr must not write past it.
                 IP = Marshal.AllocHGlobal(1040 + 10); // up to 1k path of file the 10 is padding overhead
                 Marshal.StructureToPtr(MS, IP, false);
-                return ctMEMSTAT((int)Mode, IP);
+                ret = ctMEMSTAT((int)Mode, IP);
+                Marshal.FreeHGlobal(IP);
+                return ret;
             }
         }
     }
