@@ -23,7 +23,7 @@ namespace ctreeACEMonitor.Tests
                 "2026-03-01T10:01:00 2 add parts.dat 100 GUEST LAPTOP 2 | 2|nut|15",
                 "2026-03-01T10:02:00 3 update parts.dat 0 GUEST LAPTOP 2 | 1|bolt|40",
                 "2026-03-01T10:03:00 4 delete parts.dat 100 ADMIN CONSOLE 1 | 2|nut|15",
-                "2026-03-01T10:04:00 5 add parts.dat 10 ADMIN CONSOLE 1 | 3|washer|7" });
+                "2026-03-01T10:04:00 3000000000 add parts.dat 10 ADMIN CONSOLE 1 | 3|washer|7" });
 
             using (Form1 form = FormTests.NewForm("ADMIN", "secret"))
             {
@@ -51,6 +51,14 @@ namespace ctreeACEMonitor.Tests
                     grid.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells["trntyp"].Value));
                 Assert.Equal(new[] { "ADMIN", "ADMIN", "GUEST", "GUEST", "GUEST", "ADMIN" },
                     grid.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells["usrname"].Value));
+                Assert.Equal(3000000000L, grid.Rows[0].Cells["tranno"].Value);
+
+                // the record of a row while the connection is gone: the error in the status bar
+                FormTests.Call(form, "Logoff");
+                grid.Rows[1].Selected = true;
+                FormTests.Call(form, "viewRecordToolStripMenuItem_Click", null, null);
+                Assert.StartsWith("Error - Cannot Open File", status.Text);
+                Assert.True((bool)FormTests.Call(form, "Login", false));
 
                 grid.Rows[1].Selected = true;
                 List<string> fields = new List<string>();

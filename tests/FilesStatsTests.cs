@@ -85,6 +85,10 @@ namespace ctreeACEMonitor.Tests
                 Assert.Equal(new[] { "hcparts.dat", "hcstock.dat", "hcstock.idx" }, Names(grid));
                 Assert.Equal(new[] { "Totals Row - Function", "AVG", "SUM" }, Row(grid, 0).Take(3));
                 Assert.Equal(new[] { "Totals Row - Value", "2", "45" }, Row(grid, 1).Take(3));
+                // a totals row sorts first whichever of the two compared rows it is
+                DataGridViewSortCompareEventArgs compare = new DataGridViewSortCompareEventArgs(grid.Columns[1], 1.0, 9.0, 2, 0);
+                FormTests.Call(form, "filesStatsGrid_SortCompare", grid, compare);
+                Assert.Equal(1, compare.SortResult);
                 grid.Rows[2].Selected = true;
                 FormTests.Call(form, "RefreshFilesStats", -1);
                 Assert.Equal("hcparts.dat", grid.SelectedRows.Cast<DataGridViewRow>().Single().Cells[0].Value);

@@ -33,6 +33,8 @@ namespace ctreeACEMonitor.Tests
         public void ConnectedUsersListsConnectionsAndTerminatesOne()
         {
             string clients = Path.Combine(StandInServer.Folder, "clients.txt");
+            string settings = Path.Combine(StandInServer.Folder, "server.txt");
+            string[] saved = File.ReadAllLines(settings);
             File.WriteAllLines(clients, new[] { "user=ORDERS node=WS-ORDERS addr=192.168.10.21 last=NXTVREC", "node=CHECKPOINT" });
             try
             {
@@ -58,11 +60,22 @@ namespace ctreeACEMonitor.Tests
                     Call(form, "killSelectedConnectionToolStripMenuItem_Click", menu.Items[0], EventArgs.Empty);
                     Assert.DoesNotContain(grid.Rows.Cast<DataGridViewRow>(), r => (string)r.Cells[1].Value == "ORDERS");
                     Assert.Single(grid.Rows.Cast<DataGridViewRow>(), r => (string)r.Cells[3].Value == "CHECKPOINT");
+
+                    // a server without ctGetConnectionInfo: rows kept and updated, the current one once
+                    File.AppendAllText(settings, "cfg 239 0\n");
+                    Call(form, "Logoff");
+                    Assert.True((bool)Call(form, "Login", false));
+                    Call(form, "RefreshUserSnapShot", true);
+                    Call(form, "RefreshConnUsrs", false);
+                    Call(form, "RefreshConnUsrs", false);
+                    Assert.Single(grid.Rows.Cast<DataGridViewRow>(), r => (string)r.Cells[1].Value == "ADMIN (Current)");
+                    Assert.Equal("Total Connections = 2 ( SQL = 0 - ISAM = 2 )", Get<ToolStripStatusLabel>(form, "miscToolStripStatusLabel").Text);
                 });
             }
             finally
             {
                 File.Delete(clients);
+                File.WriteAllLines(settings, saved);
             }
         }
 

@@ -140,9 +140,10 @@ namespace ctreeACEMonitor
       else
       {
         // This local list shadows the field myUsers. "this.myUsers" below refers to the counter
-        // source. The current task id is put first so it is matched even if the server list omits
-        // it.
+        // source. The current task id is put first, once, so it is matched even if the server
+        // list omits it.
         ArrayList myUsers = new ArrayList(this.myUsers.GetUsersTaskId());
+        myUsers.Remove(currentTaskID.ToString());
         myUsers.Insert(0, currentTaskID.ToString());
 
         // update gridrows
@@ -825,6 +826,8 @@ namespace ctreeACEMonitor
             break;
           case FAVORITES_UPDATE_MODE.SYSTEM:
             myCounters.Update();
+            // the user counters were updated for this user by the user snapshot
+            subsUser = currentSnapshotUser.Trim().Split()[0];
             break;
           case FAVORITES_UPDATE_MODE.USER:
             subs2 = currentSnapshotUser.Trim().Split();

@@ -106,6 +106,8 @@ namespace ctreeACEMonitor {
                     clearFunctions.Enabled = startCollFunctions.Enabled = true;
                     stopCollFunctions.Enabled = false;
                 }
+                else
+                    DisplayError("Error : " + cex.Error);
             }
             DateTime tme = DateTime.Now;
             readyToolStripStatusLabel.Text = "Ready";
@@ -387,7 +389,7 @@ namespace ctreeACEMonitor {
                     readyToolStripStatusLabel.BackColor = Color.LightSalmon;
                     readyToolStripStatusLabel.Text = "Error :" + rc;
                 }
-                else
+                else if (rc == 0)
                 {
                     DisplayLogRecord(tmpFile, rPtr);
                 }

@@ -147,7 +147,7 @@ namespace ctreeACEMonitor
             DataGridView.HitTestInfo hti = FavSnapGrid.HitTest(e.X, e.Y);
 
             // If Control Key or more than 1 row are not selected
-            if (ModifierKeys != Keys.Control && FavSnapGrid.SelectedRows.Count != 2)
+            if (ModifierKeys != Keys.Control && FavSnapGrid.SelectedRows.Count < 2)
             {
                 // If the user clicked in the Cell region
                 if (hti.Type == DataGridViewHitTestType.Cell)
@@ -253,7 +253,7 @@ namespace ctreeACEMonitor
                 {
                     // Retrieve Field
                     string[] item = buff.Split('|');
-                    if (item.Length >0)
+                    if (item.Length > 1)
                     {
                         ServerCounters.Counter c = null;
 
@@ -402,6 +402,11 @@ namespace ctreeACEMonitor
                             {
                                 // If it is a user counter, save it
                                 favWriter.Write("User|");
+                            }
+                            else if (c.Family == ServerCounters.ServerCounters.COUNTERS_TYPE.InSqlSnap)
+                            {
+                                // If it is a sql counter, save it
+                                favWriter.Write("Sql|");
                             }
                             favWriter.Write(c.Name);
 
@@ -563,6 +568,7 @@ namespace ctreeACEMonitor
                 return;
             }
 
+            bool timerWasEnabled = timer1.Enabled;
             timer1.Enabled = false;
 
             // Construct Form to get shutdown time
@@ -612,7 +618,7 @@ namespace ctreeACEMonitor
                     logged = false;
                 }
             }
-            timer1.Enabled = true;
+            timer1.Enabled = timerWasEnabled && logged;
         }
 
         private void autoConnectToolStripMenuItem_Click(object sender, EventArgs e)

@@ -32,11 +32,6 @@ namespace ctreeACEMonitor
 
 			DialogResult result = MessageBox.Show(ex.Message, "Error", MessageBoxButtons.RetryCancel, MessageBoxIcon.Warning);
 
-			if(ex.Error != FsNotRunningError)
-			{
-				Logoff();
-			}
-
 			if(result == DialogResult.Cancel  && ex.Error != FsNotRunningError)
 			{
 				Logoff();
@@ -108,7 +103,7 @@ namespace ctreeACEMonitor
                         currentOpenFileTaskID = Convert.ToInt32(txt[0]);
                         RefreshOpenFiles(currentOpenFileTaskID);
                     }
-                    catch
+                    catch (FormatException)
                     {
                     }
                 }
@@ -161,7 +156,7 @@ namespace ctreeACEMonitor
                         currentOpenFileTaskID = Convert.ToInt32(txt[0]);
                         RefreshOpenFiles(currentOpenFileTaskID);
                     }
-                    catch
+                    catch (FormatException)
                     {
                     }
                 }

@@ -130,14 +130,14 @@ namespace ctreeACEMonitor
             // as equal instead of failing the sort.
             e.SortResult = 0;
             // With a totals row shown, rows 0 and 1 sort before every other row in either
-            // direction, since the result is flipped to match the current sort order.
+            // direction, whichever of the two compared rows they are, since the result is flipped
+            // to match the current sort order.
             if (filesStatTotalsRow)
-                if (e.RowIndex1 == 0 || e.RowIndex1 == 1)
+                if (e.RowIndex1 == 0 || e.RowIndex1 == 1 || e.RowIndex2 == 0 || e.RowIndex2 == 1)
                 {
-                    if (filesStatsGrid.SortOrder == SortOrder.Ascending)
-                        e.SortResult = -1;
-                    else
-                        e.SortResult = 1;
+                    e.SortResult = e.RowIndex1 < e.RowIndex2 ? -1 : 1;
+                    if (filesStatsGrid.SortOrder != SortOrder.Ascending)
+                        e.SortResult = -e.SortResult;
                     e.Handled = true;
                     return;
                 }
@@ -283,7 +283,7 @@ namespace ctreeACEMonitor
             openFileDialog1.Filter = "View files (*.xml)|*.xml";
             openFileDialog1.FilterIndex = 1;
             openFileDialog1.RestoreDirectory = true;
-            presetFileName = openFileDialog1.FileName;
+            openFileDialog1.FileName = presetFileName;
             if (openFileDialog1.ShowDialog() == DialogResult.OK)
             {
                 presetFileName = openFileDialog1.FileName;
@@ -568,6 +568,7 @@ namespace ctreeACEMonitor
                 // forms are XORed back the same way.
                 if (rememberPassword)
                 {
+                    r_userPassword = new StringBuilder();
                     try
                     {
                         byte[] buf = (byte[])regKey.GetValue("UserPassword");
@@ -589,6 +590,7 @@ namespace ctreeACEMonitor
                     r_userPassword = new StringBuilder("ADMIN");
                 autoConnectToolStripMenuItem.Checked = true;
                 remPwdToolStripMenuItem.Checked = rememberPassword;
+                regKey.Close();
             }
             #endregion
             ServerConnect serConnectDialog = new ServerConnect(ServerConnect.MODE.REPLICATION);
@@ -652,6 +654,7 @@ namespace ctreeACEMonitor
                             buf[i] = (byte)(serConnectDialog.UserPassword[i] ^ 102);
                         regKey.SetValue("UserPassword", buf);
                     }
+                    regKey.Close();
                     if (excepRB.Checked)
                         DisplayReplLog();
                     else

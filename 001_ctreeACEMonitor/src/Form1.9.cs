@@ -64,7 +64,7 @@ namespace ctreeACEMonitor
                             for (int ix = 0; ix < (int)info.dnumidx; ix++) {
                                 // Default index name: the data file's directory and base name with
                                 // ".idx". A non-empty aidxnam from the IFIL overrides it.
-                                fileName = pathName + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(fileName) + ".idx";
+                                fileName = pathName + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(file) + ".idx";
                                 IIDX_STRUCT idxInfo = info.ix[ix];
                                 if (idxInfo.aidxnam.Length > 0) {
                                     fileName = idxInfo.aidxnam;
@@ -106,8 +106,8 @@ namespace ctreeACEMonitor
                             }
                         }
                         catch (CtreeException) { }
-                        ret = mCtree.CloseCtFile(ptr);
                     }
+                    ret = mCtree.CloseCtFile(ptr);
                     ret = ctmon.FindFileByName(mask, ctmon.FIND_FILE.ctFF_NEXT, sb);
                 } while (ret == 0);
             }
@@ -181,6 +181,7 @@ namespace ctreeACEMonitor
                     // The index file number is the data file's number plus the child position plus
                     // 1, matching the order of the IFIL indexes.
                     ixSession = (short)(filesHistTreeView.SelectedNode.Index + 1);
+                    ptr = 1;
                 }
 
                 // Open the selected file to get logical number
@@ -208,6 +209,7 @@ namespace ctreeACEMonitor
                         {
                             mCtree.CloseRFile(vsession);
                             mCtree.CloseCtFile(vsession);
+                            mCtree.OpenFileWithResource(vsession, fileName, FILE_MODE.ctNORMOPEN);
                         }
                         else
                         {
@@ -461,12 +463,11 @@ namespace ctreeACEMonitor
         {
             int rowIndex;
             // Transaction number and file offset arrive as high and low 32-bit halves. For
-            // example, high 1 and low 5 combine to 4294967301. The low half is added as a signed
-            // int, so a low half with its top bit set lowers the result.
+            // example, high 1 and low 5 combine to 4294967301. The low half is added unsigned.
             long tranno = (long)hdr.tranno2;
-            tranno <<= 32; tranno += hdr.tranno;
+            tranno <<= 32; tranno += (uint)hdr.tranno;
             long recbyt = (long)hdr.rechgh;
-            recbyt <<= 32; recbyt += hdr.recbyt;
+            recbyt <<= 32; recbyt += (uint)hdr.recbyt;
             rowIndex = filesHistoryGrid.Rows.Add();
             // The row number shown is the insertion index, so it reflects log order even after the
             // grid is re-sorted.
@@ -843,6 +844,8 @@ namespace ctreeACEMonitor
                     }
                 }
 
+                table = null;
+                tableRecord = null;
                 try {
                     string pathName = Path.GetDirectoryName(fileName);
                     string dataFile = Path.GetFileName(fileName);
@@ -858,8 +861,8 @@ namespace ctreeACEMonitor
                     readyToolStripStatusLabel.Text = "Error - Cannot Open File - " + ex.GetErrorMsg();
                 }
 
-                // If opening threw, table keeps whatever value it held before this click.
-                if (table.IsActive()) {
+                // If the logon threw, there is no table; if opening threw, the table is not active.
+                if (table != null && table.IsActive()) {
                     ViewRecord view = new ViewRecord();
                     try {
                         if ((mode & HISTORY_MODE.ctHISTdata) == HISTORY_MODE.ctHISTdata) {

@@ -29,7 +29,9 @@
  *     group NAME DESCRIPTION   a group of users (SA_GROUP)
  *     member USER GROUP    USER (a user line before) belongs to GROUP; the members of group ADMIN are
  *                          the administrators (SA_LOGON, SA_USERS, SA_GROUP, STPSRVX)
- *     cfg INDEX VALUE      any other configuration value, at its SYSCFG array index
+ *     cfg INDEX VALUE      any other configuration value, at its SYSCFG array index (cfg 239, the
+ *                          feature flags: given without 4 (GETCONNINFO), the server does not say it
+ *                          has ctGetConnectionInfo)
  *
  *   clients.txt  connections of other clients, one connection a line of key=value words:
  *     user=NAME node=NODE addr=IPv4-or-IPv6 comm=PROTOCOL logon=YYYY-MM-DDTHH:MM:SS
@@ -1218,7 +1220,8 @@ short SYSCFG(void *buffer)
     cfg[cfgMAX_LOGONS] = srv.peak_logons;
     cfg[cfgUSER_FILES] = files;
     cfg[cfgNET_LOCKS] = locks;
-    cfg[cfgFEACHK2] |= GETCONNINFO;
+    if (!s->cfgset[cfgFEACHK2])
+        cfg[cfgFEACHK2] |= GETCONNINFO;
     return leave(in, c, 0);
 }
 
