@@ -39,13 +39,13 @@ namespace ctreeACEMonitor.Tests
                 Assert.Equal("1,000,000", Row(grid, 1, "scthrtimbas").Cells[4].Value);
 
                 // auto scaling by a maximum of 1, which no division brings a value under, still ends
-                Counter counter = Get<ServerCounters>(form, "myCounters").Counters["scttot_call"];
-                counter.Divisor = 1;
-                counter.MaxValue = 1;
+                ServerCounters counters = Get<ServerCounters>(form, "myCounters");
+                counters.Counters["scttot_call"].Divisor = 1;
+                counters.Counters["scttot_call"].MaxValue = 1;
                 Assert.True(System.Threading.Tasks.Task.Run(() =>
                 {
                     TorraTra.Isam.mCtree.SwitchCtree("CtId");
-                    Get<ServerCounters>(form, "myCounters").Update();
+                    counters.Update();
                 }).Wait(10000));
             });
         }
