@@ -3,7 +3,7 @@
  * for the database server it talks to. It is not the real library: the "server" lives in the
  * calling program's own process (no network, no second process). Its state is read from the
  * folder named by the environment variable TORRATRA_SERVER_DIR and changed by the calls the
- * program makes. Built by 002_TorraTra/TorraTra.csproj into libTorraTraTool2.so; Mono loads it
+ * program makes. Built by TorraTra/TorraTra.csproj into libTorraTraTool2.so; Mono loads it
  * for DllImport("TorraTraTool2.dll"). Only functions the C# code calls are written here.
  *
  * The server folder (plain text, one item a line; '#' starts a comment line; a file is read
