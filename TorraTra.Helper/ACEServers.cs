@@ -144,12 +144,12 @@ namespace TorraTra.Helper
             // See http://msdn.microsoft.com/en-us/library/system.security.cryptography.rfc2898derivebytes.getbytes.aspx
             string passphrase = "PASSPHRASE_PLACEHOLDER";
             string salt = "SALT_PLACEHOLDER";
-            string hash = "AES_IV_PLACEHOLDER";
+            string iv = "AES_IV_PLACEHOLDER";
 
             var spec = new Rfc2898DeriveBytes(System.Text.Encoding.UTF8.GetBytes(passphrase), System.Text.Encoding.UTF8.GetBytes(salt), 65536);
             var key = spec.GetBytes(16);
 
-            csp.IV = System.Text.Encoding.UTF8.GetBytes(hash);
+            csp.IV = System.Text.Encoding.UTF8.GetBytes(iv);
             csp.Key = key;
             if (encrypting)
             {
