@@ -113,9 +113,7 @@ namespace TorraTra.Helper
             {
                 ICryptoTransform e = GetCryptoTransform(csp, true);
                 byte[] inputBuffer = System.Text.Encoding.UTF8.GetBytes(raw);
-                string encrypted = Convert.ToBase64String(e.TransformFinalBlock(inputBuffer, 0, inputBuffer.Length));
-
-                return encrypted;
+                return Convert.ToBase64String(e.TransformFinalBlock(inputBuffer, 0, inputBuffer.Length));
             }
         }
 
