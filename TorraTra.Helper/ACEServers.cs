@@ -128,8 +128,8 @@ namespace TorraTra.Helper
             {
                 ICryptoTransform e = GetCryptoTransform(csp, false);
 
-                byte[] DecryptArray = Convert.FromBase64String(encrypted);
-                byte[] resultArray = e.TransformFinalBlock(DecryptArray, 0, DecryptArray.Length);
+                byte[] cipherbytes = Convert.FromBase64String(encrypted);
+                byte[] resultArray = e.TransformFinalBlock(cipherbytes, 0, cipherbytes.Length);
                 return Encoding.UTF8.GetString(resultArray);
             }
         }
