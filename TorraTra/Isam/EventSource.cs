@@ -5,28 +5,28 @@ namespace TorraTra.Isam
 {
     public class EventSource
     {
-        public delegate void delegate1(ulong i);
+        public delegate void RecordCountHandler(ulong i);
 
-        public delegate1 pE;
-        public event delegate1 OnRecordCount
+        public RecordCountHandler recordCountHandlers;
+        public event RecordCountHandler OnRecordCount
         {
             add
             {
                 // Delegate.Combine builds a new delegate rather than changing the old one, and
-                // combining with a null pE just returns the added handler.
-                pE = (delegate1)Delegate.Combine(pE, value);
+                // combining with a null recordCountHandlers just returns the added handler.
+                recordCountHandlers = (RecordCountHandler)Delegate.Combine(recordCountHandlers, value);
             }
             remove
             {
-                pE=(delegate1)Delegate.Remove(pE, value);
+                recordCountHandlers=(RecordCountHandler)Delegate.Remove(recordCountHandlers, value);
             }
         }
-        public void raise_OnRecordCount(ulong i)
+        public void RaiseOnRecordCount(ulong i)
         {
-            // pE is public, so outside code can replace or clear the subscriber list directly;
+            // recordCountHandlers is public, so outside code can replace or clear the subscriber list directly;
             // with no subscribers it is null and nothing is raised.
-            if (pE != null)
-                pE(i);
+            if (recordCountHandlers != null)
+                recordCountHandlers(i);
         }
 
     }
