@@ -388,20 +388,16 @@ namespace TorraTra.ServerMonitor
         // cttestfunc - Used to call a variety of functions
         public static int KeepAlive()
         {
-            int Ret;
             // Mode 0 sends a keepalive request so an idle connection is not dropped.
-            Ret = cttestfunc((short)0);
-            return Ret;
+            return cttestfunc(0);
         }
 
         // ctSetCommProtocolOption( ) - This function is used to set options before the calling INITISAM() or LOCKISAM(). 
         // Communications
         public static unsafe int SetCommProtocolOption(short Option, String Text)
         {
-            int res;
             IntPtr P = Marshal.StringToHGlobalAnsi(Text);
-            res = ctSetCommProtocolOption(Option, (sbyte*)P.ToPointer());
-            return res;
+            return ctSetCommProtocolOption(Option, (sbyte*)P.ToPointer());
         }
 
         // User Listing: Usage: implement his class to list connected Users
@@ -592,9 +588,7 @@ namespace TorraTra.ServerMonitor
         // STPUSR (77) Stop the user function
         public static int StopUser()
         {
-            short errint;
-            errint = STPUSR();
-            return errint;
+            return STPUSR();
         }
 
         // Stop server function: STPSRVX
@@ -637,11 +631,9 @@ namespace TorraTra.ServerMonitor
         // GetOpenFiles Function (Overloaded Method): Queries Server for open files
         public static int GetOpenFilesByServer(ctFileInfo[] files)
         {
-            int Ret;
             // A connection number of -1 asks for open files across the whole server instead of one
             // connection.
-            Ret = GetOpenFilesByUser(-1, files);
-            return Ret;
+            return GetOpenFilesByUser(-1, files);
         }
 
         // snapshot stuff
@@ -649,46 +641,36 @@ namespace TorraTra.ServerMonitor
         // Call may be nested, call requires administrative permissions
         public static unsafe int StartFunctionTiming()
         {
-            int Return;
             // Opcode 7 starts collection, 8 stops it, 9 clears it and 23 logs it. Starts may be
             // nested, so each start needs a matching stop.
-            Return = ctSNAPSHOT(7, null, null, 0);
-            return Return;
+            return ctSNAPSHOT(7, null, null, 0);
         }
 
         // Snapshot: Stop snapshot collect.
         // Call must be in number of starts, always check for <0 as an error
         public static unsafe int StopFunctionTiming()
         {
-            int Return;
             // A negative return signals an error.
-            Return = ctSNAPSHOT(8, null, null, 0);
-            return Return;
+            return ctSNAPSHOT(8, null, null, 0);
         }
 
         // Snapshot: Clear snapshot collect
         // call resets all snapshot collect timers back to zero
         public static unsafe int ClearFunctionTiming()
         {
-            int Return;
-            Return = ctSNAPSHOT(9, null, null, 0);
-            return Return;
+            return ctSNAPSHOT(9, null, null, 0);
         }
 
         // Snapshot: Log snapshot function times to snapshot file (rev 10.2 SP1 or better)
         public static unsafe int LogToSnapshot()
         {
-            int Return;
-            Return = ctSNAPSHOT(23, null, null, 0);
-            return Return;
+            return ctSNAPSHOT(23, null, null, 0);
         }
 
         // ctSETHGH Function
         public static int SetHigh(int hw)
         {
-            int i;
-            i = ctSETHGH(hw);
-            return i;
+            return ctSETHGH(hw);
         }
 
         // Memory Status Function // MEMSTAT - Checks Server memory
