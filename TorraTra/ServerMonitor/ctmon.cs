@@ -454,13 +454,13 @@ namespace TorraTra.ServerMonitor
         {
             IntPtr Ptr;
             Ptr = Marshal.StringToHGlobalAnsi(UserId);
-            short temp_sh;
+            short ret;
 
-            temp_sh = ctklusr(TaskId, (sbyte*)Ptr.ToPointer());
+            ret = ctklusr(TaskId, (sbyte*)Ptr.ToPointer());
             // The ANSI copy of the user id is released after the native call has finished with it.
             Marshal.FreeHGlobal(Ptr);
 
-            return temp_sh;
+            return ret;
         }
 
         // GetConnectionInfo: -- Same as above but is better at extracting UserName and other connection information - added with server V8.1 SP1
@@ -555,7 +555,7 @@ namespace TorraTra.ServerMonitor
             P = Marshal.StringToHGlobalAnsi(FileSpec);
             // Action is passed as the raw flag bits, so combined values such as BlockALL or
             // UnblockALL go through unchanged. Timeout is in seconds.
-            int i = ctQUIET((sbyte*)P.ToPointer(), Timeout, (int)Action);
+            int ret = ctQUIET((sbyte*)P.ToPointer(), Timeout, (int)Action);
 
             // GETCTREE(WCHCTREE()) is called twice. A null result means no per-instance state is
             // available, and -1 is stored in its place.
@@ -571,7 +571,7 @@ namespace TorraTra.ServerMonitor
             Marshal.FreeHGlobal(P);
 
             // return result
-            return i;
+            return ret;
         }
 
         // SETNOD - Set Node Function
@@ -602,8 +602,8 @@ namespace TorraTra.ServerMonitor
             Ptr1 = Marshal.StringToHGlobalAnsi(UserPassword);
             IntPtr Ptr2;
             Ptr2 = Marshal.StringToHGlobalAnsi(ServerName);
-            short temp_sh;
-            temp_sh = STPSRVX((sbyte*)Ptr.ToPointer(), (sbyte*)Ptr1.ToPointer(), (sbyte*)Ptr2.ToPointer(), Delay); // release
+            short ret;
+            ret = STPSRVX((sbyte*)Ptr.ToPointer(), (sbyte*)Ptr1.ToPointer(), (sbyte*)Ptr2.ToPointer(), Delay); // release
 
             // All three ANSI strings stay allocated until STPSRVX returns, because the native side
             // reads them during the call.
@@ -612,7 +612,7 @@ namespace TorraTra.ServerMonitor
 
             Marshal.FreeHGlobal(Ptr2);
 
-            return temp_sh;
+            return ret;
         }
 
         // SYSCFG -   Retrieve Server Configuration Information 
