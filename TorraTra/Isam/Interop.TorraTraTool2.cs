@@ -526,17 +526,17 @@ namespace TorraTra.Isam
             /// segments use 24 bytes. The caller owns the block and must release it with
             /// Marshal.FreeHGlobal.
             /// </summary>
-            public unsafe static iseg* ConvertIseg(List<ISEG_STRUCT> isegStuctList)
+            public unsafe static iseg* ConvertIseg(List<ISEG_STRUCT> isegStructList)
             {
                 iseg* pIseg;
                 Int32 i;
                 // The size is computed from the list count at this moment, so the list must not
                 // change while it is being copied.
-                IntPtr isegPtr = Marshal.AllocHGlobal(isegStuctList.Count * (sizeof(Int16) + sizeof(Int16) + sizeof(Int16)));
+                IntPtr isegPtr = Marshal.AllocHGlobal(isegStructList.Count * (sizeof(Int16) + sizeof(Int16) + sizeof(Int16)));
                 pIseg = (iseg*)isegPtr.ToPointer();
-                for (i = 0; i < isegStuctList.Count; i++)
+                for (i = 0; i < isegStructList.Count; i++)
                 {
-                    ISEG_STRUCT managedIseg = isegStuctList[i];
+                    ISEG_STRUCT managedIseg = isegStructList[i];
                     pIseg->soffset = managedIseg.soffset;
                     pIseg->slength = managedIseg.slength;
                     // The enum is narrowed to short to fit the 16-bit native mode field.
@@ -558,14 +558,14 @@ namespace TorraTra.Isam
             {
                 // Keeps the start address, because dodaPtr is advanced while the loop walks the
                 // entries.
-                IntPtr dodaPtrParent = (IntPtr)dodaPtr;
+                IntPtr dodaStart = (IntPtr)dodaPtr;
                 // With count 0 or below, no names are freed and only the array is released.
                 for (int i = count; i > 0; i--)
                 {
                     Marshal.FreeHGlobal((IntPtr)dodaPtr->fsymb);
                     ++dodaPtr;
                 }
-                Marshal.FreeHGlobal((IntPtr)dodaPtrParent);
+                Marshal.FreeHGlobal(dodaStart);
             }
         }
 
