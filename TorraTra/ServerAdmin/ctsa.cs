@@ -243,12 +243,12 @@ public unsafe class ctsa {
         usrinfo.usr_xpwdexp = new string( pusr->usr_xpwdexp );
     }
 
-    static void UpdateGrp(_saGRPI * pusr, ref GRPINFO grpinfo) {
-        grpinfo.grp_id = new string( pusr->grp_id );
-        grpinfo.grp_desc = new string( pusr->grp_desc );
-        grpinfo.grp_memory = new string( pusr->grp_memory );
-        grpinfo.grp_memrule = new string( pusr->grp_memrule );
-        grpinfo.grp_user = new string( pusr->grp_user );
+    static void UpdateGrp(_saGRPI * pgrp, ref GRPINFO grpinfo) {
+        grpinfo.grp_id = new string( pgrp->grp_id );
+        grpinfo.grp_desc = new string( pgrp->grp_desc );
+        grpinfo.grp_memory = new string( pgrp->grp_memory );
+        grpinfo.grp_memrule = new string( pgrp->grp_memrule );
+        grpinfo.grp_user = new string( pgrp->grp_user );
     }
 }
 }
