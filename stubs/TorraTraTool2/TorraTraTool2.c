@@ -226,7 +226,7 @@ enum { ERR_NOINIT = 1, ERR_CONN = 7, ERR_LIMIT = 11, ERR_FILNO = 22, ERR_WRITE =
     ERR_CRIT = 625, ERR_HREQ = 627, ERR_TIMEOUT = 156, ERR_BUSY = 560, ERR_ADMIN = 589, ERR_IMPROPER = 826,
     ERR_BLOCKED = 827, ERR_BADCONN = 97 };
 
-/* SYSCFG array indexes (SYSCFG_IDX in ServerCounters.2.cs) */
+/* SYSCFG array indexes (SYSCFG_IDX in ServerCounters.TypesAndUpdate.cs) */
 enum { cfgFILES = 0, cfgUSERS = 1, cfgCONNECTIONS = 100, cfgDEAD_CLIENT_INTERVAL = 121,
     cfgTHREADapp = 171, cfgVERSIONID = 184, cfgPORTID = 185, cfgMAX_CONNECT = 186,
     cfgMEMORY_USAGE = 192, cfgMEMORY_HIGH = 193, cfgLOGONS = 200, cfgNET_LOCKS = 201,
@@ -377,7 +377,7 @@ static __thread long long cur_t0;
 static __thread unsigned cur_timed;
 static __thread short cur_refused;      /* the call was refused by a ctQUIET block */
 
-/* function numbers (position from 1): new names go at the end; 003's ServerCounters.4.cs
+/* function numbers (position from 1): new names go at the end; ServerCounters.CounterLists.cs
    FunctionNames holds a copy */
 static const char *fn_names[] = { "InitISAMXtd", "CLISAM", "cttestfunc", "ctklusr", "STPUSR",
     "SYSCFG", "USERLIST", "USERINFO", "ctGetConnectionInfo", "SETNODE", "ctSNAPSHOT", "IOPERFORMANCEX",
