@@ -471,8 +471,8 @@ namespace TorraTra.ServerCounters
 			// division, which makes the scaled per-second value always 0.
 			if (LengthOrScale == 0)
 					LengthOrScale = 1000; // The miliseconds a second contains.
-			m_Divisor = (long) LengthOrScale;
-			m_DivisorPerSecond = (long) LengthOrScale / 1000;
+			m_Divisor = LengthOrScale;
+			m_DivisorPerSecond = LengthOrScale / 1000;
 			// Going through the property sets both reset countdowns as well as the reset delay, so
 			// auto-scaling starts with a full countdown.
 			AutoScaleResetDelay = 10;
@@ -527,7 +527,7 @@ namespace TorraTra.ServerCounters
 				m_Value = ctmon.RevInt32(counterVal);
 			}
 			else
-				m_Value = (double) counterVal;
+				m_Value = counterVal;
 
 			if (firstPass)
 			{
@@ -561,7 +561,7 @@ namespace TorraTra.ServerCounters
 				m_Value = ctmon.RevUInt32(counterVal);
 			}
 			else
-				m_Value = (double) counterVal;
+				m_Value = counterVal;
 
 			if (firstPass)
 			{
@@ -600,7 +600,7 @@ namespace TorraTra.ServerCounters
 					}
 					catch
 					{
-						m_Value = (double) 0;
+						m_Value = 0;
 					}
 				}
 			}
@@ -812,7 +812,7 @@ namespace TorraTra.ServerCounters
 					}
 				} catch( System.Exception ex )
 				{
-					m_Value = (double) 0;
+					m_Value = 0;
 				}
 			}
 			return ret;
@@ -951,7 +951,7 @@ namespace TorraTra.ServerCounters
 						string stip = (new IPAddress((long) val)).ToString();
 						if (stip.Equals("0.0.0.0"))
 							return "Internal ( IP = 0.0.0.0 )";
-						return stip.ToString();
+						return stip;
 					}
 					case FORMAT.IP6_ADDRESS:
 					{

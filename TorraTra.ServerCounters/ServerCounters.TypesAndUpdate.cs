@@ -1117,12 +1117,12 @@ namespace TorraTra.ServerCounters
                             if (highLow == true) 
                                 time = ctmon.RevInt64(workstt[i2].tim);
                             else 
-                                time = (long)workstt[i2].tim;
+                                time = workstt[i2].tim;
                             double dtmp = 0.0;
                             try{
                                 // Raw time divided by the time base gives elapsed time; for
                                 // example a raw 5000 with a base of 1000 stores 5.0.
-                                dtmp = Convert.ToDouble((double)time) / scthrtimbas;
+                                dtmp = Convert.ToDouble(time) / scthrtimbas;
                             }catch{}
                             Counters[fncId].m_FunctionTotalElapsedTime = dtmp;
           		        }catch(Exception){}
