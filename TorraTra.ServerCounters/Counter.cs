@@ -810,7 +810,7 @@ namespace TorraTra.ServerCounters
 							}
 						}
 					}
-				} catch( System.Exception ex )
+				} catch( System.Exception )
 				{
 					m_Value = 0;
 				}
@@ -850,7 +850,7 @@ namespace TorraTra.ServerCounters
 						ret = (*pSrc).ToString();
 					}
 					else  // Convert the bytes to characters
-						for (int ctnt = 0; ctnt < Length; ctnt ++)
+						for (int i = 0; i < Length; i ++)
 					{
 						if (*pSrc == 0)
 							break;
@@ -1106,11 +1106,11 @@ namespace TorraTra.ServerCounters
 			{
 				// This is a linear search on the full name, including any "[n]" suffix. The first
 				// match wins, and null is returned if nothing matches.
-				foreach(Counter aux in List)
+				foreach(Counter counter in List)
 				{
-					if(aux.Name == Name)
+					if(counter.Name == Name)
 					{
-						return aux;
+						return counter;
 					}
 				}
 				return null;

@@ -687,44 +687,44 @@ namespace TorraTra.ServerCounters
         public unsafe USER_INFOEX[] GetUserInfoExt(int version, int nConn) {
             USER_INFOEX[] users = null;
             nConn += 2;
-            MUSRPRFEX[] t = new MUSRPRFEX[nConn];
+            MUSRPRFEX[] profiles = new MUSRPRFEX[nConn];
             // The buffer is sized two entries past the caller's count so sessions that connect
             // between the count and this call still fit; nConn is passed by address and comes back
             // as the number of entries actually filled, which then bounds the copy loop.
-            short nUsers = ctmon.UserInfoExt(version, t, &nConn);
+            short result = ctmon.UserInfoExt(version, profiles, &nConn);
             // Dates come back as text in an English day and month layout, so parsing pins the
             // en-US culture; under another current culture the day and month names would not match
             // the format.
             IFormatProvider provider = new CultureInfo("en-US");
             // A non-zero return from the native call means failure, and the method then returns
             // null rather than an empty array, so callers must check for null.
-            if (nUsers == 0) {
+            if (result == 0) {
                 users = new USER_INFOEX[nConn];
                 for (int i = 0; i < nConn; i++) {
-                    users[i].TaskId = t[i].utaskid;
-                    users[i].ActiveRequestIndicator = t[i].uactflg;
-                    users[i].Name = t[i].uname;
-                    users[i].CommInfo = t[i].ucominfo;
-                    users[i].LastFunctionName = t[i].urqst;
-                    users[i].UserMemory = t[i].umemsum8;
+                    users[i].TaskId = profiles[i].utaskid;
+                    users[i].ActiveRequestIndicator = profiles[i].uactflg;
+                    users[i].Name = profiles[i].uname;
+                    users[i].CommInfo = profiles[i].ucominfo;
+                    users[i].LastFunctionName = profiles[i].urqst;
+                    users[i].UserMemory = profiles[i].umemsum8;
                     // One try block covers all four dates, so a FormatException on the first
                     // leaves it and every later date of that user at DateTime.MinValue, while the
                     // fields after the block are still filled.
                     try {
-                        string s = ctmon.DateFromTicks(t[i].ulogtim).Trim();
+                        string s = ctmon.DateFromTicks(profiles[i].ulogtim).Trim();
                         users[i].LogonTime =  DateTime.ParseExact(s, "ddd MMM dd HH:mm:ss yyyy", provider);
-                        s = ctmon.DateFromTicks(t[i].ucurtim).Trim();
+                        s = ctmon.DateFromTicks(profiles[i].ucurtim).Trim();
                         users[i].CurrentTime = DateTime.ParseExact(s, "ddd MMM dd HH:mm:ss yyyy", provider);
-                        s = ctmon.DateFromTicks(t[i].urqstim).Trim();
+                        s = ctmon.DateFromTicks(profiles[i].urqstim).Trim();
                         users[i].TimeOfLastRequest = DateTime.ParseExact(s, "ddd MMM dd HH:mm:ss yyyy", provider);
-                        s = ctmon.DateFromTicks(t[i].utrntim).Trim();
+                        s = ctmon.DateFromTicks(profiles[i].utrntim).Trim();
                         users[i].TimeOfLastTranBeg = DateTime.ParseExact(s, "ddd MMM dd HH:mm:ss yyyy", provider);
                     } catch (FormatException) {;}
-                    users[i].NumberOfOpenFiles = t[i].unbrfil;
-                    users[i].LastFunctionNumber = t[i].urqstfn;
-                    users[i].NodeIdInfo = t[i].unodnam;
+                    users[i].NumberOfOpenFiles = profiles[i].unbrfil;
+                    users[i].LastFunctionNumber = profiles[i].urqstfn;
+                    users[i].NodeIdInfo = profiles[i].unodnam;
                     StringBuilder csb = new StringBuilder(64);
-                    uint ipv4 = t[i].sipaddr;
+                    uint ipv4 = profiles[i].sipaddr;
                     // The address is first formatted as IPv4 with family 2; the string is read
                     // before the IPv6 check so a non-zero IPv4 address is kept as is.
                     ctmon.Inet_ntop(2, &ipv4, csb);
@@ -735,7 +735,7 @@ namespace TorraTra.ServerCounters
                     if (ipv4 == 0) {
                         // The struct element is pinned so the native formatter gets a stable
                         // pointer into the managed array for the length of the call.
-                        fixed (uint* pipv6 = &(t[i].sip6addr0)) {
+                        fixed (uint* pipv6 = &(profiles[i].sip6addr0)) {
                             ctmon.Inet_ntop(23, pipv6, csb); //AF_INET6 = 23
                         }
                         users[i].IpAddress = csb.ToString();
@@ -945,15 +945,15 @@ namespace TorraTra.ServerCounters
         //
 		// determines the refresh interval (used by some counters)
 		//
-            DateTime t = DateTime.Now;
+            DateTime now = DateTime.Now;
             // The refresh interval changes only when more than 900 ms have passed, so fast
             // repeated calls keep the previous interval and the rate counters are not divided by a
             // tiny span; for example calls 300 ms apart leave it unchanged, one 1500 ms later sets
             // it to 1500.
-            TimeSpan ts = t - this.previousUpdateTime;
+            TimeSpan ts = now - this.previousUpdateTime;
             int deltaTime = (int)ts.TotalMilliseconds;
             if (deltaTime > 900) {
-                this.previousUpdateTime = t;
+                this.previousUpdateTime = now;
                 this.refreshInterval = deltaTime;
             }
             //
@@ -1118,13 +1118,13 @@ namespace TorraTra.ServerCounters
                                 time = ctmon.RevInt64(workstt[i2].tim);
                             else 
                                 time = workstt[i2].tim;
-                            double dtmp = 0.0;
+                            double elapsed = 0.0;
                             try{
                                 // Raw time divided by the time base gives elapsed time; for
                                 // example a raw 5000 with a base of 1000 stores 5.0.
-                                dtmp = Convert.ToDouble(time) / scthrtimbas;
+                                elapsed = Convert.ToDouble(time) / scthrtimbas;
                             }catch{}
-                            Counters[fncId].m_FunctionTotalElapsedTime = dtmp;
+                            Counters[fncId].m_FunctionTotalElapsedTime = elapsed;
           		        }catch(Exception){}
                         // The loop also stops once its index reaches the counter count, so a large
                         // count from the server cannot run past the list.

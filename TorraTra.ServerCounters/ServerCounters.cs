@@ -27,15 +27,15 @@ namespace TorraTra.ServerCounters {
 
         public bool IsFunctionTimingActive {
             get {
-                SystemSnapshotInfo mo = ctmon.SystemSnapShot();
+                SystemSnapshotInfo snapshot = ctmon.SystemSnapShot();
                 uint flags = 0;
                 // The snapshot's diagnostic flags come in the server's byte order, so when sflvr
                 // is 1 they are byte-reversed before testing. Without this the bit test would read
                 // the wrong byte.
-                if( mo.sflvr == 1 ) { // Intel system
-                    flags = (uint)ctmon.RevInt32( (int)mo.sct_diagflg );
+                if( snapshot.sflvr == 1 ) { // Intel system
+                    flags = (uint)ctmon.RevInt32( (int)snapshot.sct_diagflg );
                 } else {
-                    flags = mo.sct_diagflg;
+                    flags = snapshot.sct_diagflg;
                 }
                 if( ( flags & 0x10000000u ) != 0 )
                     return( true );
