@@ -462,7 +462,7 @@ namespace ctreeACEMonitor {
             {
                 DoException(cex);
             }
-            activePane = 8;
+            activePane = METERS;
         }
         #endregion
 
@@ -575,12 +575,12 @@ namespace ctreeACEMonitor {
                 {
                     case "tabSysCfg":
                         RefreshSystemConfig();
-                        activePane = 0;
+                        activePane = SYSCFG;
                         break;
                     case "tabSysMon":
                         if (multithreadLib) {
                             RefreshSystemMonitor();
-                            activePane = 1;
+                            activePane = SYSMON;
                         } else { 
                             stopMainMonitorButton.Enabled = false;
                             startMainMonitorButton.Enabled = false;
@@ -594,17 +594,17 @@ namespace ctreeACEMonitor {
                     case "tabSysSnp":
                         readyToolStripStatusLabel.Text = "Right click to Add to Favorites  ";
                         RefreshSystemSnapShot();
-                        activePane = 2;
+                        activePane = SYSSNAP;
                         break;
                     case "tabUsrSnp":
                         readyToolStripStatusLabel.Text = "Right click to Add to Favorites  ";
                         RefreshUserSnapShot(false);
-						activePane = 4;
+						activePane = USRSNAP;
                         break;
                     case "tabFavSnp":
                         readyToolStripStatusLabel.Text = "Right click for Options  ";
                         RefreshFavorites(FAVORITES_UPDATE_MODE.BOTH);
-                        activePane = 5;
+                        activePane = FAVSNAP;
                         break;		
                     case "tabSqlSnp":
                         activePane = SQLSNAP;
@@ -612,19 +612,19 @@ namespace ctreeACEMonitor {
                         break;
                     case "tabFunctions":
                         RefreshFunctions(false);
-                        activePane = 3;
+                        activePane = FUNCTIM;
                         break;
                     case "tabConnUser":
                         RefreshConnUsrs(false);
-                        activePane = 6;
+                        activePane = CONUSRS;
                         break;
                     case "tabIOPerf":
                         RefreshIOPerformances();
-                        activePane = 7;
+                        activePane = IOPERF;
                         break;
                     case "tabFileLocks":
                         RefreshOpenFiles(currentOpenFileTaskID);
-                        activePane = 9;
+                        activePane = OPENFILES;
                         break;
                     case "tabFilesStats":
                         readyToolStripStatusLabel.Text = "Right click for Options  ";
@@ -636,7 +636,7 @@ namespace ctreeACEMonitor {
                         timer1.Enabled = true;
                         myCounters.Clear();
                         DisplayMeters();
-                        activePane = 8;
+                        activePane = METERS;
                         break;
                     case "tabFilesHist":
                         SetupHistoryGrid();
@@ -720,29 +720,29 @@ namespace ctreeACEMonitor {
             try
             {
                 FAVORITES_UPDATE_MODE favoriteUpdMode = FAVORITES_UPDATE_MODE.BOTH;
-                if (activePane == 0)
+                if (activePane == SYSCFG)
                 {
                     RefreshSystemConfig();
                 }
-                else if (activePane == 9)
+                else if (activePane == OPENFILES)
                 {
                     RefreshOpenFiles(currentOpenFileTaskID);
                 }
-                else if (activePane == 1)
+                else if (activePane == SYSMON)
                 {
                     RefreshSystemMonitor();
                 }
-                else if (activePane == 2)
+                else if (activePane == SYSSNAP)
                 {
                     RefreshSystemSnapShot();
                     favoriteUpdMode = FAVORITES_UPDATE_MODE.USER;
                 }
-                else if (activePane == 4)
+                else if (activePane == USRSNAP)
                 {
                     RefreshUserSnapShot(false);
                     favoriteUpdMode = FAVORITES_UPDATE_MODE.SYSTEM;
                 }
-                else if (activePane == 5 && !recordFavorites)
+                else if (activePane == FAVSNAP && !recordFavorites)
                 {
                     RefreshFavorites(FAVORITES_UPDATE_MODE.BOTH);
                 }
@@ -750,15 +750,15 @@ namespace ctreeACEMonitor {
                 {
                     RefreshSqlSnapShot();
                 }
-                else if (activePane == 3)
+                else if (activePane == FUNCTIM)
                 {
                     RefreshFunctions(false);
                 }
-                else if (activePane == 6)
+                else if (activePane == CONUSRS)
                 {
                     RefreshConnUsrs(false);
                 }
-                else if (activePane == 7)
+                else if (activePane == IOPERF)
                 {
                     RefreshIOPerformances();
                 }
@@ -766,7 +766,7 @@ namespace ctreeACEMonitor {
                 {
                     RefreshFilesStats(currentFilesStatsTaskID);
                 }
-                else if (activePane == 8)
+                else if (activePane == METERS)
                 {
                     DisplayMeters();
                 }

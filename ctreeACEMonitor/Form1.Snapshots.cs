@@ -509,7 +509,7 @@ namespace ctreeACEMonitor
           updateSqlCounters = false;
 
           // trigger repaint
-          activePane = 6;
+          activePane = CONUSRS;
           tabControl1.SelectedTab = tabConnUser;
         }
       }

@@ -27,7 +27,7 @@ namespace ctreeACEMonitor
         private bool refreshGrid = true;
         private bool showStatDialog = true;
         private bool replAgentFirstPass = true;
-        private int activePane = 6;
+        private int activePane = CONUSRS;
         private int currentOpenFileTaskID = -1;
         private int currentFilesStatsTaskID = -1;
         private bool updateSqlCounters = true;
