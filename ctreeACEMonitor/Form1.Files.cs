@@ -13,14 +13,14 @@ namespace ctreeACEMonitor
 {
 	public partial class Form1 : Form, IPlugin
 	{
-		private const int FsNotRunningError = 454;
+		private const int ServiceNotSupportedError = 454;
 		private const int BadConnectionError = 97;
 		private const int IsamInactiveError = 170;
 		private const int NotAdminError = 589;
 
 		/// <summary>
 		/// Stops the timer while the message is shown and starts it again only if it was running,
-		/// so ticks do not pile up behind the modal box. Error 454 (server not running) keeps the
+		/// so ticks do not pile up behind the modal box. Error 454 (service not supported) keeps the
 		/// session.
 		/// </summary>
 		private void DoException(CtreeException ex)
@@ -32,7 +32,7 @@ namespace ctreeACEMonitor
 
 			DialogResult result = MessageBox.Show(ex.Message, "Error", MessageBoxButtons.RetryCancel, MessageBoxIcon.Warning);
 
-			if(result == DialogResult.Cancel  && ex.Error != FsNotRunningError)
+			if(result == DialogResult.Cancel  && ex.Error != ServiceNotSupportedError)
 			{
 				Logoff();
 			}

@@ -241,7 +241,7 @@ namespace ctreeACEMonitor {
                 if (rc != 0)
                 {
                     readyToolStripStatusLabel.BackColor = Color.LightSalmon;
-                    if (rc == 454)
+                    if (rc == ServiceNotSupportedError)
                         readyToolStripStatusLabel.Text = "Error 454 - Service not supported";
                     else
                         readyToolStripStatusLabel.Text = "Error :" + rc;

@@ -503,7 +503,7 @@ namespace ctreeACEMonitor
         DoException(err);
         // Error 454 stops further SQL counter updates. activePane is set to 6 and the tab switches
         // to the connected-users page to force a repaint away from the SQL view.
-        if (err.Error == 454)
+        if (err.Error == ServiceNotSupportedError)
         {
           // disable further tries
           updateSqlCounters = false;
@@ -847,7 +847,7 @@ namespace ctreeACEMonitor
         DoException(cterr);
         // Any exception in the switch stops the remaining updates of that pass. The affected
         // groups keep their old values.
-        if (cterr.Error == 454)
+        if (cterr.Error == ServiceNotSupportedError)
         {
           // disable further tries
           updateSqlCounters = false;
