@@ -114,7 +114,7 @@ namespace ctreeACEMonitor
             row[9] = info.NumberOfOpenFiles.ToString();
             // This path formats memory with thousands separators ("N0"). The fallback path writes
             // it unformatted.
-            row[FILESTATS] = info.UserMemory.ToString("N0");
+            row[10] = info.UserMemory.ToString("N0");
            
             if (info.ActiveRequestIndicator == 1)
             {
@@ -124,7 +124,7 @@ namespace ctreeACEMonitor
             {
               row[5] = "no";
             }
-            row[FILESHIST] = info.CommInfo;
+            row[11] = info.CommInfo;
             row[3] = info.NodeIdInfo;
             // The current task's row always goes to the top of the grid.
             if (taskid == currentTaskID)
@@ -218,7 +218,7 @@ namespace ctreeACEMonitor
               else
                 rw.Cells[7].Value = info.TimeOfLastTranBeg.ToString();
               rw.Cells[9].Value = info.NumberOfOpenFiles.ToString();
-              rw.Cells[FILESTATS].Value = info.UserMemory.ToString();
+              rw.Cells[10].Value = info.UserMemory.ToString();
 
               if (info.ActiveRequestIndicator == 1)
               {
@@ -228,7 +228,7 @@ namespace ctreeACEMonitor
               {
                 rw.Cells[5].Value = "no";
               }
-              rw.Cells[FILESHIST].Value = info.CommInfo;
+              rw.Cells[11].Value = info.CommInfo;
               rw.Cells[3].Value = info.NodeIdInfo;
 
               // Each grid row matches at most one task id.
@@ -317,7 +317,7 @@ namespace ctreeACEMonitor
           else
             row[7] = info.TimeOfLastTranBeg.ToString();
           row[9] = info.NumberOfOpenFiles.ToString();
-          row[FILESTATS] = info.UserMemory.ToString();
+          row[10] = info.UserMemory.ToString();
 
           if (info.ActiveRequestIndicator == 1)
           {
@@ -327,7 +327,7 @@ namespace ctreeACEMonitor
           {
             row[5] = "no";
           }
-          row[FILESHIST] = info.CommInfo;
+          row[11] = info.CommInfo;
           row[3] = info.NodeIdInfo;
           ConnUsrsGrid.Rows.Add(row);
           howmuch--;
@@ -355,7 +355,7 @@ namespace ctreeACEMonitor
     }
 
     /// <summary>
-    /// Builds one row per system counter. Columns FILESTATS and FILESHIST hold the per-second max
+    /// Builds one row per system counter. Columns 10 and 11 hold the per-second max
     /// and multiplier. Values are refreshed later by counter name in column 1.
     /// </summary>
     private void SetupSystemSnapShot()
@@ -380,8 +380,8 @@ namespace ctreeACEMonitor
         row[7] = cnt.Multiplier.ToString() ;
         row[8] = cnt.FormattedValuePerSecond ;
         row[9] = cnt.FormattedScaledValuePerSecond;
-        row[FILESTATS] = cnt.MaxValuePerSecond.ToString("N0");
-        row[FILESHIST] = cnt.MultiplierPerSecond.ToString() ;
+        row[10] = cnt.MaxValuePerSecond.ToString("N0");
+        row[11] = cnt.MultiplierPerSecond.ToString() ;
 
         SysSnapGrid.Rows.Add(row);
       }
@@ -415,9 +415,9 @@ namespace ctreeACEMonitor
         row[7] = cnt.Multiplier.ToString();
         row[8] = cnt.FormattedValuePerSecond;
         row[9] = cnt.FormattedScaledValuePerSecond;
-        row[FILESTATS] = cnt.MaxValuePerSecond.ToString("N0");
+        row[10] = cnt.MaxValuePerSecond.ToString("N0");
 
-        row[FILESHIST] = cnt.MultiplierPerSecond.ToString();
+        row[11] = cnt.MultiplierPerSecond.ToString();
 
         SqlSnapGrid.Rows.Add(row);
       }
@@ -577,8 +577,8 @@ namespace ctreeACEMonitor
         row[7] = cnt.Multiplier.ToString();
         row[8] = cnt.FormattedValuePerSecond;
         row[9] = cnt.FormattedScaledValuePerSecond;
-        row[FILESTATS] = cnt.MaxValuePerSecond.ToString("N0");
-        row[FILESHIST] = cnt.MultiplierPerSecond.ToString();
+        row[10] = cnt.MaxValuePerSecond.ToString("N0");
+        row[11] = cnt.MultiplierPerSecond.ToString();
 
         UserSnapGrid.Rows.Add(row);
       }
