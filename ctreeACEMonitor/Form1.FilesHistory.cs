@@ -61,7 +61,7 @@ namespace ctreeACEMonitor
                         try {
                             IFIL_STRUCT info = mCtree.GetIFile(vsession);
                             int members = 0;
-                            for (int ix = 0; ix < (int)info.dnumidx; ix++) {
+                            for (int ix = 0; ix < info.dnumidx; ix++) {
                                 // Default index name: the data file's directory and base name with
                                 // ".idx". A non-empty aidxnam from the IFIL overrides it.
                                 fileName = pathName + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(file) + ".idx";
@@ -464,9 +464,9 @@ namespace ctreeACEMonitor
             int rowIndex;
             // Transaction number and file offset arrive as high and low 32-bit halves. For
             // example, high 1 and low 5 combine to 4294967301. The low half is added unsigned.
-            long tranno = (long)hdr.tranno2;
+            long tranno = hdr.tranno2;
             tranno <<= 32; tranno += (uint)hdr.tranno;
-            long recbyt = (long)hdr.rechgh;
+            long recbyt = hdr.rechgh;
             recbyt <<= 32; recbyt += (uint)hdr.recbyt;
             rowIndex = filesHistoryGrid.Rows.Add();
             // The row number shown is the insertion index, so it reflects log order even after the

@@ -59,7 +59,7 @@ namespace ctreeACEMonitor
           ServerCounters.USER_INFOEX info;
           for (int ux = 0; ux < len; ux++)
           {
-            string[] row = new string[(int)ConnUsrsGrid.ColumnCount];
+            string[] row = new string[ConnUsrsGrid.ColumnCount];
 
             info = list[ux];
 
@@ -262,7 +262,7 @@ namespace ctreeACEMonitor
 
         foreach (string tID in myUsers)
         {
-          string[] row = new string[(int)ConnUsrsGrid.ColumnCount];
+          string[] row = new string[ConnUsrsGrid.ColumnCount];
 
           row[0] = tID;
 
@@ -368,7 +368,7 @@ namespace ctreeACEMonitor
       {
         i++;
 
-        string[] row = new string[(int)SysSnapGrid.ColumnCount];
+        string[] row = new string[SysSnapGrid.ColumnCount];
 
         row[0] = i.ToString();
         row[1] = cnt.Name ;
@@ -403,7 +403,7 @@ namespace ctreeACEMonitor
       {
         i++;
 
-        string[] row = new string[(int)SqlSnapGrid.ColumnCount];
+        string[] row = new string[SqlSnapGrid.ColumnCount];
 
         row[0] = i.ToString();
         row[1] = cnt.Name;
@@ -565,7 +565,7 @@ namespace ctreeACEMonitor
       {
         i++;
 
-        string[] row = new string[(int)UserSnapGrid.ColumnCount];
+        string[] row = new string[UserSnapGrid.ColumnCount];
 
         row[0] = i.ToString();
         row[1] = cnt.Name;
@@ -681,7 +681,7 @@ namespace ctreeACEMonitor
 
         // The row is sized by UserSnapGrid's column count, not fileSnapGrid's. Only columns 0 to 5
         // are filled.
-        string[] row = new string[(int)UserSnapGrid.ColumnCount];
+        string[] row = new string[UserSnapGrid.ColumnCount];
 
         row[0] = i.ToString();
         row[1] = cnt.Name;
@@ -713,7 +713,7 @@ namespace ctreeACEMonitor
       {
         i++;
 
-        string[] row = new string[(int)FavSnapGrid.ColumnCount];
+        string[] row = new string[FavSnapGrid.ColumnCount];
 
         row[0] = i.ToString();
         if (cnt.Family == ServerCounters.COUNTERS_TYPE.COUNTERS_SYSTEM)
@@ -752,7 +752,7 @@ namespace ctreeACEMonitor
         {
           continue;
         }
-        string[] row = new string[(int)FavSnapGrid.ColumnCount];
+        string[] row = new string[FavSnapGrid.ColumnCount];
 
         row[0] = i.ToString();
 
@@ -1145,7 +1145,7 @@ namespace ctreeACEMonitor
       int i = 0;
       foreach (Counter cnt in myFunctions.Counters)
       {
-        string[] row = new string[(int)ConnUsrsGrid.ColumnCount];
+        string[] row = new string[ConnUsrsGrid.ColumnCount];
 
         row[0] = i.ToString();
         row[1] = cnt.Name;

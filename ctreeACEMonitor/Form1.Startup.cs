@@ -672,7 +672,7 @@ namespace ctreeACEMonitor
 
                         TorraTra.ServerMonitor.ctmon.SetNode(Environment.MachineName);
                         serverIsSql = false;
-                        if (TorraTra.ServerMonitor.ctmon.SQLCTL((StringBuilder)null, "wrongoptioname", (StringBuilder)null) > 0)
+                        if (TorraTra.ServerMonitor.ctmon.SQLCTL(null, "wrongoptioname", null) > 0)
                         {
                             serverIsSql = true;
                         }
