@@ -534,7 +534,7 @@ namespace ctreeACEMonitor
                 mCtree.SwitchCtree("repl");
                 ctmon.Logof();
                 mCtree.UnRegisterCtree("repl");
-                mCtree.SwitchCtree("CtId");
+                mCtree.SwitchCtree(CtId);
                 return;
             }
             #region Determine default server
@@ -618,7 +618,7 @@ namespace ctreeACEMonitor
                 ret = (CtreeReturnValues)mCtree.SwitchCtree("repl");
 
                 ret = (CtreeReturnValues)ctmon.Logon(r_userName, r_userPassword.ToString(), r_dbEngine, sslIsamMode, sslIsamCert);
-                mCtree.SwitchCtree("CtId");
+                mCtree.SwitchCtree(CtId);
                 // Connection-class failures and all other failures both unregister "repl", so a
                 // failed attempt leaves no instance behind.
                 if (ret == CtreeReturnValues.CONNECTION || ret == CtreeReturnValues.SESLIMIT || ret == CtreeReturnValues.NOTCONNECTED || ret == CtreeReturnValues.NOCONNECT)
