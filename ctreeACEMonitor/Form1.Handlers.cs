@@ -522,7 +522,6 @@ namespace ctreeACEMonitor
 
         private void agentConn_Click(object sender, EventArgs e)
         {
-            bool boolean;
             // The same button connects and disconnects, depending on loggedToRepl.
             if (loggedToRepl)
             {
@@ -530,7 +529,7 @@ namespace ctreeACEMonitor
                 agentConn.Text = "Connect to Agent";
                 loggedToRepl = false;
                 agentPause.Enabled = false;
-                groupBox8.Enabled = agentStop.Enabled = agentPause.Enabled = boolean = false;
+                groupBox8.Enabled = agentStop.Enabled = agentPause.Enabled = false;
                 mCtree.SwitchCtree("repl");
                 ctmon.Logof();
                 mCtree.UnRegisterCtree("repl");
@@ -635,7 +634,7 @@ namespace ctreeACEMonitor
                 {
                     agentConn.Text = "Disconnect";
                     loggedToRepl = true;
-                    groupBox8.Enabled = agentStop.Enabled = agentPause.Enabled = boolean = true; ;
+                    groupBox8.Enabled = agentStop.Enabled = agentPause.Enabled = true;
                     // Connection settings are written back only after a successful logon, so a
                     // failed attempt keeps the previous saved values.
                     regKey = Registry.CurrentUser.OpenSubKey(@"Software\TorraTra\ctreeACEMonitor\ReplAgent", true);
