@@ -64,12 +64,12 @@ namespace ctreeACEMonitor
                 fileLocksGrid.Visible = false;
                 if (openFilesGrid.CurrentCell != null)
                 {
-                    // Column 1 holds the file name; DecodeFileName yields the file number, and an
+                    // Column 1 holds the file name; DecodeFileName yields the name to look up, and an
                     // empty result skips the refresh.
-                    string fileName = openFilesGrid.Rows[openFilesGrid.CurrentCell.RowIndex].Cells[1].Value.ToString();
-                    string fileNumber = DecodeFileName(fileName);
-                    if (fileNumber.Length > 0)
-                        RefreshFileUsers(fileNumber);
+                    string rawfileName = openFilesGrid.Rows[openFilesGrid.CurrentCell.RowIndex].Cells[1].Value.ToString();
+                    string fileName = DecodeFileName(rawfileName);
+                    if (fileName.Length > 0)
+                        RefreshFileUsers(fileName);
                 }
             }
         }
@@ -86,10 +86,10 @@ namespace ctreeACEMonitor
                 fileLocksGrid.Visible = true;
                 if (openFilesGrid.CurrentCell != null)
                 {
-                    string fileName = openFilesGrid.Rows[openFilesGrid.CurrentCell.RowIndex].Cells[1].Value.ToString();
-                    string fileNumber = DecodeFileName(fileName);
-                    if (fileNumber.Length > 0)
-                        RefreshFileLocks(fileNumber);
+                    string rawfileName = openFilesGrid.Rows[openFilesGrid.CurrentCell.RowIndex].Cells[1].Value.ToString();
+                    string fileName = DecodeFileName(rawfileName);
+                    if (fileName.Length > 0)
+                        RefreshFileLocks(fileName);
                 }
             }
         }
@@ -257,9 +257,9 @@ namespace ctreeACEMonitor
 
         private void saveAsDefaultViewToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            string filename = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            string homeDir = "\\TorraTra\\Tools\\";
-            string fileName = filename+homeDir+"c-treeMonitorDefaultView.xml";
+            string appData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            string toolsFolder = "\\TorraTra\\Tools\\";
+            string fileName = appData+toolsFolder+"c-treeMonitorDefaultView.xml";
             SaveFileStatView(fileName);
         }
 
@@ -342,13 +342,13 @@ namespace ctreeACEMonitor
         {
             if (FavSnapGrid.SelectedRows.Count == 1)
             {
-                string s = FavSnapGrid.SelectedRows[0].Cells[1].Value.ToString();
+                string family = FavSnapGrid.SelectedRows[0].Cells[1].Value.ToString();
                 if(FavSnapGrid.SelectedRows[0].Cells[3].Value.ToString()=="UDF")
                 {
                     MessageBox.Show("The counter must be of type \"System\" or \"User\"\n\nand not already an UDF function", "Error");
                     return;
                 }
-                string[] split = s.Split();
+                string[] split = family.Split();
                 // The saved favourite has the form "RESETTABLE|category|counter", plus
                 // "|description" when the description dialog is confirmed; the category is the
                 // first word of column 1.
@@ -370,18 +370,18 @@ namespace ctreeACEMonitor
             ToolStripMenuItem menuItem = (ToolStripMenuItem)sender;
             if (FavSnapGrid.SelectedRows.Count == 2)
             {
-                string s1 = FavSnapGrid.SelectedRows[0].Cells[1].Value.ToString();
-                string s2 = FavSnapGrid.SelectedRows[1].Cells[1].Value.ToString();
+                string family1 = FavSnapGrid.SelectedRows[0].Cells[1].Value.ToString();
+                string family2 = FavSnapGrid.SelectedRows[1].Cells[1].Value.ToString();
                 string cat1 = FavSnapGrid.SelectedRows[0].Cells[3].Value.ToString();
                 string cat2 = FavSnapGrid.SelectedRows[1].Cells[3].Value.ToString();
                 // Both counters must share the same column-1 text and neither may be a UDF, so a
                 // combined function never mixes categories or nests.
-                if (s1!=s2 || cat1=="UDF" || cat2=="UDF")
+                if (family1!=family2 || cat1=="UDF" || cat2=="UDF")
                 {
                     MessageBox.Show("The two counters must be both of type \"System\" or \"User\"\n\nand not already an UDF function", "Error");
                     return;
                 }
-                string[] split = s1.Split();
+                string[] split = family1.Split();
                 // The operands are written in reverse selection order: for "Subtract" with
                 // selected rows [A, B], this gives "UDF|System|B - A".
                 string exp = "UDF|" + split[0] + "|";
@@ -681,20 +681,20 @@ namespace ctreeACEMonitor
         #region Fav snapshot
         private void resetFavButton_Click(object sender, EventArgs e)
         {
-            string s3, s, s2;
+            string category, family, counterName;
             string currentU="";
             Counter uc = null;
             foreach (DataGridViewRow row in FavSnapGrid.Rows)
             {
                 uc = null;
-                s = row.Cells[1].Value.ToString();
-                s2 = row.Cells[2].Value.ToString();
-                s3 = row.Cells[3].Value.ToString();
+                family = row.Cells[1].Value.ToString();
+                counterName = row.Cells[2].Value.ToString();
+                category = row.Cells[3].Value.ToString();
                 // Column 1 may read "User ( name )", so only its first word is used as the
                 // category.
-                string[] split = s.Trim().Split();
+                string[] split = family.Trim().Split();
                 if (split.Length > 0)
-                    s = split[0];
+                    family = split[0];
                 split = currentSnapshotUser.Trim().Split();
                 if (split.Length > 0)
                 {
@@ -707,17 +707,17 @@ namespace ctreeACEMonitor
                     myUserCounters.Update();
                 // Only favourites saved as RESETTABLE are reset; the matching counter comes from
                 // the user, system or SQL set, depending on the category.
-                if (s3 == "RESETTABLE")
+                if (category == "RESETTABLE")
                 {
-                    if (s == "User")
+                    if (family == "User")
                     {
                         row.Cells[1].Value = "User ( " + currentU + " )";
-                        uc = myUserCounters.Counters[s2];
+                        uc = myUserCounters.Counters[counterName];
                     }
-                    else if (s == "System")
-                        uc = myCounters.Counters[s2];
-                    else if (s == "Sql")
-                        uc = mySqlCounters.Counters[s2];
+                    else if (family == "System")
+                        uc = myCounters.Counters[counterName];
+                    else if (family == "Sql")
+                        uc = mySqlCounters.Counters[counterName];
                     if (uc != null)
                         uc.Reset();
                 }
@@ -729,7 +729,7 @@ namespace ctreeACEMonitor
         #region serverConnect
         private void serversTSB_Click(object sender, EventArgs e)
         {
-            string s = serversCB.Text;
+            string shownServer = serversCB.Text;
             ServerManager servDialog = new ServerManager();
             // After the manager dialog, the previously shown server is kept if it still exists.
             // Otherwise the first preferred server is chosen, or the first server if none is
@@ -756,7 +756,7 @@ namespace ctreeACEMonitor
                         }
                     }
                     loadingServers = false;
-                    ACEServer temp = servers.GetServer(s);
+                    ACEServer temp = servers.GetServer(shownServer);
                     if (temp != null)
                     {
                         SetCurrentServer(temp);
@@ -878,7 +878,7 @@ namespace ctreeACEMonitor
         private void backgroundWorker3_DoWork(object sender, DoWorkEventArgs e)
         {
             BackgroundWorker bw = sender as BackgroundWorker;
-            int timer = fileSnapshotInterval;
+            int interval = fileSnapshotInterval;
             // Create a new context for this thread
             TorraTra.CtreeDb.ctdb.ThrdAttach();
             // Register and switch to c-tree and c-treeACE
@@ -903,12 +903,12 @@ namespace ctreeACEMonitor
                     myFunctions.LogToSnapshot();
                     // The sleep is split into one-second steps so a cancellation is noticed within
                     // about a second instead of after a full interval.
-                    while (timer-- > 0 && !bw.CancellationPending)
+                    while (interval-- > 0 && !bw.CancellationPending)
                         Thread.Sleep(1000);
                     // After a complete wait the counter ends at -1, so it is reloaded; after an
                     // early cancel the outer loop exits anyway.
-                    if (timer <= 0)
-                        timer = fileSnapshotInterval;
+                    if (interval <= 0)
+                        interval = fileSnapshotInterval;
                 }
                 while (!bw.CancellationPending);
                 // The worker switches back to its own instance before logging off, so only the

@@ -818,10 +818,10 @@ namespace ctreeACEMonitor {
             DataGridView.HitTestInfo hit = SysCfgGrid.HitTest(e.X, e.Y);
             if (hit.Type == DataGridViewHitTestType.Cell && hit.RowIndex >= 0 && (string)SysCfgGrid.Rows[hit.RowIndex].Cells[1].Value == "FEACHK")
             {
-                string text1 = SysCfgGrid.Rows[hit.RowIndex].Cells[4].Value.ToString();
+                string hexValue = SysCfgGrid.Rows[hit.RowIndex].Cells[4].Value.ToString();
                 try
                 {
-                    int val = Convert.ToInt32(text1, 16);
+                    int val = Convert.ToInt32(hexValue, 16);
                     string tt = DecodeFeaChk(val);
                     SysCfgGrid.Rows[hit.RowIndex].Cells[4].ToolTipText = tt;
                 }

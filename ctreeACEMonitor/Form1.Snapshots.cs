@@ -1035,12 +1035,12 @@ namespace ctreeACEMonitor
           {
             double first = customFormulas[0].Value;
             double second = customFormulas[1].Value;
-            // Despite the name, secondPS holds the result of the current values, and resultPS
+            // result holds the result of the current values, and resultPS
             // holds the result of the per-second values.
-            double secondPS = 0;
+            double result = 0;
 
             double firstPS = customFormulas[0].ValuePerSecond;
-            double secondPSPS = customFormulas[1].ValuePerSecond;
+            double secondPS = customFormulas[1].ValuePerSecond;
             double resultPS = 0;
 
             string extraChar = "";
@@ -1051,37 +1051,37 @@ namespace ctreeACEMonitor
               switch (customOps[0])
               {
                 case "+":
-                  secondPS = first + second;
-                  resultPS = firstPS + secondPSPS;
+                  result = first + second;
+                  resultPS = firstPS + secondPS;
                   break;
                 case "-":
-                  secondPS = first - second;
-                  resultPS = firstPS - secondPSPS;
+                  result = first - second;
+                  resultPS = firstPS - secondPS;
                   break;
                 case "*":
-                  secondPS = first * second;
-                  resultPS = firstPS * secondPSPS;
+                  result = first * second;
+                  resultPS = firstPS * secondPS;
                   break;
                 case "/":
                   // A divisor of zero or below leaves the result at 0 instead of dividing.
                   if (second > 0.0)
                   {
-                    secondPS = first / second;
+                    result = first / second;
                   }
-                  if (secondPSPS > 0.0)
+                  if (secondPS > 0.0)
                   {
-                    resultPS = firstPS / secondPSPS;
+                    resultPS = firstPS / secondPS;
                   }
                   extraFormat = "N2";
                   break;
                 case "%":
                   if (second > 0.0)
                   {
-                    secondPS = first % second;
+                    result = first % second;
                   }
-                  if (secondPSPS > 0.0)
+                  if (secondPS > 0.0)
                   {
-                    resultPS = firstPS % secondPSPS;
+                    resultPS = firstPS % secondPS;
                   }
                   break;
                 case "(%)":
@@ -1090,7 +1090,7 @@ namespace ctreeACEMonitor
                   extraChar = "%";
                   if (second > 0.0)
                   {
-                    secondPS = (first / second) * 100;
+                    result = (first / second) * 100;
                   }
                   extraFormat = "N2";
                   rw.Cells[2].ToolTipText = customFormulas[0].Name + " / " + customFormulas[1].Name + " * 100";
@@ -1100,16 +1100,16 @@ namespace ctreeACEMonitor
                   // Shows the relative decrease (second - first) / second * 100. For example, 150
                   // and 200 give "25.00%". If second is zero or below, the plain difference is
                   // shown with a "%".
-                  secondPS = second - first;
+                  result = second - first;
                   if (second > 0.0)
                   {
-                    secondPS = (secondPS / second) * 100;
+                    result = (result / second) * 100;
                   }
                   extraFormat = "N2";
                   rw.Cells[2].ToolTipText = "(" + customFormulas[1].Name + " - " + customFormulas[0].Name + ") / " + customFormulas[1].Name + " * 100";
                   break;
               }
-              rw.Cells[5].Value = secondPS.ToString(extraFormat) + extraChar;
+              rw.Cells[5].Value = result.ToString(extraFormat) + extraChar;
               if ((customFormulas[0].IsPerSecondValid) || (customFormulas[1].IsPerSecondValid))
               {
                 // The per-second cell is written only for non-percentage operators, and only if

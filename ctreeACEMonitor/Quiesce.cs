@@ -153,30 +153,30 @@ namespace ctreeACEMonitor
 
             if  ( rt != 0)
             {   
-                string text = "";
+                string details = "";
                 // Only these two server codes get a text; any other code shows as a bare number.
                 if ( rt == 826 /* improper action */ )
-                    text =" = Improper Action";
+                    details =" = Improper Action";
                 else
                     if (rt == 454)
-                        text = " = Action not supported";
+                        details = " = Action not supported";
             
                 int sysio = ctmon.GetSysIOCode();
 
                 if ( sysio > 0)
                 {
-                    text += "\n\nSysiocode : ";
-                    text += sysio;
+                    details += "\n\nSysiocode : ";
+                    details += sysio;
                     // Codes 1 to 9 index the table from zero. For example, sysio 3 reads
                     // sysiocodeDesc[2], "mixed file block types". Higher codes show only the
                     // number.
                     if ( sysio < 10)
                     {
-                        text += " = "+sysiocodeDesc[sysio - 1];
+                        details += " = "+sysiocodeDesc[sysio - 1];
 
                     }
                 }
-                MessageBox.Show("Could not quiesce.\n\nError : " + rt + text, "Error");
+                MessageBox.Show("Could not quiesce.\n\nError : " + rt + details, "Error");
 
                 // The server is not quiesced, so monitoring resumes.
                 timer1.Start();
