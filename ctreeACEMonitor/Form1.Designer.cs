@@ -1680,7 +1680,7 @@ namespace ctreeACEMonitor
             this.fileMaskBT.Name = "fileMaskBT";
             this.fileMaskBT.Size = new Size(36, 23);
             this.fileMaskBT.Text = "Find";
-            this.fileMaskBT.Click += new System.EventHandler(this.button1_Click);
+            this.fileMaskBT.Click += new System.EventHandler(this.fileMaskBT_Click);
             this.histModeGB.Controls.Add(this.dataRB);
             this.histModeGB.Controls.Add(this.indexRB);
             this.histModeGB.Enabled = false;

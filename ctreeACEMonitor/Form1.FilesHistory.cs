@@ -776,7 +776,7 @@ namespace ctreeACEMonitor
             }
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void fileMaskBT_Click(object sender, EventArgs e)
         {
             RefreshFilesHist();
         }
