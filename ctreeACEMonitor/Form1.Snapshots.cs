@@ -795,7 +795,6 @@ namespace ctreeACEMonitor
     private void RefreshFavorites(FAVORITES_UPDATE_MODE Update)
     {
       string subsUser;
-      string tmp;
 
       subsUser = "";
 
