@@ -572,8 +572,8 @@ namespace ctreeACEMonitor
             timer1.Enabled = false;
 
             // Construct Form to get shutdown time
-            StopForm Stop = new StopForm();
-            DialogResult doShutdown = Stop.ShowDialog();
+            StopForm stopForm = new StopForm();
+            DialogResult doShutdown = stopForm.ShowDialog();
 
             // If user clicked shutdown, shutdown the database server
             if (doShutdown == DialogResult.OK)
@@ -585,8 +585,8 @@ namespace ctreeACEMonitor
                 ctmon.StopUser();
                 
                 // Shut down the server
-                short Delay = (short)Stop.Delay.Value;
-                retValue = ctmon.StopServer(userName, userPassword.ToString(), dbEngine, Delay);
+                short delay = (short)stopForm.Delay.Value;
+                retValue = ctmon.StopServer(userName, userPassword.ToString(), dbEngine, delay);
                 this.Cursor = Cursors.Default;
 
                 if (retValue != 0)

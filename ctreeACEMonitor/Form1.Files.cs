@@ -25,7 +25,7 @@ namespace ctreeACEMonitor
 		/// </summary>
 		private void DoException(CtreeException ex)
 		{
-			bool rt = timer1.Enabled;
+			bool timerWasEnabled = timer1.Enabled;
 			timer1.Stop();
 
 			ClearCounters();
@@ -37,7 +37,7 @@ namespace ctreeACEMonitor
 				Logoff();
 			}
 
-			if(rt)
+			if(timerWasEnabled)
 			{
 				timer1.Start();
 			}
@@ -513,13 +513,13 @@ namespace ctreeACEMonitor
                 if(showStatDialog && !statDialogShown)
                 {
                 	statDialogShown=true;
-		            bool rt = timer1.Enabled;
+		            bool timerWasEnabled = timer1.Enabled;
 		            timer1.Stop();
 		            MessageBoxEx wDlg = new MessageBoxEx("This view will generate large network traffic\nand server load.\nWe suggest suspending \"Autorefresh\"\nor setting a low refresh rate. ","Warning",MessageBoxButtons.OK,MessageBoxIcon.Exclamation);
 		            wDlg.ComboText = " Do not show me this message again";
 		            wDlg.Show();
 		            showStatDialog = !wDlg.ComboStatus;
-		            if(rt)
+		            if(timerWasEnabled)
 		            {
 		                timer1.Start();
 		            }
